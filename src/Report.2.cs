@@ -67,11 +67,11 @@ namespace Report
 
             HSSFDataFormat format = (HSSFDataFormat)wb.CreateDataFormat();
             HSSFFont fontBold = (HSSFFont)wb.CreateFont();
-            fontBold.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+            fontBold.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
-            HSSFCellStyle cellStyleHeader = CreateCellStyle(wb, true, true, null, HSSFColor.LIGHT_CORNFLOWER_BLUE.index, true);
+            HSSFCellStyle cellStyleHeader = CreateCellStyle(wb, true, true, null, HSSFColor.LightCornflowerBlue.Index, true);
             HSSFCellStyle cellStyleData = CreateCellStyle(wb, false, true, null, -1, false);
-            HSSFCellStyle cellStyleTotalDecimal = CreateCellStyle(wb, false, true, fontBold, HSSFColor.LIGHT_CORNFLOWER_BLUE.index, false);
+            HSSFCellStyle cellStyleTotalDecimal = CreateCellStyle(wb, false, true, fontBold, HSSFColor.LightCornflowerBlue.Index, false);
             cellStyleTotalDecimal.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 
             HSSFRow row;
@@ -572,7 +572,7 @@ namespace Report
 
             HSSFDataFormat format = (HSSFDataFormat)wb.CreateDataFormat();
             HSSFSheet sheet = null;
-            HSSFCellStyle cellStyleHeader = CreateCellStyle(wb, true, true, null, HSSFColor.LIGHT_CORNFLOWER_BLUE.index, true);
+            HSSFCellStyle cellStyleHeader = CreateCellStyle(wb, true, true, null, HSSFColor.LightCornflowerBlue.Index, true);
             HSSFCellStyle cellStyleData = CreateCellStyle(wb, false, true, null, -1, false);
 
             HSSFRow row;

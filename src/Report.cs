@@ -202,13 +202,13 @@ namespace Report
 
             HSSFWorkbook workbook = new HSSFWorkbook();
             InitializeWorkbook(workbook);
-            HSSFDataFormat customFormater = workbook.CreateDataFormat();
+            HSSFDataFormat customFormater = (HSSFDataFormat)workbook.CreateDataFormat();
 
-            HSSFSheet trenchesSheet = workbook.CreateSheet("Sub-Surface Oil (Trenches)");
+            HSSFSheet trenchesSheet = (HSSFSheet)workbook.CreateSheet("Sub-Surface Oil (Trenches)");
 
             //  create fonts
-            HSSFFont headerFont = workbook.CreateFont();
-            headerFont.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+            HSSFFont headerFont = (HSSFFont)workbook.CreateFont();
+            headerFont.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
             //  create cell styles
             HSSFCellStyle stateStyle = CreateCellStyle(
@@ -224,7 +224,7 @@ namespace Report
                 false,
                 true,
                 headerFont,
-                NPOI.HSSF.Util.HSSFColor.LIGHT_CORNFLOWER_BLUE.index,
+                NPOI.HSSF.Util.HSSFColor.LightCornflowerBlue.Index,
                 false);
 
             HSSFCellStyle defaultCellStyle = CreateCellStyle(
@@ -264,17 +264,17 @@ namespace Report
             //  for each state
             foreach (string s in sortedStates)
             {
-                row = trenchesSheet.CreateRow(rowIndex);
-                cell = row.CreateCell(0);
+                row = (HSSFRow)trenchesSheet.CreateRow(rowIndex);
+                cell = (HSSFCell)row.CreateCell(0);
                 cell.SetCellValue(GetStateNameFromAbbreviation(s));
                 cell.CellStyle = stateStyle;
-                trenchesSheet.AddMergedRegion(new NPOI.HSSF.Util.Region(rowIndex, 0, rowIndex, headerValues.Length - 1));
+                trenchesSheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(rowIndex, rowIndex, 0, headerValues.Length - 1));
                 rowIndex++;
 
-                row = trenchesSheet.CreateRow(rowIndex++);
+                row = (HSSFRow)trenchesSheet.CreateRow(rowIndex++);
                 for (indx = 0; indx < headerValues.Length; indx++)
                 {
-                    cell = row.CreateCell(indx);
+                    cell = (HSSFCell)row.CreateCell(indx);
                     cell.SetCellValue(headerValues[indx]);
                     cell.CellStyle = tableHeaderStyle;
                 }
@@ -287,59 +287,59 @@ namespace Report
                     if (!segmentID.StartsWith(s))
                         continue;
 
-                    row = trenchesSheet.CreateRow(rowIndex++);
+                    row = (HSSFRow)trenchesSheet.CreateRow(rowIndex++);
                     cellRef = 0;
 
                     uniqueId = survey.Survey_start_Date_Time.ToString("yyyyMMdd") + survey.Survey_Name + trench.WayPoint;
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(uniqueId);
                     cell.CellStyle = defaultCellStyle;
 
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(GetOpDivFromSegment(segment));
                     cell.CellStyle = defaultCellStyle;
 
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(segment.Segment_Name);
                     cell.CellStyle = defaultCellStyle;
 
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(survey.Survey_start_Date_Time.ToString("dd-MMM-yyyy"));
                     cell.CellStyle = defaultCellStyle;
 
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(trench.Trench_name);
                     cell.CellStyle = defaultCellStyle;
 
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(trench.WayPoint);
                     cell.CellStyle = defaultCellStyle;
 
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(trench.Tidal_Zone);
                     cell.CellStyle = defaultCellStyle;
 
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(trench.Trench_depth);
                     cell.CellStyle = dataColoradoStyle;
 
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(trench.Oiled_Interval_Top);
                     cell.CellStyle = dataColoradoStyle;
 
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(trench.Oiled_Interval_Bottom);
                     cell.CellStyle = dataColoradoStyle;
 
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(trench.OilDistribution);
                     cell.CellStyle = defaultCellStyle;
 
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(trench.SubSurfOil_Char);
                     cell.CellStyle = defaultCellStyle;
 
-                    cell = row.CreateCell(cellRef++);
+                    cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(MapCategorizationToCode(trench.SubSurfOil_Category));
                     cell.CellStyle = defaultCellStyle;
 

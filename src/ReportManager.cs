@@ -24,33 +24,33 @@ namespace Report
 	{
 		private void AddDashboardHabitatSheet(HSSFWorkbook workbook, string sector)
 		{
-			HSSFSheet xls_sheet = workbook.CreateSheet("Habitat");
-			HSSFDataFormat xls_data_format = workbook.CreateDataFormat();
+			HSSFSheet xls_sheet = (HSSFSheet)workbook.CreateSheet("Habitat");
+			HSSFDataFormat xls_data_format = (HSSFDataFormat)workbook.CreateDataFormat();
 			
-			HSSFFont xls_bold_font = workbook.CreateFont();
-			xls_bold_font.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
-			HSSFFont xls_normal_font = workbook.CreateFont();
+			HSSFFont xls_bold_font = (HSSFFont)workbook.CreateFont();
+			xls_bold_font.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
+			HSSFFont xls_normal_font = (HSSFFont)workbook.CreateFont();
 			xls_normal_font.FontName = "Times New Roman";
-			HSSFFont xls_bold_font_times_new_roman = workbook.CreateFont();
+			HSSFFont xls_bold_font_times_new_roman = (HSSFFont)workbook.CreateFont();
 			xls_bold_font_times_new_roman.FontName = "Times New Roman";
-			xls_bold_font_times_new_roman.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+			xls_bold_font_times_new_roman.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
 			// set colors in custom palette
 			HSSFPalette xls_palette = workbook.GetCustomPalette();
-			xls_palette.SetColorAtIndex(HSSFColor.LIGHT_GREEN.index, (byte)215, (byte)228, (byte)188);
-			xls_palette.SetColorAtIndex(HSSFColor.LAVENDER.index, (byte)204, (byte)192, (byte)218);
-			xls_palette.SetColorAtIndex(HSSFColor.GREY_25_PERCENT.index, (byte)253, (byte)233, (byte)217);
-			xls_palette.SetColorAtIndex(HSSFColor.GREY_40_PERCENT.index, (byte)250, (byte)192, (byte)144);
-			xls_palette.SetColorAtIndex(HSSFColor.GREY_50_PERCENT.index, (byte)247, (byte)150, (byte)70);
+			xls_palette.SetColorAtIndex(HSSFColor.LightGreen.Index, (byte)215, (byte)228, (byte)188);
+			xls_palette.SetColorAtIndex(HSSFColor.Lavender.Index, (byte)204, (byte)192, (byte)218);
+			xls_palette.SetColorAtIndex(HSSFColor.Grey25Percent.Index, (byte)253, (byte)233, (byte)217);
+			xls_palette.SetColorAtIndex(HSSFColor.Grey40Percent.Index, (byte)250, (byte)192, (byte)144);
+			xls_palette.SetColorAtIndex(HSSFColor.Grey50Percent.Index, (byte)247, (byte)150, (byte)70);
 
 			// create styles
 			HSSFCellStyle xls_normal_cell_style = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, -1, true);
 			
 			HSSFCellStyle xls_bold_times_new_roman_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font, -1, true);
 			HSSFCellStyle xls_cell_style_ax = CreateCellStyle(workbook, true, true, null, -1, true);
-			HSSFCellStyle xls_cell_style_axf = CreateCellStyle(workbook, true, true, null, HSSFColor.LIGHT_GREEN.index, true);
+			HSSFCellStyle xls_cell_style_axf = CreateCellStyle(workbook, true, true, null, HSSFColor.LightGreen.Index, true);
 			HSSFCellStyle xls_normal_cell_style_ax = CreateCellStyle(workbook, true, true, xls_bold_font, -1, true);
-			HSSFCellStyle xls_normal_cell_style_axf = CreateCellStyle(workbook, true, true, xls_bold_font, HSSFColor.LIGHT_GREEN.index, true);
+			HSSFCellStyle xls_normal_cell_style_axf = CreateCellStyle(workbook, true, true, xls_bold_font, HSSFColor.LightGreen.Index, true);
 			
 			HSSFCellStyle xls_normal_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, -1, true);
 			xls_normal_1digit_cell_style.DataFormat = xls_data_format.GetFormat("0.0");
@@ -58,33 +58,33 @@ namespace Report
 			HSSFCellStyle xls_normal_2digits_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, -1, true);
 			xls_normal_2digits_cell_style.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 			
-			HSSFCellStyle xls_normal_1digit_times_new_roman_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.LIGHT_GREEN.index, true);
+			HSSFCellStyle xls_normal_1digit_times_new_roman_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.LightGreen.Index, true);
 			xls_normal_1digit_times_new_roman_cell_style.DataFormat = xls_data_format.GetFormat("0.0");
-			HSSFCellStyle xls_normal_2digits_times_new_roman_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.LIGHT_GREEN.index, true);
+			HSSFCellStyle xls_normal_2digits_times_new_roman_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.LightGreen.Index, true);
 			xls_normal_2digits_times_new_roman_cell_style.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 			
-			HSSFCellStyle xls_normal_light_t_1digit_cell_style = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, HSSFColor.GREY_25_PERCENT.index, true);
-			HSSFCellStyle xls_normal_moderate_t_1digit_cell_style = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, HSSFColor.GREY_40_PERCENT.index, true);
-			HSSFCellStyle xls_normal_heavy_t_1digit_cell_style = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, HSSFColor.GREY_50_PERCENT.index, true);
+			HSSFCellStyle xls_normal_light_t_1digit_cell_style = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, HSSFColor.Grey25Percent.Index, true);
+			HSSFCellStyle xls_normal_moderate_t_1digit_cell_style = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, HSSFColor.Grey40Percent.Index, true);
+			HSSFCellStyle xls_normal_heavy_t_1digit_cell_style = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, HSSFColor.Grey50Percent.Index, true);
 			
-			HSSFCellStyle xls_normal_light_df_t_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.GREY_25_PERCENT.index, true);
-			HSSFCellStyle xls_normal_moderate_df_t_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.GREY_40_PERCENT.index, true);
-			HSSFCellStyle xls_normal_heavy_df_t_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.GREY_50_PERCENT.index, true);
+			HSSFCellStyle xls_normal_light_df_t_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.Grey25Percent.Index, true);
+			HSSFCellStyle xls_normal_moderate_df_t_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.Grey40Percent.Index, true);
+			HSSFCellStyle xls_normal_heavy_df_t_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.Grey50Percent.Index, true);
 
-			HSSFCellStyle xls_normal_light_t_1digit_2digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.GREY_25_PERCENT.index, true);
+			HSSFCellStyle xls_normal_light_t_1digit_2digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.Grey25Percent.Index, true);
 			xls_normal_light_t_1digit_2digit_cell_style.DataFormat = xls_data_format.GetFormat("0.0");
 			
-			HSSFCellStyle xls_normal_light_t_2digits_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.GREY_25_PERCENT.index, true);
+			HSSFCellStyle xls_normal_light_t_2digits_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.Grey25Percent.Index, true);
 			xls_normal_light_t_2digits_cell_style.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 			
-			HSSFCellStyle xls_normal_moderate_t_1digit_2digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.GREY_40_PERCENT.index, true);
+			HSSFCellStyle xls_normal_moderate_t_1digit_2digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.Grey40Percent.Index, true);
 			xls_normal_moderate_t_1digit_2digit_cell_style.DataFormat = xls_data_format.GetFormat("0.0");
-			HSSFCellStyle xls_normal_moderate_t_2digits_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.GREY_40_PERCENT.index, true);
+			HSSFCellStyle xls_normal_moderate_t_2digits_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.Grey40Percent.Index, true);
 			xls_normal_moderate_t_2digits_cell_style.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 			
-			HSSFCellStyle xls_normal_heavy_t_1digit_2digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.GREY_50_PERCENT.index, true);
+			HSSFCellStyle xls_normal_heavy_t_1digit_2digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.Grey50Percent.Index, true);
 			xls_normal_heavy_t_1digit_2digit_cell_style.DataFormat = xls_data_format.GetFormat("0.0");
-			HSSFCellStyle xls_normal_heavy_t_2digits_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.GREY_50_PERCENT.index, true);
+			HSSFCellStyle xls_normal_heavy_t_2digits_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.Grey50Percent.Index, true);
 			xls_normal_heavy_t_2digits_cell_style.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 			
 			// create header
@@ -94,31 +94,31 @@ namespace Report
 			int xls_current_cell;
 			int xls_index = 0;
 
-			HSSFRow xls_row = xls_sheet.CreateRow(xls_row_index);
-			HSSFCell xls_cell = xls_row.CreateCell(0);
+			HSSFRow xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
+			HSSFCell xls_cell = (HSSFCell)xls_row.CreateCell(0);
 			xls_cell.SetCellValue("DETAILED BREAKDOWN OF SURFACE OILING by HABITAT - As of Last Stage III Survey");
 			xls_cell.CellStyle = xls_bold_times_new_roman_cell_style;
 			for (int i = 1; i <= 8; i++)
 			{
-				xls_cell = xls_row.CreateCell(i);
+				xls_cell = (HSSFCell)xls_row.CreateCell(i);
 				xls_cell.CellStyle = xls_bold_times_new_roman_cell_style;
 			}
-			xls_sheet.AddMergedRegion(new Region(xls_row_index, 0, xls_row_index, 8));
+			xls_sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(xls_row_index, xls_row_index, 0, 8));
 			
 			xls_row_index++;
 			
 			AddXlsHeader(xls_sheet, ref xls_row_index, xls_headers_html, "", sector, xls_normal_cell_style_axf, XlsHeaderFormat.SummaryHabitatDashboardDetail);
 			
-			xls_row = xls_sheet.CreateRow(xls_row_index);
-			xls_cell = xls_row.CreateCell(0);
+			xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
+			xls_cell = (HSSFCell)xls_row.CreateCell(0);
 			xls_cell.CellStyle = xls_cell_style_ax;
 			for (int i = 1; i <= 8; i++)
 			{
-				xls_cell = xls_row.CreateCell(i);
+				xls_cell = (HSSFCell)xls_row.CreateCell(i);
 				xls_cell.SetCellValue("Miles");
 				xls_cell.CellStyle = xls_cell_style_axf;
 			}
-			xls_sheet.AddMergedRegion(new Region(xls_row_index - 1, 0, xls_row_index, 0));
+			xls_sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(xls_row_index - 1, xls_row_index, 0, 0));
 			xls_row_index++;
 			xls_sheet.GetRow(xls_row_index - 3).GetCell(0).CellStyle = xls_cell_style_ax;
 			
@@ -144,15 +144,15 @@ namespace Report
 					{
 						if (last_value != "")
 						{
-							xls_row = xls_sheet.CreateRow(xls_row_index);
-							xls_cell = xls_row.CreateCell(0);
+							xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
+							xls_cell = (HSSFCell)xls_row.CreateCell(0);
 							xls_cell.SetCellValue(last_value + " Totals");
 							xls_cell.CellStyle = xls_style_af;
 							for (int i = 1; i <= 8; i++)
 							{
 								string alphas = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + i);
 								string formula = string.Format("sum({0}{1}:{2}{3})", alphas, xls_row_index - state_rows + 1, alphas, xls_row_index);
-								xls_cell = xls_row.CreateCell(i);
+								xls_cell = (HSSFCell)xls_row.CreateCell(i);
 								xls_cell.SetCellFormula(formula);
 								xls_cell.CellStyle = xls_normal_2digits_df_cell_style;
 							}
@@ -193,12 +193,12 @@ namespace Report
 					
 					xls_index = 0;
 
-					xls_row = xls_sheet.CreateRow(xls_row_index);
-					xls_cell = xls_row.CreateCell(xls_index++);
+					xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
+					xls_cell = (HSSFCell)xls_row.CreateCell(xls_index++);
 					xls_cell.SetCellValue(segment_type + " - " + last_value);
 					xls_cell.CellStyle = xls_cell_style_df;
 
-					xls_cell = xls_row.CreateCell(xls_index++);
+					xls_cell = (HSSFCell)xls_row.CreateCell(xls_index++);
 					double oiled_miles = 0.0f;
 					foreach (string a_segment_type in new string[] { "Heavy", "Moderate", "Light", "Very_Light", "Heavy_TB", "Mod_TB", "Light_TB", "Neg_TB", "NOO" })
 					{
@@ -220,7 +220,7 @@ namespace Report
 					{
 						string segment_category = l_segment_type;
 						string key = last_value + "-" + segment_type + "-" + segment_category;
-						xls_cell = xls_row.CreateCell(xls_index++);
+						xls_cell = (HSSFCell)xls_row.CreateCell(xls_index++);
 						double miles = 0f;
 						if (snappingReportDataD.SegmentOilingLengthsByStateHabitatCategoryUsingMaxOiling.ContainsKey(key))
 						{
@@ -246,7 +246,7 @@ namespace Report
 					
 					string xls_formula = string.Format("sum(C{0}:G{0})", xls_row_index + 1);
 
-					xls_cell = xls_row.CreateCell(xls_index++);
+					xls_cell = (HSSFCell)xls_row.CreateCell(xls_index++);
 					xls_cell.SetCellFormula(xls_formula);
 					xls_cell.CellStyle = xls_normal_1digit_cell_style;
 					
@@ -256,15 +256,15 @@ namespace Report
 			
 			if (states > 1)
 			{
-				xls_row = xls_sheet.CreateRow(xls_row_index);
-				xls_cell = xls_row.CreateCell(0);
+				xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
+				xls_cell = (HSSFCell)xls_row.CreateCell(0);
 				xls_cell.SetCellValue(last_value + " Totals");
 				xls_cell.CellStyle = xls_style_af;
 				for (int i = 1; i <= 8; i++)
 				{
 					string alphas = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + i);
 					string formula = string.Format("sum({0}{1}:{2}{3})", alphas, xls_row_index - state_rows + 1, alphas, xls_row_index);
-					xls_cell = xls_row.CreateCell(i);
+					xls_cell = (HSSFCell)xls_row.CreateCell(i);
 					xls_cell.SetCellFormula(formula);
 					xls_cell.CellStyle = xls_normal_2digits_df_cell_style;
 				}
@@ -272,8 +272,8 @@ namespace Report
 				xls_row_index++;
 			}
 			
-			xls_row = xls_sheet.CreateRow(xls_row_index);
-			xls_cell = xls_row.CreateCell(0);
+			xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
+			xls_cell = (HSSFCell)xls_row.CreateCell(0);
 			xls_cell.SetCellValue("Totals");
 			xls_cell.CellStyle = xls_normal_cell_style_ax;
 			if (totals_row_indexes.Count > 0)
@@ -291,7 +291,7 @@ namespace Report
 						formula_group += alphas + (totals_row_index + 1);
 					}
 					string formula = string.Format("sum({0})", formula_group);
-					xls_cell = xls_row.CreateCell(xls_current_cell);
+					xls_cell = (HSSFCell)xls_row.CreateCell(xls_current_cell);
 					xls_cell.SetCellFormula(formula);
 					xls_cell.CellStyle = xls_normal_1digit_times_new_roman_cell_style;
 				}
@@ -331,33 +331,33 @@ namespace Report
 			
 			Dictionary<string, double> trench_segments_surveyed = GetTrenchOnlyOilingLengthsByCounty();
 
-			HSSFSheet xls_sheet = workbook.CreateSheet("Stage III Surveys");
-			HSSFDataFormat xls_data_format = workbook.CreateDataFormat();
+			HSSFSheet xls_sheet = (HSSFSheet)workbook.CreateSheet("Stage III Surveys");
+			HSSFDataFormat xls_data_format = (HSSFDataFormat)workbook.CreateDataFormat();
 			
-			HSSFFont xls_bold_font = workbook.CreateFont();
-			xls_bold_font.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
-			HSSFFont xls_normal_font = workbook.CreateFont();
+			HSSFFont xls_bold_font = (HSSFFont)workbook.CreateFont();
+			xls_bold_font.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
+			HSSFFont xls_normal_font = (HSSFFont)workbook.CreateFont();
 			xls_normal_font.FontName = "Times New Roman";
-			HSSFFont xls_bold_font_times_new_roman = workbook.CreateFont();
+			HSSFFont xls_bold_font_times_new_roman = (HSSFFont)workbook.CreateFont();
 			xls_bold_font_times_new_roman.FontName = "Times New Roman";
-			xls_bold_font_times_new_roman.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+			xls_bold_font_times_new_roman.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
 			// set colors in custom palette
 			HSSFPalette xls_palette = workbook.GetCustomPalette();
-			xls_palette.SetColorAtIndex(HSSFColor.SEA_GREEN.index, (byte)194, (byte)214, (byte)154);
-			xls_palette.SetColorAtIndex(HSSFColor.LAVENDER.index, (byte)204, (byte)192, (byte)218);
-			xls_palette.SetColorAtIndex(HSSFColor.GREY_25_PERCENT.index, (byte)253, (byte)233, (byte)217);
-			xls_palette.SetColorAtIndex(HSSFColor.GREY_40_PERCENT.index, (byte)250, (byte)192, (byte)144);
-			xls_palette.SetColorAtIndex(HSSFColor.GREY_50_PERCENT.index, (byte)247, (byte)150, (byte)70);
+			xls_palette.SetColorAtIndex(HSSFColor.SeaGreen.Index, (byte)194, (byte)214, (byte)154);
+			xls_palette.SetColorAtIndex(HSSFColor.Lavender.Index, (byte)204, (byte)192, (byte)218);
+			xls_palette.SetColorAtIndex(HSSFColor.Grey25Percent.Index, (byte)253, (byte)233, (byte)217);
+			xls_palette.SetColorAtIndex(HSSFColor.Grey40Percent.Index, (byte)250, (byte)192, (byte)144);
+			xls_palette.SetColorAtIndex(HSSFColor.Grey50Percent.Index, (byte)247, (byte)150, (byte)70);
 
 			// create styles
 			HSSFCellStyle xls_normal_cell_style = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, -1, true);
 			
 			HSSFCellStyle xls_bold_times_new_roman_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font, -1, true);
 			HSSFCellStyle xls_cell_style_ax = CreateCellStyle(workbook, true, true, null, -1, true);
-			HSSFCellStyle xls_cell_style_axf = CreateCellStyle(workbook, true, true, null, HSSFColor.SEA_GREEN.index, true);
+			HSSFCellStyle xls_cell_style_axf = CreateCellStyle(workbook, true, true, null, HSSFColor.SeaGreen.Index, true);
 			HSSFCellStyle xls_normal_cell_style_ax = CreateCellStyle(workbook, true, true, xls_bold_font, -1, true);
-			HSSFCellStyle xls_normal_cell_style_axf = CreateCellStyle(workbook, true, true, xls_bold_font, HSSFColor.SEA_GREEN.index, true);
+			HSSFCellStyle xls_normal_cell_style_axf = CreateCellStyle(workbook, true, true, xls_bold_font, HSSFColor.SeaGreen.Index, true);
 			
 			HSSFCellStyle xls_normal_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, -1, true);
 			xls_normal_1digit_cell_style.DataFormat = xls_data_format.GetFormat("0.0");
@@ -365,32 +365,32 @@ namespace Report
 			HSSFCellStyle xls_normal_2digits_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, -1, true);
 			xls_normal_2digits_cell_style.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 
-			HSSFCellStyle df_1digit_green_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.SEA_GREEN.index, true);
+			HSSFCellStyle df_1digit_green_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.SeaGreen.Index, true);
 			df_1digit_green_cell_style.DataFormat = xls_data_format.GetFormat("0.0");
-			HSSFCellStyle df_2digit_green_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.SEA_GREEN.index, true);
+			HSSFCellStyle df_2digit_green_cell_style = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.SeaGreen.Index, true);
 			df_2digit_green_cell_style.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 			
-			HSSFCellStyle df_light_styleag = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, HSSFColor.GREY_25_PERCENT.index, true);
-			HSSFCellStyle df_moderate_styleag = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, HSSFColor.GREY_40_PERCENT.index, true);
-			HSSFCellStyle df_heavy_styleag = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, HSSFColor.GREY_50_PERCENT.index, true);
+			HSSFCellStyle df_light_styleag = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, HSSFColor.Grey25Percent.Index, true);
+			HSSFCellStyle df_moderate_styleag = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, HSSFColor.Grey40Percent.Index, true);
+			HSSFCellStyle df_heavy_styleag = CreateCellStyle(workbook, false, true, xls_bold_font_times_new_roman, HSSFColor.Grey50Percent.Index, true);
 			
-			HSSFCellStyle df_light_styleah = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.GREY_25_PERCENT.index, true);
-			HSSFCellStyle df_moderate_styleah = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.GREY_40_PERCENT.index, true);
-			HSSFCellStyle df_heavy_styleah = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.GREY_50_PERCENT.index, true);
+			HSSFCellStyle df_light_styleah = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.Grey25Percent.Index, true);
+			HSSFCellStyle df_moderate_styleah = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.Grey40Percent.Index, true);
+			HSSFCellStyle df_heavy_styleah = CreateCellStyle(workbook, true, true, xls_bold_font_times_new_roman, HSSFColor.Grey50Percent.Index, true);
 			
-			HSSFCellStyle df_light_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.GREY_25_PERCENT.index, true);
+			HSSFCellStyle df_light_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.Grey25Percent.Index, true);
 			df_light_1digit_cell_style.DataFormat = xls_data_format.GetFormat("0.0");
-			HSSFCellStyle df_light_2digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.GREY_25_PERCENT.index, true);
+			HSSFCellStyle df_light_2digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.Grey25Percent.Index, true);
 			df_light_2digit_cell_style.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 			
-			HSSFCellStyle df_moderate_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.GREY_40_PERCENT.index, true);
+			HSSFCellStyle df_moderate_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.Grey40Percent.Index, true);
 			df_moderate_1digit_cell_style.DataFormat = xls_data_format.GetFormat("0.0");
-			HSSFCellStyle df_moderate_2digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.GREY_40_PERCENT.index, true);
+			HSSFCellStyle df_moderate_2digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.Grey40Percent.Index, true);
 			df_moderate_2digit_cell_style.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 			
-			HSSFCellStyle df_heavy_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.GREY_50_PERCENT.index, true);
+			HSSFCellStyle df_heavy_1digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.Grey50Percent.Index, true);
 			df_heavy_1digit_cell_style.DataFormat = xls_data_format.GetFormat("0.0");
-			HSSFCellStyle df_heavy_2digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.GREY_50_PERCENT.index, true);
+			HSSFCellStyle df_heavy_2digit_cell_style = CreateCellStyle(workbook, true, true, xls_normal_font, HSSFColor.Grey50Percent.Index, true);
 			df_heavy_2digit_cell_style.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 			
 			// create header
@@ -398,31 +398,31 @@ namespace Report
 			int xls_row_index = 0;
 			int xls_index = 0;
 			
-			HSSFRow xls_row = xls_sheet.CreateRow(xls_row_index);
-			HSSFCell xls_cell = xls_row.CreateCell(0);
+			HSSFRow xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
+			HSSFCell xls_cell = (HSSFCell)xls_row.CreateCell(0);
 			xls_cell.SetCellValue("SCAT SURVEYS");
 			xls_cell.CellStyle = xls_bold_times_new_roman_cell_style;
 			for (int i = 1; i <= 4; i++)
 			{
-				xls_cell = xls_row.CreateCell(i);
+				xls_cell = (HSSFCell)xls_row.CreateCell(i);
 				xls_cell.CellStyle = xls_bold_times_new_roman_cell_style;
 			}
-			xls_sheet.AddMergedRegion(new Region(xls_row_index, 0, xls_row_index, 4));
+			xls_sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(xls_row_index, xls_row_index, 0, 4));
 			
 			xls_row_index++;
 			
 			AddXlsHeader(xls_sheet, ref xls_row_index, xls_headers_html, "", sector, xls_normal_cell_style_axf, XlsHeaderFormat.DashboardScatSurveys);
 			
-			xls_row = xls_sheet.CreateRow(xls_row_index);
-			xls_cell = xls_row.CreateCell(0);
+			xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
+			xls_cell = (HSSFCell)xls_row.CreateCell(0);
 			xls_cell.CellStyle = xls_cell_style_ax;
 			for (int i = 1; i <= 4; i++)
 			{
-				xls_cell = xls_row.CreateCell(i);
+				xls_cell = (HSSFCell)xls_row.CreateCell(i);
 				xls_cell.SetCellValue("Miles");
 				xls_cell.CellStyle = xls_cell_style_axf;
 			}
-			xls_sheet.AddMergedRegion(new Region(xls_row_index - 1, 0, xls_row_index, 0));
+			xls_sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(xls_row_index - 1, xls_row_index, 0, 0));
 			xls_row_index++;
 			xls_sheet.GetRow(xls_row_index - 3).GetCell(0).CellStyle = xls_cell_style_ax;
 			
@@ -447,15 +447,15 @@ namespace Report
 				{
 					if (last_value != "")
 					{
-						xls_row = xls_sheet.CreateRow(xls_row_index);
-						xls_cell = xls_row.CreateCell(0);
+						xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
+						xls_cell = (HSSFCell)xls_row.CreateCell(0);
 						xls_cell.SetCellValue(last_value + " Totals");
 						xls_cell.CellStyle = xls_style_af;
 						for (xls_current_cell = 1; xls_current_cell <= 4; xls_current_cell++)
 						{
 							string alphas = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + xls_current_cell);
 							string formula = string.Format("sum({0}{1}:{2}{3})", alphas, xls_row_index - county_rows + 1, alphas, xls_row_index);
-							xls_cell = xls_row.CreateCell(xls_current_cell);
+							xls_cell = (HSSFCell)xls_row.CreateCell(xls_current_cell);
 							xls_cell.SetCellFormula(formula);
 							xls_cell.CellStyle = df_1digit_cell_style;
 						}
@@ -495,12 +495,12 @@ namespace Report
 				
 				xls_index = 0;
 				
-				xls_row = xls_sheet.CreateRow(xls_row_index);
-				xls_cell = xls_row.CreateCell(xls_index++);
+				xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
+				xls_cell = (HSSFCell)xls_row.CreateCell(xls_index++);
 				xls_cell.SetCellValue(GetHumanNameOfCounty(county) + " - " + last_value);
 				xls_cell.CellStyle = xls_cell_style_df;
 				
-				xls_cell = xls_row.CreateCell(xls_index++);
+				xls_cell = (HSSFCell)xls_row.CreateCell(xls_index++);
 				double miles = 0.0f;
 				if (snappingReportDataA.SegmentOilingLengthsByCountyUsingMaxOiling.ContainsKey(county))
 				{
@@ -512,7 +512,7 @@ namespace Report
 				}
 				xls_cell.CellStyle = xls_normal_1digit_cell_style;
 
-				xls_cell = xls_row.CreateCell(xls_index++);
+				xls_cell = (HSSFCell)xls_row.CreateCell(xls_index++);
 				miles = 0.0f;
 				if (snappingReportDataA.SegmentOilingLengthsByCountyUsingMostRecentOiling.ContainsKey(county))
 				{
@@ -528,7 +528,7 @@ namespace Report
 				}
 				xls_cell.CellStyle = xls_normal_1digit_cell_style;
 				
-				xls_cell = xls_row.CreateCell(xls_index++);
+				xls_cell = (HSSFCell)xls_row.CreateCell(xls_index++);
 				miles = 0.0f;
 				if (county_segments_surveyed_using_most_recent_survey.ContainsKey(county))
 				{
@@ -540,7 +540,7 @@ namespace Report
 				}
 				xls_cell.CellStyle = xls_normal_1digit_cell_style;
 				
-				xls_cell = xls_row.CreateCell(xls_index++);
+				xls_cell = (HSSFCell)xls_row.CreateCell(xls_index++);
 				miles = 0.0f;
 				if (snappingReportDataD.SegmentOilingLengthsByCountyUsingMaxOiling.ContainsKey(county))
 				{
@@ -556,15 +556,15 @@ namespace Report
 			
 			if (counties > 1)
 			{
-				xls_row = xls_sheet.CreateRow(xls_row_index);
-				xls_cell = xls_row.CreateCell(0);
+				xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
+				xls_cell = (HSSFCell)xls_row.CreateCell(0);
 				xls_cell.SetCellValue(last_value + " Totals");
 				xls_cell.CellStyle = xls_style_af;
 				for (xls_current_cell = 1; xls_current_cell <= 4; xls_current_cell++)
 				{
 					string alphas = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + xls_current_cell);
 					string formula = string.Format("sum({0}{1}:{2}{3})", alphas, xls_row_index - county_rows + 1, alphas, xls_row_index);
-					xls_cell = xls_row.CreateCell(xls_current_cell);
+					xls_cell = (HSSFCell)xls_row.CreateCell(xls_current_cell);
 					xls_cell.SetCellFormula(formula);
 					xls_cell.CellStyle = df_1digit_cell_style;
 				}
@@ -572,8 +572,8 @@ namespace Report
 				xls_row_index++;
 			}
 			
-			xls_row = xls_sheet.CreateRow(xls_row_index);
-			xls_cell = xls_row.CreateCell(0);
+			xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
+			xls_cell = (HSSFCell)xls_row.CreateCell(0);
 			xls_cell.SetCellValue("Totals");
 			xls_cell.CellStyle = xls_normal_cell_style_ax;
 			if (totals_row_indexes.Count > 0)
@@ -591,7 +591,7 @@ namespace Report
 						formula_group += alphas + (totals_row_index + 1);
 					}
 					string formula = string.Format("sum({0})", formula_group);
-					xls_cell = xls_row.CreateCell(xls_current_cell);
+					xls_cell = (HSSFCell)xls_row.CreateCell(xls_current_cell);
 					xls_cell.SetCellFormula(formula);
 					xls_cell.CellStyle = df_1digit_green_cell_style;
 				}

@@ -148,83 +148,83 @@ namespace Report
                     warnings["WARNING: the STR with id " + str.STR_ID + " contains segment from more than one county; ignoring the STR for STR Progress Tracker # columns"] = null;
             } // end foreach STR
 
-            HSSFSheet sheet = workbook.CreateSheet("NFT Progress Tracker");
-            HSSFDataFormat format = workbook.CreateDataFormat();
+            HSSFSheet sheet = (HSSFSheet)workbook.CreateSheet("NFT Progress Tracker");
+            HSSFDataFormat format = (HSSFDataFormat)workbook.CreateDataFormat();
 
-            HSSFFont boldFont = workbook.CreateFont();
-            boldFont.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
-            HSSFFont regularFont = workbook.CreateFont();
+            HSSFFont boldFont = (HSSFFont)workbook.CreateFont();
+            boldFont.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
+            HSSFFont regularFont = (HSSFFont)workbook.CreateFont();
             regularFont.FontName = "Times New Roman";
-            HSSFFont boldRegularFont = workbook.CreateFont();
+            HSSFFont boldRegularFont = (HSSFFont)workbook.CreateFont();
             boldRegularFont.FontName = "Times New Roman";
-            boldRegularFont.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+            boldRegularFont.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
             
             HSSFPalette palette = workbook.GetCustomPalette();
-            palette.SetColorAtIndex(HSSFColor.SEA_GREEN.index, (byte)(0xc2), (byte)(0xd6), (byte)(0x9a));
-            palette.SetColorAtIndex(HSSFColor.LIGHT_GREEN.index, (byte)(0xd7), (byte)(0xe4), (byte)(0xbc));
-            palette.SetColorAtIndex(HSSFColor.LAVENDER.index, (byte)(0xcc), (byte)(0xc0), (byte)(0xda));
+            palette.SetColorAtIndex(HSSFColor.SeaGreen.Index, (byte)(0xc2), (byte)(0xd6), (byte)(0x9a));
+            palette.SetColorAtIndex(HSSFColor.LightGreen.Index, (byte)(0xd7), (byte)(0xe4), (byte)(0xbc));
+            palette.SetColorAtIndex(HSSFColor.Lavender.Index, (byte)(0xcc), (byte)(0xc0), (byte)(0xda));
 
-            palette.SetColorAtIndex(HSSFColor.GREY_25_PERCENT.index, (byte)(0xfd), (byte)(0xe9), (byte)(0xd9));
-            palette.SetColorAtIndex(HSSFColor.GREY_40_PERCENT.index, (byte)(0xfa), (byte)(0xc0), (byte)(0x90));
-            palette.SetColorAtIndex(HSSFColor.GREY_50_PERCENT.index, (byte)(0xf7), (byte)(0x96), (byte)(0x46));
+            palette.SetColorAtIndex(HSSFColor.Grey25Percent.Index, (byte)(0xfd), (byte)(0xe9), (byte)(0xd9));
+            palette.SetColorAtIndex(HSSFColor.Grey40Percent.Index, (byte)(0xfa), (byte)(0xc0), (byte)(0x90));
+            palette.SetColorAtIndex(HSSFColor.Grey50Percent.Index, (byte)(0xf7), (byte)(0x96), (byte)(0x46));
             
-            palette.SetColorAtIndex(HSSFColor.DARK_YELLOW.index, (byte)(0xff), (byte)(0xff), (byte)(0x00));
-            palette.SetColorAtIndex(HSSFColor.LIGHT_YELLOW.index, (byte)(0xff), (byte)(0xff), (byte)(0x66));
-            palette.SetColorAtIndex(HSSFColor.LIGHT_BLUE.index, (byte)(0x8d), (byte)(0xb4), (byte)(0xe3));
+            palette.SetColorAtIndex(HSSFColor.DarkYellow.Index, (byte)(0xff), (byte)(0xff), (byte)(0x00));
+            palette.SetColorAtIndex(HSSFColor.LightYellow.Index, (byte)(0xff), (byte)(0xff), (byte)(0x66));
+            palette.SetColorAtIndex(HSSFColor.LightBlue.Index, (byte)(0x8d), (byte)(0xb4), (byte)(0xe3));
 
             HSSFCellStyle styleTitle = CreateCellStyle(workbook, false, true, boldRegularFont, -1, true);
             HSSFCellStyle titleStyle = CreateCellStyle(workbook, true, true, boldFont, -1, true);
 
             HSSFCellStyle styleHeaderFirstCol = CreateCellStyle(workbook, true, true, null, -1, true);
-            HSSFCellStyle styleHeaderFirstColSeaGreen = CreateCellStyle(workbook, true, true, null, HSSFColor.SEA_GREEN.index, true);
-            HSSFCellStyle styleHeaderFirstColLightGreen = CreateCellStyle(workbook, true, true, null, HSSFColor.LIGHT_GREEN.index, true);
+            HSSFCellStyle styleHeaderFirstColSeaGreen = CreateCellStyle(workbook, true, true, null, HSSFColor.SeaGreen.Index, true);
+            HSSFCellStyle styleHeaderFirstColLightGreen = CreateCellStyle(workbook, true, true, null, HSSFColor.LightGreen.Index, true);
             HSSFCellStyle styleHeaderFirstColTotal = CreateCellStyle(workbook, true, true, boldFont, -1, true);
-            HSSFCellStyle styleHeaderFirstColTotalSeaGreen = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.SEA_GREEN.index, true);
-            HSSFCellStyle styleHeaderFirstColTotalLightGreen = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.LIGHT_GREEN.index, true);
+            HSSFCellStyle styleHeaderFirstColTotalSeaGreen = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.SeaGreen.Index, true);
+            HSSFCellStyle styleHeaderFirstColTotalLightGreen = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.LightGreen.Index, true);
 
             HSSFCellStyle styleHeaderNonEmptyCol = CreateCellStyle(workbook, true, true, regularFont, -1, true);
             styleHeaderNonEmptyCol.DataFormat = format.GetFormat("0.0");
             HSSFCellStyle styleHeaderEmptyCol = CreateCellStyle(workbook, true, true, regularFont, -1, true);
 
-            HSSFCellStyle styleHeaderNonEmptyColSeaGreen = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.SEA_GREEN.index, true);
+            HSSFCellStyle styleHeaderNonEmptyColSeaGreen = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.SeaGreen.Index, true);
             styleHeaderNonEmptyColSeaGreen.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle styleHeaderNonEmptyColLightGreen = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.LIGHT_GREEN.index, true);
+            HSSFCellStyle styleHeaderNonEmptyColLightGreen = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.LightGreen.Index, true);
             styleHeaderNonEmptyColLightGreen.DataFormat = format.GetFormat("0.0");
 
-            HSSFCellStyle styleHeaderNonEmptyColSeaGreenLightGreen = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.SEA_GREEN.index, true);
-            HSSFCellStyle styleHeaderNonEmptyColLightGreenLightGreen = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.LIGHT_GREEN.index, true);
+            HSSFCellStyle styleHeaderNonEmptyColSeaGreenLightGreen = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.SeaGreen.Index, true);
+            HSSFCellStyle styleHeaderNonEmptyColLightGreenLightGreen = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.LightGreen.Index, true);
 
 
-            HSSFCellStyle styleDataFirstCol = CreateCellStyle(workbook, false, true, boldRegularFont, HSSFColor.GREY_25_PERCENT.index, true);
-            HSSFCellStyle styleDataFirstCol2 = CreateCellStyle(workbook, false, true, boldRegularFont, HSSFColor.GREY_40_PERCENT.index, true);
-            HSSFCellStyle styleDataFirstCol3 = CreateCellStyle(workbook, false, true, boldRegularFont, HSSFColor.GREY_50_PERCENT.index, true);
-            HSSFCellStyle styleDataFirstColBold = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.GREY_25_PERCENT.index, true);
-            HSSFCellStyle styleDataFirstColBold2 = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.GREY_40_PERCENT.index, true);
-            HSSFCellStyle styleDataFirstColBold3 = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.GREY_50_PERCENT.index, true);
+            HSSFCellStyle styleDataFirstCol = CreateCellStyle(workbook, false, true, boldRegularFont, HSSFColor.Grey25Percent.Index, true);
+            HSSFCellStyle styleDataFirstCol2 = CreateCellStyle(workbook, false, true, boldRegularFont, HSSFColor.Grey40Percent.Index, true);
+            HSSFCellStyle styleDataFirstCol3 = CreateCellStyle(workbook, false, true, boldRegularFont, HSSFColor.Grey50Percent.Index, true);
+            HSSFCellStyle styleDataFirstColBold = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.Grey25Percent.Index, true);
+            HSSFCellStyle styleDataFirstColBold2 = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.Grey40Percent.Index, true);
+            HSSFCellStyle styleDataFirstColBold3 = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.Grey50Percent.Index, true);
 
-            HSSFCellStyle styleDataNonEmptyCol = CreateCellStyle(workbook, true, true, regularFont, HSSFColor.GREY_25_PERCENT.index, true);
+            HSSFCellStyle styleDataNonEmptyCol = CreateCellStyle(workbook, true, true, regularFont, HSSFColor.Grey25Percent.Index, true);
             styleDataNonEmptyCol.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle styleDataNonEmptyCol2 = CreateCellStyle(workbook, true, true, regularFont, HSSFColor.GREY_25_PERCENT.index, true);
-            HSSFCellStyle styleDataNonEmptyCol2b = CreateCellStyle(workbook, true, true, regularFont, HSSFColor.GREY_40_PERCENT.index, true);
+            HSSFCellStyle styleDataNonEmptyCol2 = CreateCellStyle(workbook, true, true, regularFont, HSSFColor.Grey25Percent.Index, true);
+            HSSFCellStyle styleDataNonEmptyCol2b = CreateCellStyle(workbook, true, true, regularFont, HSSFColor.Grey40Percent.Index, true);
             styleDataNonEmptyCol2b.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle styleDataNonEmptyCol2c = CreateCellStyle(workbook, true, true, regularFont, HSSFColor.GREY_40_PERCENT.index, true);
-            HSSFCellStyle styleDataNonEmptyCol3 = CreateCellStyle(workbook, true, true, regularFont, HSSFColor.GREY_50_PERCENT.index, true);
+            HSSFCellStyle styleDataNonEmptyCol2c = CreateCellStyle(workbook, true, true, regularFont, HSSFColor.Grey40Percent.Index, true);
+            HSSFCellStyle styleDataNonEmptyCol3 = CreateCellStyle(workbook, true, true, regularFont, HSSFColor.Grey50Percent.Index, true);
             styleDataNonEmptyCol3.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle styleDataNonEmptyCol3b = CreateCellStyle(workbook, true, true, regularFont, HSSFColor.GREY_50_PERCENT.index, true);
-            HSSFCellStyle styleDataNonEmptyColYellow = CreateCellStyle(workbook, true, true, null, HSSFColor.DARK_YELLOW.index, true);
-            HSSFCellStyle styleDataNonEmptyColYellow2 = CreateCellStyle(workbook, true, true, null, HSSFColor.LIGHT_YELLOW.index, true);
-            HSSFCellStyle styleDataNonEmptyColBlue = CreateCellStyle(workbook, true, true, null, HSSFColor.LIGHT_BLUE.index, true);
-            HSSFCellStyle styleDataNonEmptyColYellowBold = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.DARK_YELLOW.index, true);
-            HSSFCellStyle styleDataNonEmptyColYellowBold2 = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.LIGHT_YELLOW.index, true);
-            HSSFCellStyle styleDataNonEmptyColBlueBold = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.LIGHT_BLUE.index, true);
-            HSSFCellStyle styleDataNonEmptyColYellowDecimal = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.DARK_YELLOW.index, true);
+            HSSFCellStyle styleDataNonEmptyCol3b = CreateCellStyle(workbook, true, true, regularFont, HSSFColor.Grey50Percent.Index, true);
+            HSSFCellStyle styleDataNonEmptyColYellow = CreateCellStyle(workbook, true, true, null, HSSFColor.DarkYellow.Index, true);
+            HSSFCellStyle styleDataNonEmptyColYellow2 = CreateCellStyle(workbook, true, true, null, HSSFColor.LightYellow.Index, true);
+            HSSFCellStyle styleDataNonEmptyColBlue = CreateCellStyle(workbook, true, true, null, HSSFColor.LightBlue.Index, true);
+            HSSFCellStyle styleDataNonEmptyColYellowBold = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.DarkYellow.Index, true);
+            HSSFCellStyle styleDataNonEmptyColYellowBold2 = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.LightYellow.Index, true);
+            HSSFCellStyle styleDataNonEmptyColBlueBold = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.LightBlue.Index, true);
+            HSSFCellStyle styleDataNonEmptyColYellowDecimal = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.DarkYellow.Index, true);
             styleDataNonEmptyColYellowDecimal.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle styleDataNonEmptyColYellow2Float = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.DARK_YELLOW.index, true);
-            HSSFCellStyle styleDataNonEmptyColYellow2Decimal = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.LIGHT_YELLOW.index, true);
+            HSSFCellStyle styleDataNonEmptyColYellow2Float = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.DarkYellow.Index, true);
+            HSSFCellStyle styleDataNonEmptyColYellow2Decimal = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.LightYellow.Index, true);
             styleDataNonEmptyColYellow2Decimal.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle styleDataNonEmptyColYellow2Float2 = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.LIGHT_YELLOW.index, true);
-            HSSFCellStyle styleDataNonEmptyColBlueDecimal = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.LIGHT_BLUE.index, true);
+            HSSFCellStyle styleDataNonEmptyColYellow2Float2 = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.LightYellow.Index, true);
+            HSSFCellStyle styleDataNonEmptyColBlueDecimal = CreateCellStyle(workbook, true, true, boldRegularFont, HSSFColor.LightBlue.Index, true);
             styleDataNonEmptyColBlueDecimal.DataFormat = format.GetFormat("0.0");
 
 
@@ -237,22 +237,22 @@ namespace Report
                 sheet.SetColumnWidth(i, (i == 4 || i == 7 || i == 10 ? 1 : 15) * 256);
 
             // Title
-            HSSFRow row = sheet.CreateRow(rowIndex);
-            HSSFCell cell = row.CreateCell(0);
+            HSSFRow row = (HSSFRow)sheet.CreateRow(rowIndex);
+            HSSFCell cell = (HSSFCell)row.CreateCell(0);
             cell.SetCellValue("STAGE III ESTABLISH NO FURTHER TREATMENT - Progress Tracker");
             cell.CellStyle = titleStyle;
             for (int i = 1; i <= 9; i++)
             {
-                cell = row.CreateCell(i);
+                cell = (HSSFCell)row.CreateCell(i);
                 cell.CellStyle = titleStyle;
             }
-            sheet.AddMergedRegion(new NPOI.HSSF.Util.Region(rowIndex, 0, rowIndex, 9));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(rowIndex, rowIndex, 0, 9));
             rowIndex++;
 
             // Header 1
-            row = sheet.CreateRow(rowIndex);
+            row = (HSSFRow)sheet.CreateRow(rowIndex);
             row.HeightInPoints = 68;
-            cell = row.CreateCell(0);
+            cell = (HSSFCell)row.CreateCell(0);
             cell.CellStyle = styleHeaderFirstColTotal;
             cell.SetCellValue(sector == "Houma" ? "PARISH" : "STATE\nCOUNTY");
             string[] headerTitles =
@@ -303,7 +303,7 @@ namespace Report
 
             for (int i = 1; i <= 11; i++)
             {
-                cell = row.CreateCell(i);
+                cell = (HSSFCell)row.CreateCell(i);
                 if (headerTitles[i] != null)
                 {
                     cell.CellStyle = headerStyles[i];
@@ -328,13 +328,13 @@ namespace Report
                 null,
                 styleDataNonEmptyColBlue
             };
-            row = sheet.CreateRow(rowIndex);
-            cell = row.CreateCell(0);
+            row = (HSSFRow)sheet.CreateRow(rowIndex);
+            cell = (HSSFCell)row.CreateCell(0);
             cell.CellStyle = styleHeaderFirstColTotal;
-            sheet.AddMergedRegion(new NPOI.HSSF.Util.Region(rowIndex - 1, 0, rowIndex, 0));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(rowIndex - 1, rowIndex, 0, 0));
             for (int i = 1; i <= 11; i++)
             {
-                cell = row.CreateCell(i);
+                cell = (HSSFCell)row.CreateCell(i);
                 if (headerTitles[i] != null)
                 {
                     cell.CellStyle = header2Styles[i];
@@ -361,8 +361,8 @@ namespace Report
                     // Write subtotal row, if needed
                     if (currentOp != "")
                     {
-                        row = sheet.CreateRow(rowIndex);
-                        cell = row.CreateCell(0);
+                        row = (HSSFRow)sheet.CreateRow(rowIndex);
+                        cell = (HSSFCell)row.CreateCell(0);
                         cell.SetCellValue(currentOp + " Totals");
                         cell.CellStyle = styleDataBold;
                         for (int i = 1; i <= 11; i++)
@@ -373,7 +373,7 @@ namespace Report
                                 string formula = string.Format("sum({0}{1}:{2}{3})",
                                     columnLetter, (rowIndex - dataRows + 1).ToString(), columnLetter, rowIndex.ToString());
 
-                                cell = row.CreateCell(i);
+                                cell = (HSSFCell)row.CreateCell(i);
                                 cell.SetCellFormula(formula);
                                 cell.CellStyle = dataStyleNonEmptyCol;
                             }
@@ -417,15 +417,15 @@ namespace Report
                 dataRows++;
 
                 cellIndex = 0;
-                row = sheet.CreateRow(rowIndex);
+                row = (HSSFRow)sheet.CreateRow(rowIndex);
 
                 // Cell 0
-                cell = row.CreateCell(cellIndex++);
+                cell = (HSSFCell)row.CreateCell(cellIndex++);
                 cell.SetCellValue(GetHumanNameOfCounty(county) + " - " + currentOp);
                 cell.CellStyle = styleData;
 
                 // Cell 1
-                cell = row.CreateCell(cellIndex++);
+                cell = (HSSFCell)row.CreateCell(cellIndex++);
                 double val = 0.0;
                 if (snappingReportDataA.SegmentOilingLengthsByCountyUsingMostRecentOiling.ContainsKey(county))
                     val = snappingReportDataA.SegmentOilingLengthsByCountyUsingMostRecentOiling[county];
@@ -437,7 +437,7 @@ namespace Report
                 cell.CellStyle = styleHeaderNonEmptyCol;
 
                 // Cell 2
-                cell = row.CreateCell(cellIndex++);
+                cell = (HSSFCell)row.CreateCell(cellIndex++);
                 val = (countyToOiledShorelineWithSTR_MileCount.ContainsKey(county) ? countyToOiledShorelineWithSTR_MileCount[county] : 0.0);
                 displayVal = val.ToString("0.0");
                 if (displayVal != "0.0")
@@ -446,7 +446,7 @@ namespace Report
 
                 // Cell 3
                 string remainingFormula = string.Format("B{0} - C{0}", (rowIndex + 1).ToString()); // NPOI's row indices start at 0, but Excel's at 1
-                cell = row.CreateCell(cellIndex++);
+                cell = (HSSFCell)row.CreateCell(cellIndex++);
                 cell.SetCellFormula(remainingFormula);
                 cell.CellStyle = dataStyleNonEmptyCol;
 
@@ -454,7 +454,7 @@ namespace Report
                 cellIndex++;
 
                 // Cell 5
-                cell = row.CreateCell(cellIndex++);
+                cell = (HSSFCell)row.CreateCell(cellIndex++);
                 val = (nftLengthsByCounty.ContainsKey(county) ? nftLengthsByCounty[county] : 0.0);
                 displayVal = val.ToString("0.0");
                 if (displayVal != "0.0")
@@ -462,7 +462,7 @@ namespace Report
                 cell.CellStyle = styleHeaderNonEmptyCol;
 
                 // Cell 6
-                cell = row.CreateCell(cellIndex++);
+                cell = (HSSFCell)row.CreateCell(cellIndex++);
                 val = (nftRemediatedLengthsByCounty.ContainsKey(county) ? nftRemediatedLengthsByCounty[county] : 0.0);
                 displayVal = val.ToString("0.0");
                 if (displayVal != "0.0")
@@ -473,7 +473,7 @@ namespace Report
                 cellIndex++;
 
                 // Cell 8
-                cell = row.CreateCell(cellIndex++);
+                cell = (HSSFCell)row.CreateCell(cellIndex++);
                 val = (nftNotRemediatedLengthsByCounty.ContainsKey(county) ? nftNotRemediatedLengthsByCounty[county] : 0.0);
                 displayVal = val.ToString("0.0");
                 if (displayVal != "0.0")
@@ -481,7 +481,7 @@ namespace Report
                 cell.CellStyle = styleHeaderNonEmptyCol;
 
                 // Cell 9
-                cell = row.CreateCell(cellIndex++);
+                cell = (HSSFCell)row.CreateCell(cellIndex++);
                 val = (notRemediatedLengthsByCounty.ContainsKey(county) ? notRemediatedLengthsByCounty[county] : 0.0);
                 displayVal = val.ToString("0.0");
                 if (displayVal != "0.0")
@@ -494,7 +494,7 @@ namespace Report
                 // Cell 11
                 double monitorMaintenanceMiles = (countyToMonitorMaintenance_MileCount.ContainsKey(county) ? countyToMonitorMaintenance_MileCount[county] : 0.0);
                 string formula2 = string.Format("{0} + G{1} + J{1}", monitorMaintenanceMiles, (rowIndex + 1).ToString());
-                cell = row.CreateCell(cellIndex++);
+                cell = (HSSFCell)row.CreateCell(cellIndex++);
                 cell.SetCellFormula(formula2);
                 cell.CellStyle = dataStyleNonEmptyCol;
 
@@ -507,8 +507,8 @@ namespace Report
             // Write another subtotal row, if needed
             if (subtotalRows > 1)
             {
-                row = sheet.CreateRow(rowIndex);
-                cell = row.CreateCell(0);
+                row = (HSSFRow)sheet.CreateRow(rowIndex);
+                cell = (HSSFCell)row.CreateCell(0);
                 cell.SetCellValue(currentOp + " Totals");
                 cell.CellStyle = styleDataBold;
                 for (int i = 1; i <= 11; i++)
@@ -519,7 +519,7 @@ namespace Report
                         string formula = string.Format("sum({0}{1}:{2}{3})",
                                 columnLetter, (rowIndex - dataRows + 1).ToString(), columnLetter, rowIndex.ToString());
 
-                        cell = row.CreateCell(i);
+                        cell = (HSSFCell)row.CreateCell(i);
                         cell.SetCellFormula(formula);
                         cell.CellStyle = dataStyleNonEmptyCol;
                     }
@@ -528,8 +528,8 @@ namespace Report
             }
 
             // Overall totals
-            row = sheet.CreateRow(rowIndex);
-            cell = row.CreateCell(0);
+            row = (HSSFRow)sheet.CreateRow(rowIndex);
+            cell = (HSSFCell)row.CreateCell(0);
             cell.SetCellValue("Totals");
             cell.CellStyle = styleHeaderFirstColTotal;
             if (dataRowNumbers.Count > 0)
@@ -550,7 +550,7 @@ namespace Report
 
                         string formula = string.Format("sum({0})", sums);
 
-                        cell = row.CreateCell(i);
+                        cell = (HSSFCell)row.CreateCell(i);
                         cell.SetCellFormula(formula);
                         cell.CellStyle = headerStylesCumulative[i];
                     }

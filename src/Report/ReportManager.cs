@@ -8,7 +8,7 @@ using NPOI.HSSF.UserModel;
 using NPOI.SS.Util;
 using NPOI.HPSF;
 
-using Excel = NPOI.SS.UserModel.Sheet;
+using Excel = NPOI.SS.UserModel.ISheet;
 
 namespace Report
    {

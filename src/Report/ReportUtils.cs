@@ -30,23 +30,23 @@ namespace Report
 
 			HSSFWorkbook workbook = new HSSFWorkbook();
 		    InitializeWorkbook(workbook);
-            HSSFDataFormat format = workbook.CreateDataFormat();
+            HSSFDataFormat format = (HSSFDataFormat)workbook.CreateDataFormat();
 
 		    HSSFSheet sheetSummaryByStateAndOpDiv = null;
 		    HSSFSheet sheetMobileAdditionalSummary = null;
 		    if (rType == ReportType.SegmentsMostRecent)
 		    {
-		        sheetSummaryByStateAndOpDiv = workbook.CreateSheet("Summary By State & Op-Div");	//first sheet is different from all the others
-		        sheetMobileAdditionalSummary = workbook.CreateSheet("Mobile Additional Summary");	//second sheet is also different
+		        sheetSummaryByStateAndOpDiv = (HSSFSheet)workbook.CreateSheet("Summary By State & Op-Div");	//first sheet is different from all the others
+		        sheetMobileAdditionalSummary = (HSSFSheet)workbook.CreateSheet("Mobile Additional Summary");	//second sheet is also different
             }
 
-		    HSSFSheet sheet = workbook.CreateSheet("ShorelineOilingBySegment");
+		    HSSFSheet sheet = (HSSFSheet)workbook.CreateSheet("ShorelineOilingBySegment");
 		    string timestamp = DateTime.Now.ToString("dd-MMM-yyyy HH:mm");
 
 		    StringBuilder sbBigSheet = new StringBuilder();
 
-			HSSFFont fontTitle = workbook.CreateFont();			//CL-49
-			fontTitle.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;	//CL-49
+			HSSFFont fontTitle = (HSSFFont)workbook.CreateFont();			//CL-49
+			fontTitle.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;	//CL-49
 
             HSSFCellStyle styleTitle = CreateCellStyle(		//CL-49
                                     workbook,
@@ -61,7 +61,7 @@ namespace Report
                                     isHeader: true,
                                     hasBorder: true,
                                     font: null,
-                                    backgroundColor: HSSFColor.LIGHT_CORNFLOWER_BLUE.index,
+                                    backgroundColor: HSSFColor.LightCornflowerBlue.Index,
                                     formatAsNumber: true);
 
             HSSFCellStyle styleDetail = CreateCellStyle(		//CL-49
@@ -86,7 +86,7 @@ namespace Report
                                     isHeader: false,
                                     hasBorder: true,
                                     font: fontTitle,
-                                    backgroundColor: HSSFColor.LIGHT_CORNFLOWER_BLUE.index,
+                                    backgroundColor: HSSFColor.LightCornflowerBlue.Index,
                                     formatAsNumber: false);
 
             HSSFCellStyle styleTotalsPts = CreateCellStyle(		//CL-49
@@ -94,9 +94,9 @@ namespace Report
                                     isHeader: false,
                                     hasBorder: true,
                                     font: fontTitle,
-                                    backgroundColor: HSSFColor.LIGHT_CORNFLOWER_BLUE.index,
+                                    backgroundColor: HSSFColor.LightCornflowerBlue.Index,
                                     formatAsNumber: false);
-            styleTotalsPts.FillPattern = HSSFCellStyle.SOLID_FOREGROUND;
+            styleTotalsPts.FillPattern = NPOI.SS.UserModel.FillPattern.SolidForeground;
             styleTotalsPts.DataFormat = format.GetFormat("0.0");
 
 		    HSSFRow row;
@@ -104,17 +104,17 @@ namespace Report
 			int numRows = 0;
 
 		    sbBigSheet.Append(reportTitle + "\r\n");
-            cell = sheet.CreateRow(numRows++).CreateCell(0);
+            cell = (HSSFCell)sheet.CreateRow(numRows++).CreateCell(0);
 		    cell.SetCellValue(reportTitle);
             cell.CellStyle = styleTitle;
-            sheet.AddMergedRegion(new Region(0, 0, 0, 13));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(0, 0, 0, 13));
 
 			string metersLine = "All lengths shown are in METERS";
 		    sbBigSheet.Append(metersLine + "\r\n");
-            cell = sheet.CreateRow(numRows++).CreateCell(0);
+            cell = (HSSFCell)sheet.CreateRow(numRows++).CreateCell(0);
 		    cell.SetCellValue(metersLine);
             cell.CellStyle = styleTitle;
-            sheet.AddMergedRegion(new Region(1, 0, 1, 13));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(1, 1, 0, 13));
 
 		    string header = "Segment,Segment Length,Heavy,Moderate,Light,Very Light,Heavy TB,Moderate TB,Light TB,Negligible TB,TB Total,NOO,Survey Date,ESI Type";
 			sbBigSheet.Append(header + "\r\n");			//CL-34a
@@ -155,18 +155,18 @@ namespace Report
 					}
 					subsheetTotalsStartRow = 0;
 					lastSubsheet = bigSheetOpDiv;
-					subsheet = workbook.CreateSheet(bigSheetOpDiv);	// prepare for a new subsheet
+					subsheet = (HSSFSheet)workbook.CreateSheet(bigSheetOpDiv);	// prepare for a new subsheet
 					segmentsInSubsheet = 0;							// CL-34 - not all subsheets will contain rows
 
-				    cell = subsheet.CreateRow(subsheetTotalsStartRow++).CreateCell(0);
+				    cell = (HSSFCell)subsheet.CreateRow(subsheetTotalsStartRow++).CreateCell(0);
 				    cell.SetCellValue(bigSheetOpDiv + " Only - " + reportTitle);
                     cell.CellStyle = styleTitle;
-                    subsheet.AddMergedRegion(new Region(0, 0, 0, 13));
+                    subsheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(0, 0, 0, 13));
 
-				    cell = subsheet.CreateRow(subsheetTotalsStartRow++).CreateCell(0);
+				    cell = (HSSFCell)subsheet.CreateRow(subsheetTotalsStartRow++).CreateCell(0);
 				    cell.SetCellValue("All lengths shown are in METERS");
                     cell.CellStyle = styleTitle;
-                    subsheet.AddMergedRegion(new Region(1, 0, 1, 13));
+                    subsheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(1, 1, 0, 13));
 
                     AddXlsHeader(subsheet, ref subsheetTotalsStartRow, header, "", sector, styleHeader, XlsHeaderFormat.Standard);
                     subsheet.CreateFreezePane(0, 4, 0, 4);
@@ -217,27 +217,27 @@ namespace Report
 
                 sbBigSheet.Append(totals);									//CL-34a
 				cellNum = 0;
-                row = sheet.CreateRow(numRows++);
-                subsheetRow = subsheet.CreateRow(subsheetTotalsStartRow++);
+                row = (HSSFRow)sheet.CreateRow(numRows++);
+                subsheetRow = (HSSFRow)subsheet.CreateRow(subsheetTotalsStartRow++);
                 segmentsInSubsheet++;
 				foreach (string val in totals.Split(",".ToCharArray()))
 				{
 					if (cellNum == 0)
 					{
-					    cell = row.CreateCell(cellNum);
+					    cell = (HSSFCell)row.CreateCell(cellNum);
 					    cell.SetCellValue(val);
                         cell.CellStyle = styleDetail;
-					    cell = subsheetRow.CreateCell(cellNum++);
+					    cell = (HSSFCell)subsheetRow.CreateCell(cellNum++);
 					    cell.SetCellValue(val);
                         cell.CellStyle = styleDetail;
 					}
 					else
 					{
 						double numVal = double.Parse(val);
-					    cell = row.CreateCell(cellNum);
+					    cell = (HSSFCell)row.CreateCell(cellNum);
 						cell.SetCellValue(numVal);	//CL-29
                         cell.CellStyle = styleDetail;
-					    cell = subsheetRow.CreateCell(cellNum++);
+					    cell = (HSSFCell)subsheetRow.CreateCell(cellNum++);
 						cell.SetCellValue(numVal);	//CL-29
                         cell.CellStyle = (numVal == (int)numVal ? styleDetail : styleDetailZeroPts);
 					}
@@ -246,10 +246,10 @@ namespace Report
                 sbBigSheet.AppendFormat("," + rcStr + "\r\n");					//CL-34a
 				foreach (string val in rcStr.Split(",".ToCharArray()))
 				{
-				    cell = row.CreateCell(cellNum);
+				    cell = (HSSFCell)row.CreateCell(cellNum);
 				    cell.SetCellValue(val);
                     cell.CellStyle = styleDetail;
-				    cell = subsheetRow.CreateCell(cellNum++);
+				    cell = (HSSFCell)subsheetRow.CreateCell(cellNum++);
 				    cell.SetCellValue(val);
                     cell.CellStyle = styleDetail;
                 }
@@ -274,16 +274,16 @@ namespace Report
             //CL-29 end
 
 			numRows += 3;
-		    cell = sheet.CreateRow(numRows).CreateCell(0);
+		    cell = (HSSFCell)sheet.CreateRow(numRows).CreateCell(0);
 		    cell.SetCellValue("Summary by Operational Division");
             cell.CellStyle = styleTitle;
-            sheet.AddMergedRegion(new Region(numRows, 0, numRows, 12));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(numRows, numRows, 0, 12));
 			
 			numRows++;
-		    cell = sheet.CreateRow(numRows).CreateCell(0);
+		    cell = (HSSFCell)sheet.CreateRow(numRows).CreateCell(0);
 		    cell.SetCellValue("All lengths shown are in MILES");
             cell.CellStyle = styleTitle;
-            sheet.AddMergedRegion(new Region(numRows, 0, numRows, 12));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(numRows, numRows, 0, 12));
 			
 			numRows++;
             AddXlsHeader(sheet, ref numRows, header, "", sector, styleHeader, XlsHeaderFormat.SummaryOpDiv);	// CL-31
@@ -300,35 +300,35 @@ namespace Report
 				string formula2 = string.Format("sum(C{0}:J{0})", (numRows + 1).ToString());	//+1 because Excel rows are 1-biased
 				string totals = GetSegmentCategorizationsString(null, counts, null).Replace("<NAME>", name);
 				cellNum = 0;
-                row = sheet.CreateRow(numRows++);
+                row = (HSSFRow)sheet.CreateRow(numRows++);
 				foreach (string val in totals.Split(",".ToCharArray()))
 				{
 					if (cellNum == 0)
 					{
-					    cell = row.CreateCell(cellNum++);
+					    cell = (HSSFCell)row.CreateCell(cellNum++);
 					    cell.SetCellValue(val);
                         cell.CellStyle = styleDetail;
 					}
 					else
 					if (cellNum == 1)
 					{
-					    cell = row.CreateCell(cellNum++);
+					    cell = (HSSFCell)row.CreateCell(cellNum++);
 					    cell.SetCellFormula(formula);
                         cell.CellStyle = styleDetailZeroPts;
 					}
 					else
 					{
-					    cell = row.CreateCell(cellNum++);
+					    cell = (HSSFCell)row.CreateCell(cellNum++);
                        cell.SetCellValue(double.Parse(val) * MetersToMiles);
                         cell.CellStyle = styleDetailZeroPts;
 					}
 				}
-			    cell = row.CreateCell(cellNum++);
+			    cell = (HSSFCell)row.CreateCell(cellNum++);
 			    cell.SetCellFormula(formula2);
                 cell.CellStyle = styleDetailZeroPts;
 			}
-		    row = sheet.CreateRow(numRows);
-		    cell = row.CreateCell(0);
+		    row = (HSSFRow)sheet.CreateRow(numRows);
+		    cell = (HSSFCell)row.CreateCell(0);
 		    cell.SetCellValue("Totals");
             cell.CellStyle = styleTotals;
 		    if (sortedCounties.Count > 0)
@@ -337,7 +337,7 @@ namespace Report
 		        {
 		            string cellNumStr = Char.ConvertFromUtf32(Char.ConvertToUtf32("A", 0) + c);	// Excel uses letters for some reason
 		            string formula = String.Format("sum({0}{1}:{2}{3})", cellNumStr, (numRows - rowCount + 1).ToString(), cellNumStr, numRows.ToString());
-		            cell = row.CreateCell(c);
+		            cell = (HSSFCell)row.CreateCell(c);
 		            cell.SetCellFormula(formula);
                     cell.CellStyle = styleTotalsPts;
 		        }
@@ -347,15 +347,15 @@ namespace Report
 			if (sheetSummaryByStateAndOpDiv != null)
 			{
 				numRows = 0;
-			    cell = sheetSummaryByStateAndOpDiv.CreateRow(numRows).CreateCell(0);
+			    cell = (HSSFCell)sheetSummaryByStateAndOpDiv.CreateRow(numRows).CreateCell(0);
 			    cell.SetCellValue("Segment lengths surveyed on " + noLaterThanDate.ToString("dd-MMM-yyyy") + " and to-date totals");
                 cell.CellStyle = styleTitle;
-                sheetSummaryByStateAndOpDiv.AddMergedRegion(new Region(numRows, 0, numRows, 7));
+                sheetSummaryByStateAndOpDiv.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(numRows, numRows, 0, 7));
 				numRows++;
-			    cell = sheetSummaryByStateAndOpDiv.CreateRow(numRows).CreateCell(0);
+			    cell = (HSSFCell)sheetSummaryByStateAndOpDiv.CreateRow(numRows).CreateCell(0);
 			    cell.SetCellValue("All lengths shown are in KILOMETERS unless otherwise indicated");
                 cell.CellStyle = styleTitle;
-                sheetSummaryByStateAndOpDiv.AddMergedRegion(new Region(numRows, 0, numRows, 7));
+                sheetSummaryByStateAndOpDiv.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(numRows, numRows, 0, 7));
 				numRows++;
 
 			    List<int> cumulativeRowIndices = new List<int>();
@@ -394,7 +394,7 @@ namespace Report
 		    FileStream file = new FileStream(xlsOutputFile, FileMode.Create);
 			if (rType == ReportType.SegmentsMostRecent)
 			{
-                workbook.ActiveSheetIndex = 2;
+                workbook.SetActiveSheet(2);
 			}
 		    workbook.Write(file);
             file.Close();
@@ -411,13 +411,13 @@ namespace Report
 			ReportForm.AddOutputText("creating survey summary for Coast Guard");
 		    HSSFWorkbook workbook = new HSSFWorkbook();
 		    InitializeWorkbook(workbook);
-		    HSSFDataFormat format = workbook.CreateDataFormat();
+		    HSSFDataFormat format = (HSSFDataFormat)workbook.CreateDataFormat();
 
-		    HSSFFont font = workbook.CreateFont();
-		    font.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+		    HSSFFont font = (HSSFFont)workbook.CreateFont();
+		    font.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
 		    HSSFPalette pal = workbook.GetCustomPalette();
-		    pal.SetColorAtIndex(HSSFColor.ROSE.index, (byte)252, (byte)213, (byte)180);
+		    pal.SetColorAtIndex(HSSFColor.Rose.Index, (byte)252, (byte)213, (byte)180);
 
 			for (int i = 0; i < 3; i++)
 			{
@@ -433,25 +433,25 @@ namespace Report
         private void AddCoastGuardStateCountySummarySheet(HSSFWorkbook workbook, HSSFDataFormat format, HSSFFont boldFont, string sector, DateTime date)
 		{
 		    const int numCols = 4;
-		    HSSFSheet sheet = workbook.CreateSheet("CG Summary " + date.ToString("dd-MMM-yyyy"));
+		    HSSFSheet sheet = (HSSFSheet)workbook.CreateSheet("CG Summary " + date.ToString("dd-MMM-yyyy"));
 		    for (int i = 0; i < numCols; i++)
 		    {
                 sheet.SetColumnWidth(i, 256 * 18);
 		    }
 
             HSSFCellStyle summaryTitleStyle = CreateCellStyle(workbook, isHeader: true, hasBorder: true, font: boldFont, backgroundColor: -1, formatAsNumber: false);
-            HSSFCellStyle detailTitleStyle = CreateCellStyle(workbook, isHeader: true, hasBorder: false, font: boldFont, backgroundColor: HSSFColor.LIGHT_GREEN.index, formatAsNumber: false);
-            HSSFCellStyle stateTitleStyle = CreateCellStyle(workbook, isHeader: false, hasBorder: false, font: boldFont, backgroundColor: HSSFColor.ROSE.index, formatAsNumber: false);
-            stateTitleStyle.VerticalAlignment = HSSFCellStyle.VERTICAL_BOTTOM;
-            HSSFCellStyle detailLeftStyle = CreateCellStyle(workbook, isHeader: false, hasBorder: true, font: null, backgroundColor: HSSFColor.LIGHT_YELLOW.index, formatAsNumber: false);
-            HSSFCellStyle detailCenterStyle = CreateCellStyle(workbook, isHeader: true, hasBorder: true, font: null, backgroundColor: HSSFColor.LIGHT_YELLOW.index, formatAsNumber: true);
+            HSSFCellStyle detailTitleStyle = CreateCellStyle(workbook, isHeader: true, hasBorder: false, font: boldFont, backgroundColor: HSSFColor.LightGreen.Index, formatAsNumber: false);
+            HSSFCellStyle stateTitleStyle = CreateCellStyle(workbook, isHeader: false, hasBorder: false, font: boldFont, backgroundColor: HSSFColor.Rose.Index, formatAsNumber: false);
+            stateTitleStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Bottom;
+            HSSFCellStyle detailLeftStyle = CreateCellStyle(workbook, isHeader: false, hasBorder: true, font: null, backgroundColor: HSSFColor.LightYellow.Index, formatAsNumber: false);
+            HSSFCellStyle detailCenterStyle = CreateCellStyle(workbook, isHeader: true, hasBorder: true, font: null, backgroundColor: HSSFColor.LightYellow.Index, formatAsNumber: true);
             HSSFCellStyle detailRightStyle = CreateCellStyle(workbook, isHeader: false, hasBorder: true, font: null, backgroundColor: -1, formatAsNumber: false);
             HSSFCellStyle detailRightNumberStyle = CreateCellStyle(workbook, isHeader: true, hasBorder: true, font: null, backgroundColor: -1, formatAsNumber: false);
             detailRightNumberStyle.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
-            HSSFCellStyle tableTotalsStyle = CreateCellStyle(workbook, isHeader: false, hasBorder: true, font: boldFont, backgroundColor: HSSFColor.ROSE.index, formatAsNumber: false);
-            tableTotalsStyle.FillPattern = HSSFCellStyle.SOLID_FOREGROUND;
-            tableTotalsStyle.Alignment = HSSFCellStyle.ALIGN_RIGHT;
-            HSSFCellStyle tableTotalsNumberStyle = CreateCellStyle(workbook, isHeader: true, hasBorder: true, font: boldFont, backgroundColor: HSSFColor.ROSE.index, formatAsNumber: false);
+            HSSFCellStyle tableTotalsStyle = CreateCellStyle(workbook, isHeader: false, hasBorder: true, font: boldFont, backgroundColor: HSSFColor.Rose.Index, formatAsNumber: false);
+            tableTotalsStyle.FillPattern = NPOI.SS.UserModel.FillPattern.SolidForeground;
+            tableTotalsStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Right;
+            HSSFCellStyle tableTotalsNumberStyle = CreateCellStyle(workbook, isHeader: true, hasBorder: true, font: boldFont, backgroundColor: HSSFColor.Rose.Index, formatAsNumber: false);
             tableTotalsNumberStyle.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 
 			Dictionary <string, double> currentOiled = new Dictionary<string, double>();			// (county, value)
@@ -502,18 +502,18 @@ namespace Report
 			}
 
             int row = 0;
-            HSSFCell cell = sheet.CreateRow(row).CreateCell(0);
+            HSSFCell cell = (HSSFCell)sheet.CreateRow(row).CreateCell(0);
 			cell.SetCellValue("SCAT Survey Oiling Summary for " + date.ToString("dd-MMM-yyyy"));
             cell.CellStyle = summaryTitleStyle;
-            sheet.AddMergedRegion(new Region(row, 0, row, numCols - 1));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, numCols - 1));
 			row += 3;
 
 			// begin county details
 
-			cell = sheet.CreateRow(row).CreateCell(0);
+			cell = (HSSFCell)sheet.CreateRow(row).CreateCell(0);
 			cell.SetCellValue("SCAT Survey Results by State & " + (sector == "Houma" ? "Parish" : "County") + " (Miles)");
 			cell.CellStyle = detailTitleStyle;
-			sheet.AddMergedRegion(new Region(row, 0, row, numCols - 1));
+			sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, numCols - 1));
 			row++;
 
 			foreach (string stateName in sortedStates)
@@ -532,28 +532,28 @@ namespace Report
 
 				if (maxRows == 0) continue;
 
-				HSSFRow stateTitleRow = sheet.CreateRow(row);
+				HSSFRow stateTitleRow = (HSSFRow)sheet.CreateRow(row);
 
-				cell = stateTitleRow.CreateCell(0);
+				cell = (HSSFCell)stateTitleRow.CreateCell(0);
 				cell.SetCellValue(GetStateNameFromAbbreviation(stateName));
 				cell.CellStyle = stateTitleStyle;
-				sheet.AddMergedRegion(new Region(row, 0, row, numCols - 1));
+				sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, numCols - 1));
 				row++;
 
-				HSSFRow detailTitleRow = sheet.CreateRow(row);
-				cell = detailTitleRow.CreateCell(0);
+				HSSFRow detailTitleRow = (HSSFRow)sheet.CreateRow(row);
+				cell = (HSSFCell)detailTitleRow.CreateCell(0);
 				cell.SetCellValue("County");
 				cell.CellStyle = detailLeftStyle;
 
-				cell = detailTitleRow.CreateCell(1);
+				cell = (HSSFCell)detailTitleRow.CreateCell(1);
 				cell.SetCellValue("Current Oiled (Miles)");
 				cell.CellStyle = detailCenterStyle;
 
-				cell = detailTitleRow.CreateCell(2);
+				cell = (HSSFCell)detailTitleRow.CreateCell(2);
 				cell.SetCellValue("All Oiled (Max) (Unique Miles)");
 				cell.CellStyle = detailCenterStyle;
 
-				cell = detailTitleRow.CreateCell(3);
+				cell = (HSSFCell)detailTitleRow.CreateCell(3);
 				cell.SetCellValue("Assessed To Date (Unique Miles)");
 				cell.CellStyle = detailCenterStyle;
 
@@ -565,37 +565,37 @@ namespace Report
 					if ((!currentOiled.ContainsKey(stateCountyKey) || currentOiled[stateCountyKey] <= 0)
 						&& (!allOiledMax.ContainsKey(stateCountyKey) || allOiledMax[stateCountyKey] <= 0)
 						&& (!allOiledSurveyed.ContainsKey(stateCountyKey) || allOiledSurveyed[stateCountyKey] <= 0)) continue;
-				    HSSFRow rowRow = sheet.CreateRow(row);
-				    cell = rowRow.CreateCell(0);
+				    HSSFRow rowRow = (HSSFRow)sheet.CreateRow(row);
+				    cell = (HSSFCell)rowRow.CreateCell(0);
                     cell.SetCellValue(GetHumanNameOfCounty(stateCountyKey));
                     cell.CellStyle = detailRightStyle;
-                    cell = rowRow.CreateCell(1);
+                    cell = (HSSFCell)rowRow.CreateCell(1);
 					double length = currentOiled.ContainsKey(stateCountyKey) ? currentOiled[stateCountyKey] : 0;
                     cell.SetCellValue(length * MetersToMiles);
                     cell.CellStyle = detailRightNumberStyle;
-                    cell = rowRow.CreateCell(2);
+                    cell = (HSSFCell)rowRow.CreateCell(2);
 					length = allOiledMax.ContainsKey(stateCountyKey) ? allOiledMax[stateCountyKey] : 0;
                     cell.SetCellValue(length * MetersToMiles);
                     cell.CellStyle = detailRightNumberStyle;
-                    cell = rowRow.CreateCell(3);
+                    cell = (HSSFCell)rowRow.CreateCell(3);
                     cell.SetCellValue(allOiledSurveyed[stateCountyKey] * MetersToMiles);
                     cell.CellStyle = detailRightNumberStyle;
 				    row++;
 				}
 
-                HSSFRow totalsRow = sheet.CreateRow(row);
-                cell = totalsRow.CreateCell(0);
+                HSSFRow totalsRow = (HSSFRow)sheet.CreateRow(row);
+                cell = (HSSFCell)totalsRow.CreateCell(0);
 				cell.SetCellValue(GetStateNameFromAbbreviation(stateName) + " Total: ");  
                 cell.CellStyle = tableTotalsStyle;
-                cell = totalsRow.CreateCell(1);
+                cell = (HSSFCell)totalsRow.CreateCell(1);
                 string formula = string.Format("sum(B{0}:B{1})", (row - maxRows + 1).ToString(), row.ToString());
                 cell.SetCellFormula(formula);
                 cell.CellStyle = tableTotalsNumberStyle;
-                cell = totalsRow.CreateCell(2);
+                cell = (HSSFCell)totalsRow.CreateCell(2);
                 formula = string.Format("sum(C{0}:C{1})", (row - maxRows + 1).ToString(), row.ToString());
                 cell.SetCellFormula(formula);
                 cell.CellStyle = tableTotalsNumberStyle;
-                cell = totalsRow.CreateCell(3);
+                cell = (HSSFCell)totalsRow.CreateCell(3);
                 formula = string.Format("sum(D{0}:D{1})", (row - maxRows + 1).ToString(), row.ToString());
                 cell.SetCellFormula(formula);
                 cell.CellStyle = tableTotalsNumberStyle;
@@ -608,10 +608,10 @@ namespace Report
 			ReportForm.AddOutputText("creating Big Five summary report");
 		    HSSFWorkbook workbook = new HSSFWorkbook();
 		    InitializeWorkbook(workbook);
-		    HSSFDataFormat format = workbook.CreateDataFormat();
+		    HSSFDataFormat format = (HSSFDataFormat)workbook.CreateDataFormat();
 
-            HSSFFont font = workbook.CreateFont();
-            font.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+            HSSFFont font = (HSSFFont)workbook.CreateFont();
+            font.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
 		    for (int i = 0; i < 1; i++)
 			{

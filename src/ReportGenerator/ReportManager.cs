@@ -65,8 +65,8 @@ namespace Report
             HSSFWorkbook workbook = new HSSFWorkbook();
             InitializeWorkbook(workbook);
 
-            HSSFFont boldFont = workbook.CreateFont();
-            boldFont.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+            HSSFFont boldFont = (HSSFFont)workbook.CreateFont();
+            boldFont.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
             DateTime upToDate = latestDate;
             for (int i = 0; i < 3; i++)
@@ -114,7 +114,7 @@ namespace Report
                 new ColumnInfo ( "Weather Day", 10 )
             };
 
-            HSSFSheet sheet = workbook.CreateSheet("As Of " + upToDate.ToString("dd-MMM-yyyy"));
+            HSSFSheet sheet = (HSSFSheet)workbook.CreateSheet("As Of " + upToDate.ToString("dd-MMM-yyyy"));
             sheet.CreateFreezePane(0, 3, 0, 3);
 
             for (int i = 0; i < columns.Length; i++)
@@ -122,15 +122,15 @@ namespace Report
                 sheet.SetColumnWidth(i, columns[i].Width * 256);
             }
 
-            HSSFCellStyle cellStyleStateHeader = CreateCellStyle(workbook, false, false, boldFont, HSSFColor.LIGHT_CORNFLOWER_BLUE.index, false);
-            HSSFCellStyle cellStyleHeader = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.LIGHT_CORNFLOWER_BLUE.index, true);
-            cellStyleHeader.VerticalAlignment = HSSFCellStyle.VERTICAL_BOTTOM;
+            HSSFCellStyle cellStyleStateHeader = CreateCellStyle(workbook, false, false, boldFont, HSSFColor.LightCornflowerBlue.Index, false);
+            HSSFCellStyle cellStyleHeader = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.LightCornflowerBlue.Index, true);
+            cellStyleHeader.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Bottom;
             HSSFCellStyle cellStyleText = CreateCellStyle(workbook, false, true);
             HSSFCellStyle cellStyleNumber = CreateCellStyle(workbook, false, true);
             cellStyleNumber.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 
-            HSSFCellStyle cellStyleSummaryHeader = CreateCellStyle(workbook, false, true, boldFont, HSSFColor.LIGHT_CORNFLOWER_BLUE.index, false);
-            HSSFCellStyle cellStyleSummaryNumber = CreateCellStyle(workbook, false, true, boldFont, HSSFColor.LIGHT_CORNFLOWER_BLUE.index, false);
+            HSSFCellStyle cellStyleSummaryHeader = CreateCellStyle(workbook, false, true, boldFont, HSSFColor.LightCornflowerBlue.Index, false);
+            HSSFCellStyle cellStyleSummaryNumber = CreateCellStyle(workbook, false, true, boldFont, HSSFColor.LightCornflowerBlue.Index, false);
             cellStyleSummaryNumber.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 
             Dictionary<string, Object> operationDivisions = new Dictionary<string, object>();
@@ -172,8 +172,8 @@ namespace Report
                         ref numTeamsByHabitatTotals, ref numDaysByHabitat, cellStyleStateHeader, cellStyleHeader, cellStyleText, cellStyleNumber);
                 }
 
-                HSSFRow sRow = sheet.CreateRow(row);
-                HSSFCell sCell = sRow.CreateCell(0);
+                HSSFRow sRow = (HSSFRow)sheet.CreateRow(row);
+                HSSFCell sCell = (HSSFCell)sRow.CreateCell(0);
                 sCell.SetCellValue("Totals");
                 sCell.CellStyle = cellStyleSummaryHeader;
                 for (int i = 1; i < columns.Length; i++)
@@ -187,7 +187,7 @@ namespace Report
                     if (columns[i].Info.Contains("[average_col_b]"))
                         formulaText = String.Format("IF( B{0} = 0, 0, {1}{0} / B{0})",
                             (row+1).ToString(), GetColumnLetterFromIndex(i - 1));
-                    sCell = sRow.CreateCell(i);
+                    sCell = (HSSFCell)sRow.CreateCell(i);
                     sCell.SetCellFormula(formulaText);
                     sCell.CellStyle = columns[i].NumDecimals == 0 ? cellStyleSummaryHeader : cellStyleSummaryNumber;
                 }
@@ -199,8 +199,8 @@ namespace Report
 
             if (summaryRows.Count > 1)
             {
-                HSSFRow sRow = sheet.CreateRow(row);
-                HSSFCell sCell = sRow.CreateCell(0);
+                HSSFRow sRow = (HSSFRow)sheet.CreateRow(row);
+                HSSFCell sCell = (HSSFCell)sRow.CreateCell(0);
                 sCell.SetCellValue("Grand Totals");
                 sCell.CellStyle = cellStyleSummaryHeader;
                 for (int i = 1; i < columns.Length; i++)
@@ -219,7 +219,7 @@ namespace Report
                     if (columns[i].Info.Contains("[average_col_b]"))
                         formulaText = String.Format("IF( B{0} = 0, 0, {1}{0} / B{0})",
                             (row + 1).ToString(), GetColumnLetterFromIndex(i - 1));
-                    sCell = sRow.CreateCell(i);
+                    sCell = (HSSFCell)sRow.CreateCell(i);
                     sCell.SetCellFormula(formulaText);
                     sCell.CellStyle = columns[i].NumDecimals == 0 ? cellStyleSummaryHeader : cellStyleSummaryNumber;
                 }
@@ -350,20 +350,20 @@ namespace Report
 
             if (isFirstDateForState)
             {
-                HSSFRow tRow = sheet.CreateRow(row);
-                HSSFCell tCell = tRow.CreateCell(0);
+                HSSFRow tRow = (HSSFRow)sheet.CreateRow(row);
+                HSSFCell tCell = (HSSFCell)tRow.CreateCell(0);
                 tCell.SetCellValue(GetStateNameFromAbbreviation(state));
                 tCell.CellStyle = cellStyleStateHeader;
-                sheet.AddMergedRegion(new Region(row, 0, row, columns.Length - 1));
+                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, columns.Length - 1));
                 row = row + 1;
 
                 int t0 = 0;
                 int t1 = 0;
-                tRow = sheet.CreateRow(row);
+                tRow = (HSSFRow)sheet.CreateRow(row);
                 foreach (ColumnInfo t in columns)
                 {
                     ColumnInfo columnInfo = t;
-                    tCell = tRow.CreateCell(c++);
+                    tCell = (HSSFCell)tRow.CreateCell(c++);
                     tCell.SetCellValue(columnInfo.Info.Contains("[trace]") ? "Trace Oiling" : columnInfo.Header);
                     tCell.CellStyle = cellStyleHeader;
                     if (columnInfo.Info.Contains("[trace_start]"))
@@ -372,51 +372,51 @@ namespace Report
                         t1 = c - 1;
                 }
 
-                sheet.AddMergedRegion(new Region(row, t0, row, t1));
+                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, t0, t1));
                 row = row + 1;
 
                 c = 0;
-                tRow = sheet.CreateRow(row);
+                tRow = (HSSFRow)sheet.CreateRow(row);
                 foreach (ColumnInfo t in columns)
                 {
                     ColumnInfo columnInfo = t;
-                    tCell = tRow.CreateCell(c++);
+                    tCell = (HSSFCell)tRow.CreateCell(c++);
                     if (columnInfo.Info.Contains("[trace]"))
                         tCell.SetCellValue(columnInfo.Header);
-                    else sheet.AddMergedRegion(new Region(row - 1, c - 1, row, c - 1));
+                    else sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row - 1, row, c - 1, c - 1));
                     tCell.CellStyle = cellStyleHeader;
                 }
                 row = row + 1;
             }
 
-            HSSFRow row0 = sheet.CreateRow(row);
+            HSSFRow row0 = (HSSFRow)sheet.CreateRow(row);
             c = 0;
 
-            HSSFCell cell = row0.CreateCell(c++);
+            HSSFCell cell = (HSSFCell)row0.CreateCell(c++);
             cell.SetCellValue(date.ToString("dd-MMM-yyyy"));
             cell.CellStyle = cellStyleText;
             foreach (String habitat in new [] { "Total", "Beach", "Marsh", "Other" })
             {
-                cell = row0.CreateCell(c++);
+                cell = (HSSFCell)row0.CreateCell(c++);
                 cell.SetCellValue(numTeamsByHabitat.ContainsKey(habitat) ? numTeamsByHabitat[habitat] : 0);
                 cell.CellStyle = cellStyleText;
 
-                cell = row0.CreateCell(c++);
+                cell = (HSSFCell)row0.CreateCell(c++);
                 double totalMilesSurveyed = habitatMilesSurveyed.ContainsKey(habitat) ? habitatMilesSurveyed[habitat] : 0;
                 cell.SetCellValue(totalMilesSurveyed);
                 cell.CellStyle = cellStyleNumber;
 
-                cell = row0.CreateCell(c++);
+                cell = (HSSFCell)row0.CreateCell(c++);
                 cell.SetCellFormula(String.Format("IF( {2}{0} = 0, 0, {1}{0} / {2}{0})",
                     (row+1).ToString(), GetColumnLetterFromIndex(c-2), GetColumnLetterFromIndex(c-3)));
                 cell.CellStyle = cellStyleNumber;
             }
 
-            cell = row0.CreateCell(c++);
+            cell = (HSSFCell)row0.CreateCell(c++);
             cell.SetCellValue(nooMilesSurveyed);
             cell.CellStyle = cellStyleNumber;
 
-            cell = row0.CreateCell(c++);
+            cell = (HSSFCell)row0.CreateCell(c++);
             cell.SetCellFormula(String.Format("IF( B{0} = 0, 0, {1}{0} / B{0})",
                 (row + 1).ToString(), GetColumnLetterFromIndex(c - 2)));
             cell.CellStyle = cellStyleNumber;
@@ -427,36 +427,36 @@ namespace Report
                 "Light TB Oiling", "Negligible TB Oiling" })
             {
                 String cat = category;
-                cell = row0.CreateCell(c++);
+                cell = (HSSFCell)row0.CreateCell(c++);
                 cell.SetCellValue(categorizationsOnDate.ContainsKey(cat) ? categorizationsOnDate[cat].TotalLength * MetersToMiles : 0);
                 cell.CellStyle = cellStyleNumber;
             }
 
-            cell = row0.CreateCell(c++);
+            cell = (HSSFCell)row0.CreateCell(c++);
             cell.SetCellFormula(String.Format("sum({1}{0}:{2}{0})",
                 (row + 1).ToString(), GetColumnLetterFromIndex(c - 5), GetColumnLetterFromIndex(c - 2)));
             cell.CellStyle = cellStyleNumber;
 
-            cell = row0.CreateCell(c++);
+            cell = (HSSFCell)row0.CreateCell(c++);
             cell.SetCellFormula(String.Format("C{0} - N{0}",
                 (row + 1).ToString() ));
             cell.CellStyle = cellStyleNumber;
 
-            cell = row0.CreateCell(c++);
+            cell = (HSSFCell)row0.CreateCell(c++);
             cell.SetCellFormula(String.Format("IF( B{0} = 0, 0, {1}{0} / B{0})",
                 (row + 1).ToString(), GetColumnLetterFromIndex(c - 2)));
             cell.CellStyle = cellStyleNumber;
 
-            cell = row0.CreateCell(c++);
+            cell = (HSSFCell)row0.CreateCell(c++);
             cell.SetCellValue(segmentsSurveyedOnDate.Keys.Count);
             cell.CellStyle = cellStyleText;
 
-            cell = row0.CreateCell(c++);
+            cell = (HSSFCell)row0.CreateCell(c++);
             cell.SetCellFormula(String.Format("IF( B{0} = 0, 0, {1}{0} / B{0})",
                 (row + 1).ToString(), GetColumnLetterFromIndex(c - 2)));
             cell.CellStyle = cellStyleNumber;
 
-            cell = row0.CreateCell(c++);
+            cell = (HSSFCell)row0.CreateCell(c++);
             cell.SetCellValue(numSurveys == 0 ? 1 : 0);
             cell.CellStyle = cellStyleText;
 

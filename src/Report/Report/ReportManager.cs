@@ -24,48 +24,48 @@ namespace Report
             HSSFCell cell;
             int column = 0;
 
-            HSSFDataFormat format = workbook.CreateDataFormat();
-            HSSFFont helvetica = workbook.CreateFont();
-            helvetica.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
-            HSSFFont timesNewRoman = workbook.CreateFont();
+            HSSFDataFormat format = (HSSFDataFormat)workbook.CreateDataFormat();
+            HSSFFont helvetica = (HSSFFont)workbook.CreateFont();
+            helvetica.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
+            HSSFFont timesNewRoman = (HSSFFont)workbook.CreateFont();
             timesNewRoman.FontName = "Times New Roman";
-            HSSFFont timesNewRomanBold = workbook.CreateFont();
+            HSSFFont timesNewRomanBold = (HSSFFont)workbook.CreateFont();
             timesNewRomanBold.FontName = "Times New Roman";
-            timesNewRomanBold.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+            timesNewRomanBold.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
             HSSFPalette customPalette = workbook.GetCustomPalette();
-            customPalette.SetColorAtIndex(HSSFColor.SEA_GREEN.index, (byte)215, (byte)228, (byte)188);
-            customPalette.SetColorAtIndex(HSSFColor.LAVENDER.index, (byte)204, (byte)192, (byte)218);
-            customPalette.SetColorAtIndex(HSSFColor.GREY_25_PERCENT.index, (byte)253, (byte)233, (byte)217);
-            customPalette.SetColorAtIndex(HSSFColor.GREY_40_PERCENT.index, (byte)250, (byte)192, (byte)144);
-            customPalette.SetColorAtIndex(HSSFColor.GREY_50_PERCENT.index, (byte)247, (byte)150, (byte)70);
+            customPalette.SetColorAtIndex(HSSFColor.SeaGreen.Index, (byte)215, (byte)228, (byte)188);
+            customPalette.SetColorAtIndex(HSSFColor.Lavender.Index, (byte)204, (byte)192, (byte)218);
+            customPalette.SetColorAtIndex(HSSFColor.Grey25Percent.Index, (byte)253, (byte)233, (byte)217);
+            customPalette.SetColorAtIndex(HSSFColor.Grey40Percent.Index, (byte)250, (byte)192, (byte)144);
+            customPalette.SetColorAtIndex(HSSFColor.Grey50Percent.Index, (byte)247, (byte)150, (byte)70);
 
             HSSFCellStyle cellStyleSummaryDashOilingDetailTitle = CreateCellStyle(workbook, false, true, timesNewRomanBold, -1, true);
             HSSFCellStyle cellStyleSummaryDashOilingDetailMiles = CreateCellStyle(workbook, true, true, timesNewRomanBold, -1, true);
             HSSFCellStyle cellStyleSummaryDashOilingDetailColumnHeaderWrapping = CreateCellStyle(workbook, true, true, null, -1, true);
             HSSFCellStyle cellStyleSummaryDashOilingDetailColumnHeaderWrapping2 = CreateCellStyle(workbook, true, true, null, -1, true);
-            HSSFCellStyle cellStyleSummaryDashOilingDetailColumnHeaderWrapping3 = CreateCellStyle(workbook, true, true, null, HSSFColor.SEA_GREEN.index, true);
-            HSSFCellStyle cellStyleSummaryDashOilingDetailTotalsWhole = CreateCellStyle(workbook, true, true, timesNewRomanBold, HSSFColor.LAVENDER.index, true);
-            HSSFCellStyle cellStyleSummaryDashOilingDetailTotalsWhole2 = CreateCellStyle(workbook, true, true, helvetica, HSSFColor.SEA_GREEN.index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailColumnHeaderWrapping3 = CreateCellStyle(workbook, true, true, null, HSSFColor.SeaGreen.Index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailTotalsWhole = CreateCellStyle(workbook, true, true, timesNewRomanBold, HSSFColor.Lavender.Index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailTotalsWhole2 = CreateCellStyle(workbook, true, true, helvetica, HSSFColor.SeaGreen.Index, true);
             HSSFCellStyle cellStyleSummaryDashOilingDetailTotalsDecimal = CreateCellStyle(workbook, true, true, timesNewRoman, -1, true);
             cellStyleSummaryDashOilingDetailTotalsDecimal.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle cellStyleSummaryDashOilingDetailTotalsDecimal2 = CreateCellStyle(workbook, true, true, timesNewRomanBold, HSSFColor.SEA_GREEN.index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailTotalsDecimal2 = CreateCellStyle(workbook, true, true, timesNewRomanBold, HSSFColor.SeaGreen.Index, true);
             cellStyleSummaryDashOilingDetailTotalsDecimal2.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataWhole = CreateCellStyle(workbook, false, true, timesNewRomanBold, HSSFColor.GREY_25_PERCENT.index, true);
-            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataWhole2 = CreateCellStyle(workbook, false, true, timesNewRomanBold, HSSFColor.GREY_40_PERCENT.index, true);
-            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataWhole3 = CreateCellStyle(workbook, false, true, timesNewRomanBold, HSSFColor.GREY_50_PERCENT.index, true);
-            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataMilesWhole = CreateCellStyle(workbook, true, true, timesNewRomanBold, HSSFColor.GREY_25_PERCENT.index, true);
-            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataMilesWhole2 = CreateCellStyle(workbook, true, true, timesNewRomanBold, HSSFColor.GREY_40_PERCENT.index, true);
-            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataMilesWhole3 = CreateCellStyle(workbook, true, true, timesNewRomanBold, HSSFColor.GREY_50_PERCENT.index, true);
-            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataMilesDecimal = CreateCellStyle(workbook, true, true, timesNewRoman, HSSFColor.GREY_25_PERCENT.index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataWhole = CreateCellStyle(workbook, false, true, timesNewRomanBold, HSSFColor.Grey25Percent.Index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataWhole2 = CreateCellStyle(workbook, false, true, timesNewRomanBold, HSSFColor.Grey40Percent.Index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataWhole3 = CreateCellStyle(workbook, false, true, timesNewRomanBold, HSSFColor.Grey50Percent.Index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataMilesWhole = CreateCellStyle(workbook, true, true, timesNewRomanBold, HSSFColor.Grey25Percent.Index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataMilesWhole2 = CreateCellStyle(workbook, true, true, timesNewRomanBold, HSSFColor.Grey40Percent.Index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataMilesWhole3 = CreateCellStyle(workbook, true, true, timesNewRomanBold, HSSFColor.Grey50Percent.Index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataMilesDecimal = CreateCellStyle(workbook, true, true, timesNewRoman, HSSFColor.Grey25Percent.Index, true);
             cellStyleSummaryDashOilingDetailWithDataMilesDecimal.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataMilesDecimal2 = CreateCellStyle(workbook, true, true, timesNewRoman, HSSFColor.GREY_40_PERCENT.index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataMilesDecimal2 = CreateCellStyle(workbook, true, true, timesNewRoman, HSSFColor.Grey40Percent.Index, true);
             cellStyleSummaryDashOilingDetailWithDataMilesDecimal2.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataMilesDecimal3 = CreateCellStyle(workbook, true, true, timesNewRoman, HSSFColor.GREY_50_PERCENT.index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailWithDataMilesDecimal3 = CreateCellStyle(workbook, true, true, timesNewRoman, HSSFColor.Grey50Percent.Index, true);
             cellStyleSummaryDashOilingDetailWithDataMilesDecimal3.DataFormat = format.GetFormat("0.0");
 
-            dataRow = sheet.CreateRow(row);
-            cell = dataRow.CreateCell(0);
+            dataRow = (HSSFRow)sheet.CreateRow(row);
+            cell = (HSSFCell)dataRow.CreateCell(0);
             if (isOnDashboardDetailedOilingSheet)
             {
                 cell.SetCellValue("DETAILED BREAKDOWN OF OILING CONDITIONS - As of Last Stage III Survey");
@@ -79,19 +79,19 @@ namespace Report
             {
                 for (int c = 1; c <= 8; c++)
                 {
-                    cell = dataRow.CreateCell(c);
+                    cell = (HSSFCell)dataRow.CreateCell(c);
                     cell.CellStyle = cellStyleSummaryDashOilingDetailMiles;
                 }
             }
-            sheet.AddMergedRegion(new Region(row, 0, row, isOnDashboardDetailedOilingSheet ? (short)8 : (short)12));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, isOnDashboardDetailedOilingSheet ? (short)8 : (short)12));
             row++;
 
             if (!isOnDashboardDetailedOilingSheet)
             {
-                cell = sheet.CreateRow(row).CreateCell(0);
+                cell = (HSSFCell)sheet.CreateRow(row).CreateCell(0);
                 cell.SetCellValue("All lengths shown are in MILES");
                 cell.CellStyle = cellStyleTitle;
-                sheet.AddMergedRegion(new Region(row, 0, row, isOnDashboardDetailedOilingSheet ? (short)8 : (short)12));
+                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, isOnDashboardDetailedOilingSheet ? (short)8 : (short)12));
                 row++;
             }
 
@@ -100,16 +100,16 @@ namespace Report
 
             if (isOnDashboardDetailedOilingSheet)
             {
-                dataRow = sheet.CreateRow(row);
-                cell = dataRow.CreateCell(0);
+                dataRow = (HSSFRow)sheet.CreateRow(row);
+                cell = (HSSFCell)dataRow.CreateCell(0);
                 cell.CellStyle = cellStyleSummaryDashOilingDetailColumnHeaderWrapping2;
                 for (int c = 1; c <= 8; c++)
                 {
-                    cell = dataRow.CreateCell(c);
+                    cell = (HSSFCell)dataRow.CreateCell(c);
                     cell.SetCellValue("MILES");
                     cell.CellStyle = cellStyleSummaryDashOilingDetailColumnHeaderWrapping3;
                 }
-                sheet.AddMergedRegion(new Region(row - 1, 0, row, 0));
+                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row - 1, row, 0, 0));
                 row++;
                 sheet.GetRow(row - 3).GetCell(0).CellStyle = cellStyleSummaryDashOilingDetailColumnHeaderWrapping2;
             }
@@ -136,8 +136,8 @@ namespace Report
                     if (state != "")
                     {
                         // close out this state's totals
-                        dataRow = sheet.CreateRow(row);
-                        cell = dataRow.CreateCell(0);
+                        dataRow = (HSSFRow)sheet.CreateRow(row);
+                        cell = (HSSFCell)dataRow.CreateCell(0);
                         cell.SetCellValue(state + " Totals");
                         cell.CellStyle = isOnDashboardDetailedOilingSheet ? workCellStyleBigger : cellStyleTotalWhole;
                         // add totals row for the state
@@ -145,7 +145,7 @@ namespace Report
                         {
                             String cr = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + c);
                             String formula = String.Format("sum({0}{1}:{2}{3})", cr, row - areaCount + 1, cr, row);
-                            cell = dataRow.CreateCell(c);
+                            cell = (HSSFCell)dataRow.CreateCell(c);
                             cell.SetCellFormula(formula);
                             cell.CellStyle = isOnDashboardDetailedOilingSheet ? workCellStyleSmaller : cellStyleTotalDecimal;
                         }
@@ -155,7 +155,7 @@ namespace Report
                     if (dataCount > 0)
                     {
                         // add a gap between the states when there is data to report
-                        dataRow = sheet.CreateRow(row);
+                        dataRow = (HSSFRow)sheet.CreateRow(row);
                         dataRow.Height = 100;
                         row++;
                     }
@@ -223,19 +223,19 @@ namespace Report
                     rowData = rowData.Replace("<NAME>", GetHumanNameOfCounty(county) + " " + county.Substring(0, 2));
                 }
                 column = 0;
-                dataRow = sheet.CreateRow(row);
+                dataRow = (HSSFRow)sheet.CreateRow(row);
                 foreach (String cell2 in rowData.Split(",".ToCharArray()))
                 {
                     String value = cell2;
                     if (column == 0)
                     {
-                        cell = dataRow.CreateCell(column++);
+                        cell = (HSSFCell)dataRow.CreateCell(column++);
                         cell.SetCellValue(value);
                         cell.CellStyle = isOnDashboardDetailedOilingSheet ? workCellStyle : cellStyleData;
                     }
                     else if (column == 1)
                     {
-                        cell = dataRow.CreateCell(column++);
+                        cell = (HSSFCell)dataRow.CreateCell(column++);
                         cell.SetCellFormula(totalFormula);
                         cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsDecimal : cellStyleDataRounded;
                     }
@@ -243,13 +243,13 @@ namespace Report
                         snappingReportDataD.SegmentOilingLengthsByCountyUsingMaxOiling.ContainsKey(county))
                     {
                         String vhrFormula = String.Format("{0} - sum(C{1}:G{1})", snappingReportDataD.SegmentOilingLengthsByCountyUsingMaxOiling[county], row + 1);
-                        cell = dataRow.CreateCell(column++);
+                        cell = (HSSFCell)dataRow.CreateCell(column++);
                         cell.SetCellFormula(vhrFormula);
                         cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsDecimal : cellStyleDataRounded;
                     }
                     else
                     {
-                        cell = dataRow.CreateCell(column++);
+                        cell = (HSSFCell)dataRow.CreateCell(column++);
                         double m = double.Parse(value) * MetersToMiles;
                         String d = m.ToString("0.0");
                         if (d != "0.0")
@@ -261,7 +261,7 @@ namespace Report
                 }
 
                 // and add the total at the end
-                cell = dataRow.CreateCell(column++);
+                cell = (HSSFCell)dataRow.CreateCell(column++);
                 cell.SetCellFormula(totalICUB);
                 cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsDecimal : cellStyleDataRounded;
 
@@ -271,8 +271,8 @@ namespace Report
             if (dataCount > 1)
             {
                 // close out this state's totals
-                dataRow = sheet.CreateRow(row);
-                cell = dataRow.CreateCell(0);
+                dataRow = (HSSFRow)sheet.CreateRow(row);
+                cell = (HSSFCell)dataRow.CreateCell(0);
                 cell.SetCellValue(state + " Totals");
                 cell.CellStyle = isOnDashboardDetailedOilingSheet ? workCellStyleBigger : cellStyleTotalWhole;
 
@@ -281,21 +281,21 @@ namespace Report
                 {
                     String cr = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + c);
                     String formula = String.Format("sum({0}{1}:{2}{3})", cr, row - areaCount + 1, cr, row);
-                    cell = dataRow.CreateCell(c);
+                    cell = (HSSFCell)dataRow.CreateCell(c);
                     cell.SetCellFormula(formula);
                     cell.CellStyle = isOnDashboardDetailedOilingSheet ? workCellStyleSmaller : cellStyleTotalDecimal;
                 }
 
                 // add a gap between the states
                 row++;
-                dataRow = sheet.CreateRow(row);
+                dataRow = (HSSFRow)sheet.CreateRow(row);
                 dataRow.Height = 100;
                 row++;
             }
 
             // and add the overall total
-            dataRow = sheet.CreateRow(row);
-            cell = dataRow.CreateCell(0);
+            dataRow = (HSSFRow)sheet.CreateRow(row);
+            cell = (HSSFCell)dataRow.CreateCell(0);
             cell.SetCellValue("Totals");
             cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsWhole : cellStyleTotalWhole;
             if (countyTotalRows.Count > 0)
@@ -313,7 +313,7 @@ namespace Report
                         formulaRows += rc + (r + 1);
                     }
                     String totalFormula = String.Format("sum({0})", formulaRows);
-                    cell = dataRow.CreateCell(c);
+                    cell = (HSSFCell)dataRow.CreateCell(c);
                     cell.SetCellFormula(totalFormula);
                     cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsDecimal2 : cellStyleTotalDecimal;
                 }
@@ -328,9 +328,9 @@ namespace Report
                 foreach (String note in notes)
                 {
                     String note2 = note;
-                    cell = sheet.CreateRow(row).CreateCell(0);
+                    cell = (HSSFCell)sheet.CreateRow(row).CreateCell(0);
                     cell.SetCellValue(note2);
-                    sheet.AddMergedRegion(new Region(row, 0, row, 8));
+                    sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, 8));
                     row++;
                 }
             }
@@ -339,8 +339,8 @@ namespace Report
             row += 3;
 
             // add a heading for this table
-            dataRow = sheet.CreateRow(row);
-            cell = dataRow.CreateCell(0);
+            dataRow = (HSSFRow)sheet.CreateRow(row);
+            cell = (HSSFCell)dataRow.CreateCell(0);
             if (isOnDashboardDetailedOilingSheet)
             {
                 cell.SetCellValue("DETAILED BREAKDOWN OF OILING CONDITIONS - As of Last Stage III Survey");
@@ -354,20 +354,20 @@ namespace Report
             {
                 for (int c = 1; c <= 8; c++)
                 {
-                    cell = dataRow.CreateCell(c);
+                    cell = (HSSFCell)dataRow.CreateCell(c);
                     cell.CellStyle = cellStyleSummaryDashOilingDetailMiles;
                 }
             }
-            sheet.AddMergedRegion(new Region(row, 0, row, isOnDashboardDetailedOilingSheet ? (short)8 : (short)12));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, isOnDashboardDetailedOilingSheet ? (short)8 : (short)12));
             row++;
 
             if (!isOnDashboardDetailedOilingSheet)
             {
-                dataRow = sheet.CreateRow(row);
-                cell = dataRow.CreateCell(0);
+                dataRow = (HSSFRow)sheet.CreateRow(row);
+                cell = (HSSFCell)dataRow.CreateCell(0);
                 cell.SetCellValue("All lengths shown are in MILES");
                 cell.CellStyle = cellStyleTitle;
-                sheet.AddMergedRegion(new Region(row, 0, row, isOnDashboardDetailedOilingSheet ? (short)8 : (short)12));
+                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, isOnDashboardDetailedOilingSheet ? (short)8 : (short)12));
                 row++;
             }
 
@@ -376,16 +376,16 @@ namespace Report
 
             if (isOnDashboardDetailedOilingSheet)
             {
-                dataRow = sheet.CreateRow(row);
-                cell = dataRow.CreateCell(0);
+                dataRow = (HSSFRow)sheet.CreateRow(row);
+                cell = (HSSFCell)dataRow.CreateCell(0);
                 cell.CellStyle = cellStyleSummaryDashOilingDetailColumnHeaderWrapping2;
                 for (int c = 1; c <= 8; c++)
                 {
-                    cell = dataRow.CreateCell(c);
+                    cell = (HSSFCell)dataRow.CreateCell(c);
                     cell.SetCellValue("MILES");
                     cell.CellStyle = cellStyleSummaryDashOilingDetailColumnHeaderWrapping3;
                 }
-                sheet.AddMergedRegion(new Region(row - 1, 0, row, 0));
+                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row - 1, row, 0, 0));
                 row++;
                 sheet.GetRow(row - 3).GetCell(0).CellStyle = cellStyleSummaryDashOilingDetailColumnHeaderWrapping2;
             }
@@ -414,8 +414,8 @@ namespace Report
                         if (state != "")
                         {
                             // close out this state's totals
-                            dataRow = sheet.CreateRow(row);
-                            cell = dataRow.CreateCell(0);
+                            dataRow = (HSSFRow)sheet.CreateRow(row);
+                            cell = (HSSFCell)dataRow.CreateCell(0);
                             cell.SetCellValue(state + " Totals");
                             cell.CellStyle = isOnDashboardDetailedOilingSheet ? workCellStyleBigger : cellStyleTotalWhole;
                             // add totals row for the state
@@ -423,7 +423,7 @@ namespace Report
                             {
                                 String cr = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + c);
                                 String formula = String.Format("sum({0}{1}:{2}{3})", cr, row - areaCount + 1, cr, row);
-                                cell = dataRow.CreateCell(c);
+                                cell = (HSSFCell)dataRow.CreateCell(c);
                                 cell.SetCellFormula(formula);
                                 cell.CellStyle = isOnDashboardDetailedOilingSheet ? workCellStyleSmaller : cellStyleTotalDecimal;
                             }
@@ -433,7 +433,7 @@ namespace Report
                         if (dataCount > 0)
                         {
                             // add a gap between the states
-                            dataRow = sheet.CreateRow(row);
+                            dataRow = (HSSFRow)sheet.CreateRow(row);
                             dataRow.Height = 100;
                             row++;
                         }
@@ -494,25 +494,25 @@ namespace Report
                     }
                     rowData = rowData.Replace("<NAME>", habitat);
                     column = 0;
-                    dataRow = sheet.CreateRow(row);
+                    dataRow = (HSSFRow)sheet.CreateRow(row);
                     foreach (String cell2 in rowData.Split(",".ToCharArray()))
                     {
                         String value = cell2;
                         if (column == 0)
                         {
-                            cell = dataRow.CreateCell(column++);
+                            cell = (HSSFCell)dataRow.CreateCell(column++);
                             cell.SetCellValue(value + " - " + state);
                             cell.CellStyle = isOnDashboardDetailedOilingSheet ? workCellStyle : cellStyleData;
                         }
                         else if (column == 1)
                         {
-                            cell = dataRow.CreateCell(column++);
+                            cell = (HSSFCell)dataRow.CreateCell(column++);
                             cell.SetCellFormula(totalFormula);
                             cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsDecimal : cellStyleDataRounded;
                         }
                         else
                         {
-                            cell = dataRow.CreateCell(column++);
+                            cell = (HSSFCell)dataRow.CreateCell(column++);
                             double m = double.Parse(value) * MetersToMiles;
                             String d = m.ToString("0.0");
                             if (d != "0.0")
@@ -524,7 +524,7 @@ namespace Report
                     }
 
                     // and add the total at the end
-                    cell = dataRow.CreateCell(column++);
+                    cell = (HSSFCell)dataRow.CreateCell(column++);
                     cell.SetCellFormula(totalICUB);
                     cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsDecimal : cellStyleDataRounded;
 
@@ -535,8 +535,8 @@ namespace Report
             if (dataCount > 1)
             {
                 // close out this state's totals
-                dataRow = sheet.CreateRow(row);
-                cell = dataRow.CreateCell(0);
+                dataRow = (HSSFRow)sheet.CreateRow(row);
+                cell = (HSSFCell)dataRow.CreateCell(0);
                 cell.SetCellValue(state + " Totals");
                 cell.CellStyle = isOnDashboardDetailedOilingSheet ? workCellStyleBigger : cellStyleTotalWhole;
 
@@ -545,21 +545,21 @@ namespace Report
                 {
                     String cr = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + c);
                     String formula = String.Format("sum({0}{1}:{2}{3})", cr, row - areaCount + 1, cr, row);
-                    cell = dataRow.CreateCell(c);
+                    cell = (HSSFCell)dataRow.CreateCell(c);
                     cell.SetCellFormula(formula);
                     cell.CellStyle = isOnDashboardDetailedOilingSheet ? workCellStyleSmaller : cellStyleTotalDecimal;
                 }
 
                 // add a gap between the states
                 row++;
-                dataRow = sheet.CreateRow(row);
+                dataRow = (HSSFRow)sheet.CreateRow(row);
                 dataRow.Height = 100;
                 row++;
             }
 
             // and add the overall total
-            dataRow = sheet.CreateRow(row);
-            cell = dataRow.CreateCell(0);
+            dataRow = (HSSFRow)sheet.CreateRow(row);
+            cell = (HSSFCell)dataRow.CreateCell(0);
             cell.SetCellValue("Totals");
             cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsWhole : cellStyleTotalWhole;
             if (totalRows.Count > 0)
@@ -577,7 +577,7 @@ namespace Report
                         formulaRows += rc + (r + 1);
                     }
                     String totalFormula = String.Format("sum({0})", formulaRows);
-                    cell = dataRow.CreateCell(c);
+                    cell = (HSSFCell)dataRow.CreateCell(c);
                     cell.SetCellFormula(totalFormula);
                     cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsDecimal2 : cellStyleTotalDecimal;
                 }
@@ -592,9 +592,9 @@ namespace Report
                 foreach (String note in notes)
                 {
                     String note2 = note;
-                    cell = sheet.CreateRow(row).CreateCell(0);
+                    cell = (HSSFCell)sheet.CreateRow(row).CreateCell(0);
                     cell.SetCellValue(note2);
-                    sheet.AddMergedRegion(new Region(row, 0, row, 8));
+                    sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, 8));
                     row++;
                 }
             }
@@ -604,9 +604,9 @@ namespace Report
                 foreach (String note in notes)
                 {
                     String note2 = note;
-                    cell = sheet.CreateRow(row).CreateCell(0);
+                    cell = (HSSFCell)sheet.CreateRow(row).CreateCell(0);
                     cell.SetCellValue(note2);
-                    sheet.AddMergedRegion(new Region(row, 0, row, 12));
+                    sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, 12));
                     row++;
                 }
             }
@@ -614,12 +614,12 @@ namespace Report
 
         private HSSFCellStyle CreateCellStyle(HSSFWorkbook workbook, bool centered, bool borders, HSSFFont font, short colorIndex, bool wrapText)
         {
-            HSSFCellStyle cellStyle = workbook.CreateCellStyle();
+            HSSFCellStyle cellStyle = (HSSFCellStyle)workbook.CreateCellStyle();
             if (centered)
             {
-                cellStyle.Alignment = HSSFCellStyle.ALIGN_CENTER;
+                cellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
             }
-            cellStyle.VerticalAlignment = HSSFCellStyle.VERTICAL_CENTER;
+            cellStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
             if (borders)
             {
                 AddCellStyleBorders(cellStyle);
@@ -630,7 +630,7 @@ namespace Report
             }
             if (colorIndex != -1)
             {
-                cellStyle.FillPattern = HSSFCellStyle.SOLID_FOREGROUND;
+                cellStyle.FillPattern = NPOI.SS.UserModel.FillPattern.SolidForeground;
                 cellStyle.FillForegroundColor = colorIndex;
             }
             if (wrapText)

@@ -180,79 +180,79 @@ namespace Report
             }
 
             // create report
-            HSSFSheet s = workbook.CreateSheet("STR Progress Tracker");
-            HSSFDataFormat df = workbook.CreateDataFormat();
+            HSSFSheet s = (HSSFSheet)workbook.CreateSheet("STR Progress Tracker");
+            HSSFDataFormat df = (HSSFDataFormat)workbook.CreateDataFormat();
 
             // set fonts
-            HSSFFont bold = workbook.CreateFont();
-            bold.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+            HSSFFont bold = (HSSFFont)workbook.CreateFont();
+            bold.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
-            HSSFFont normal = workbook.CreateFont();
+            HSSFFont normal = (HSSFFont)workbook.CreateFont();
             normal.FontName = "Times New Roman";
 
-            HSSFFont boldTimes = workbook.CreateFont();
+            HSSFFont boldTimes = (HSSFFont)workbook.CreateFont();
             boldTimes.FontName = "Times New Roman";
-            boldTimes.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+            boldTimes.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
             // set palette
             HSSFPalette customPalette = workbook.GetCustomPalette();
-            customPalette.SetColorAtIndex(HSSFColor.SEA_GREEN.index, (byte)(0xC2), (byte)(0xD6), (byte)(0x9A));
-            customPalette.SetColorAtIndex(HSSFColor.LAVENDER.index, (byte)(0xCC), (byte)(0xC0), (byte)(0xDA));
-            customPalette.SetColorAtIndex(HSSFColor.GREY_25_PERCENT.index, (byte)(0xFD), (byte)(0xE9), (byte)(0xD9));
-            customPalette.SetColorAtIndex(HSSFColor.GREY_40_PERCENT.index, (byte)(0xFA), (byte)(0xC0), (byte)(0x90));
-            customPalette.SetColorAtIndex(HSSFColor.GREY_50_PERCENT.index, (byte)(0xF7), (byte)(0x96), (byte)(0x46));
-            customPalette.SetColorAtIndex(HSSFColor.DARK_YELLOW.index, (byte)(0xFF), (byte)(0xFF), (byte)(0x00));
-            customPalette.SetColorAtIndex(HSSFColor.LIGHT_YELLOW.index, (byte)(0xFF), (byte)(0xFF), (byte)(0x66));
-            customPalette.SetColorAtIndex(HSSFColor.LIGHT_BLUE.index, (byte)(0x8D), (byte)(0xB4), (byte)(0xE3));
+            customPalette.SetColorAtIndex(HSSFColor.SeaGreen.Index, (byte)(0xC2), (byte)(0xD6), (byte)(0x9A));
+            customPalette.SetColorAtIndex(HSSFColor.Lavender.Index, (byte)(0xCC), (byte)(0xC0), (byte)(0xDA));
+            customPalette.SetColorAtIndex(HSSFColor.Grey25Percent.Index, (byte)(0xFD), (byte)(0xE9), (byte)(0xD9));
+            customPalette.SetColorAtIndex(HSSFColor.Grey40Percent.Index, (byte)(0xFA), (byte)(0xC0), (byte)(0x90));
+            customPalette.SetColorAtIndex(HSSFColor.Grey50Percent.Index, (byte)(0xF7), (byte)(0x96), (byte)(0x46));
+            customPalette.SetColorAtIndex(HSSFColor.DarkYellow.Index, (byte)(0xFF), (byte)(0xFF), (byte)(0x00));
+            customPalette.SetColorAtIndex(HSSFColor.LightYellow.Index, (byte)(0xFF), (byte)(0xFF), (byte)(0x66));
+            customPalette.SetColorAtIndex(HSSFColor.LightBlue.Index, (byte)(0x8D), (byte)(0xB4), (byte)(0xE3));
 
             // set styles
             HSSFCellStyle cellStyleLeft = CreateCellStyle(workbook, false, true, boldTimes, -1, true);
 
             HSSFCellStyle cellStyleTitle = CreateCellStyle(workbook, true, true, bold, -1, true);
             HSSFCellStyle cellStyleHeader = CreateCellStyle(workbook, true, true, null, -1, true);
-            HSSFCellStyle cellStyleHeaderGreen = CreateCellStyle(workbook, true, true, null, HSSFColor.SEA_GREEN.index, true);
+            HSSFCellStyle cellStyleHeaderGreen = CreateCellStyle(workbook, true, true, null, HSSFColor.SeaGreen.Index, true);
 
             HSSFCellStyle cellStyleHeaderLavendar = CreateCellStyle(workbook, true, true, bold, -1, true);
-            HSSFCellStyle cellStyleHeaderLavendarGreen = CreateCellStyle(workbook, true, true, bold, HSSFColor.SEA_GREEN.index, true);
+            HSSFCellStyle cellStyleHeaderLavendarGreen = CreateCellStyle(workbook, true, true, bold, HSSFColor.SeaGreen.Index, true);
 
             HSSFCellStyle cellStyleRightGreenTimesA = CreateCellStyle(workbook, true, true, normal, -1, true);
             cellStyleRightGreenTimesA.DataFormat = df.GetFormat("0.0");
             HSSFCellStyle cellStyleRightGreenTimesC = CreateCellStyle(workbook, true, true, normal, -1, true);
-            HSSFCellStyle cellStyleRightLavendarGreenC = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.SEA_GREEN.index, true);
+            HSSFCellStyle cellStyleRightLavendarGreenC = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.SeaGreen.Index, true);
             cellStyleRightLavendarGreenC.DataFormat = df.GetFormat("0.0");
-            HSSFCellStyle cellStyleRightLavendarGreenA = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.SEA_GREEN.index, true);
+            HSSFCellStyle cellStyleRightLavendarGreenA = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.SeaGreen.Index, true);
 
-            HSSFCellStyle cellStyleTotalTimesPaleOrange = CreateCellStyle(workbook, false, true, boldTimes, HSSFColor.GREY_25_PERCENT.index, true);
-            HSSFCellStyle cellStyleTotalTimesOrange = CreateCellStyle(workbook, false, true, boldTimes, HSSFColor.GREY_40_PERCENT.index, true);
-            HSSFCellStyle cellStyleTotalTimesOrange2 = CreateCellStyle(workbook, false, true, boldTimes, HSSFColor.GREY_50_PERCENT.index, true);
-            HSSFCellStyle cellStyleTotalTimesOrangeC = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.GREY_25_PERCENT.index, true);
-            HSSFCellStyle cellStyleTotalTimesOrangeC2 = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.GREY_40_PERCENT.index, true);
-            HSSFCellStyle cellStyleTotalTimesOrangeC3 = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.GREY_50_PERCENT.index, true);
-            HSSFCellStyle cellStyleTotalTimesPaleOrangeA = CreateCellStyle(workbook, true, true, normal, HSSFColor.GREY_25_PERCENT.index, true);
+            HSSFCellStyle cellStyleTotalTimesPaleOrange = CreateCellStyle(workbook, false, true, boldTimes, HSSFColor.Grey25Percent.Index, true);
+            HSSFCellStyle cellStyleTotalTimesOrange = CreateCellStyle(workbook, false, true, boldTimes, HSSFColor.Grey40Percent.Index, true);
+            HSSFCellStyle cellStyleTotalTimesOrange2 = CreateCellStyle(workbook, false, true, boldTimes, HSSFColor.Grey50Percent.Index, true);
+            HSSFCellStyle cellStyleTotalTimesOrangeC = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.Grey25Percent.Index, true);
+            HSSFCellStyle cellStyleTotalTimesOrangeC2 = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.Grey40Percent.Index, true);
+            HSSFCellStyle cellStyleTotalTimesOrangeC3 = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.Grey50Percent.Index, true);
+            HSSFCellStyle cellStyleTotalTimesPaleOrangeA = CreateCellStyle(workbook, true, true, normal, HSSFColor.Grey25Percent.Index, true);
             cellStyleTotalTimesPaleOrangeA.DataFormat = df.GetFormat("0.0");
-            HSSFCellStyle cellStyleTotalTimesPaleOrangeC = CreateCellStyle(workbook, true, true, normal, HSSFColor.GREY_25_PERCENT.index, true);
-            HSSFCellStyle cellStyleTotalTimesOrangeA = CreateCellStyle(workbook, true, true, normal, HSSFColor.GREY_40_PERCENT.index, true);
+            HSSFCellStyle cellStyleTotalTimesPaleOrangeC = CreateCellStyle(workbook, true, true, normal, HSSFColor.Grey25Percent.Index, true);
+            HSSFCellStyle cellStyleTotalTimesOrangeA = CreateCellStyle(workbook, true, true, normal, HSSFColor.Grey40Percent.Index, true);
             cellStyleTotalTimesOrangeA.DataFormat = df.GetFormat("0.0");
-            HSSFCellStyle cellStyleTotalTimesOrangeC4 = CreateCellStyle(workbook, true, true, normal, HSSFColor.GREY_40_PERCENT.index, true);
-            HSSFCellStyle cellStyleTotalTimesOrangeA2 = CreateCellStyle(workbook, true, true, normal, HSSFColor.GREY_50_PERCENT.index, true);
+            HSSFCellStyle cellStyleTotalTimesOrangeC4 = CreateCellStyle(workbook, true, true, normal, HSSFColor.Grey40Percent.Index, true);
+            HSSFCellStyle cellStyleTotalTimesOrangeA2 = CreateCellStyle(workbook, true, true, normal, HSSFColor.Grey50Percent.Index, true);
             cellStyleTotalTimesOrangeA2.DataFormat = df.GetFormat("0.0");
-            HSSFCellStyle cellStyleTotalTimesOrangeC5 = CreateCellStyle(workbook, true, true, normal, HSSFColor.GREY_50_PERCENT.index, true);
+            HSSFCellStyle cellStyleTotalTimesOrangeC5 = CreateCellStyle(workbook, true, true, normal, HSSFColor.Grey50Percent.Index, true);
 
-            HSSFCellStyle cellStyleHeaderDarkYellow = CreateCellStyle(workbook, true, true, null, HSSFColor.DARK_YELLOW.index, true);
-            HSSFCellStyle cellStyleHeaderLightYellow = CreateCellStyle(workbook, true, true, null, HSSFColor.LIGHT_YELLOW.index, true);
-            HSSFCellStyle cellStyleHeaderLightBlue = CreateCellStyle(workbook, true, true, null, HSSFColor.LIGHT_BLUE.index, true);
+            HSSFCellStyle cellStyleHeaderDarkYellow = CreateCellStyle(workbook, true, true, null, HSSFColor.DarkYellow.Index, true);
+            HSSFCellStyle cellStyleHeaderLightYellow = CreateCellStyle(workbook, true, true, null, HSSFColor.LightYellow.Index, true);
+            HSSFCellStyle cellStyleHeaderLightBlue = CreateCellStyle(workbook, true, true, null, HSSFColor.LightBlue.Index, true);
 
-            HSSFCellStyle cellStyleHeaderDarkYellowBold = CreateCellStyle(workbook, true, true, bold, HSSFColor.DARK_YELLOW.index, true);
-            HSSFCellStyle cellStyleHeaderLightYellowBold = CreateCellStyle(workbook, true, true, bold, HSSFColor.LIGHT_YELLOW.index, true);
-            HSSFCellStyle cellStyleHeaderLightBlueBold = CreateCellStyle(workbook, true, true, bold, HSSFColor.LIGHT_BLUE.index, true);
+            HSSFCellStyle cellStyleHeaderDarkYellowBold = CreateCellStyle(workbook, true, true, bold, HSSFColor.DarkYellow.Index, true);
+            HSSFCellStyle cellStyleHeaderLightYellowBold = CreateCellStyle(workbook, true, true, bold, HSSFColor.LightYellow.Index, true);
+            HSSFCellStyle cellStyleHeaderLightBlueBold = CreateCellStyle(workbook, true, true, bold, HSSFColor.LightBlue.Index, true);
 
-            HSSFCellStyle cellStyleTotalDarkYellowA = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.DARK_YELLOW.index, true);
+            HSSFCellStyle cellStyleTotalDarkYellowA = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.DarkYellow.Index, true);
             cellStyleTotalDarkYellowA.DataFormat = df.GetFormat("0.0");
-            HSSFCellStyle cellStyleTotalDarkYellowC = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.DARK_YELLOW.index, true);
-            HSSFCellStyle cellStyleTotalLightYellowA = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.LIGHT_YELLOW.index, true);
+            HSSFCellStyle cellStyleTotalDarkYellowC = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.DarkYellow.Index, true);
+            HSSFCellStyle cellStyleTotalLightYellowA = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.LightYellow.Index, true);
             cellStyleTotalLightYellowA.DataFormat = df.GetFormat("0.0");
-            HSSFCellStyle cellStyleTotalLightYellowC = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.LIGHT_YELLOW.index, true);
-            HSSFCellStyle cellStyleTotalLightBlueA = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.LIGHT_BLUE.index, true);
+            HSSFCellStyle cellStyleTotalLightYellowC = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.LightYellow.Index, true);
+            HSSFCellStyle cellStyleTotalLightBlueA = CreateCellStyle(workbook, true, true, boldTimes, HSSFColor.LightBlue.Index, true);
             cellStyleTotalLightBlueA.DataFormat = df.GetFormat("0.0");
 
             // create rows
@@ -269,30 +269,30 @@ namespace Report
             s.SetColumnWidth(9, 44 * 64); // width in 256ths of a character for type
 
             // title row
-            HSSFRow titleRow = s.CreateRow(rowIndex);
-            HSSFCell titleCell = titleRow.CreateCell(0);
+            HSSFRow titleRow = (HSSFRow)s.CreateRow(rowIndex);
+            HSSFCell titleCell = (HSSFCell)titleRow.CreateCell(0);
             titleCell.SetCellValue("STAGE III ACTIVE SHORELINE RESPONSE - STR Progress Tracker");
             titleCell.CellStyle = cellStyleTitle;
             // fill in row with empty cells
             for (colIndex = 1; colIndex <= 9; colIndex++)
             {
-                titleCell = titleRow.CreateCell(colIndex);
+                titleCell = (HSSFCell)titleRow.CreateCell(colIndex);
                 titleCell.CellStyle = cellStyleTitle;
             }
-            s.AddMergedRegion(new Region(rowIndex, 0, rowIndex, 9));
+            s.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(rowIndex, rowIndex, 0, 9));
             rowIndex++;
 
             // headers (counts/miles)
-            HSSFRow r = s.CreateRow(rowIndex);
+            HSSFRow r = (HSSFRow)s.CreateRow(rowIndex);
             r.HeightInPoints = 54; // new height in points2
 
-            HSSFCell cell1 = r.CreateCell(0);
+            HSSFCell cell1 = (HSSFCell)r.CreateCell(0);
             cell1.CellStyle = cellStyleHeaderLavendar;
             cell1.SetCellValue(sector == "Houma" ? "PARISH" : "STATE\nCOUNTY");
 
             for (colIndex = 1; colIndex < 9; colIndex += 2)
             {
-                HSSFCell cell = r.CreateCell(colIndex);
+                HSSFCell cell = (HSSFCell)r.CreateCell(colIndex);
                 cell.CellStyle = colIndex < 7 ? cellStyleHeaderDarkYellowBold : cellStyleHeaderLightYellowBold;
 
                 switch (colIndex)
@@ -304,34 +304,34 @@ namespace Report
                 }
 
                 // fill in second cell
-                cell = r.CreateCell(colIndex + 1);
+                cell = (HSSFCell)r.CreateCell(colIndex + 1);
                 cell.CellStyle = colIndex < 7 ? cellStyleHeaderDarkYellowBold : cellStyleHeaderLightYellowBold;
 
-                s.AddMergedRegion(new Region(rowIndex, colIndex, rowIndex, colIndex + 1));
+                s.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(rowIndex, rowIndex, colIndex, colIndex + 1));
             }
 
-            HSSFCell cell2 = r.CreateCell(9);
+            HSSFCell cell2 = (HSSFCell)r.CreateCell(9);
             cell2.CellStyle = cellStyleHeaderLightBlueBold;
             cell2.SetCellValue("STR\nShoreline\nCleared to\nM & M");
 
             rowIndex++;
 
             // headers ( # / miles)
-            r = s.CreateRow(rowIndex);
-            cell1 = r.CreateCell(0);
+            r = (HSSFRow)s.CreateRow(rowIndex);
+            cell1 = (HSSFCell)r.CreateCell(0);
             cell1.CellStyle = cellStyleHeaderLavendar;
-            s.AddMergedRegion(new Region(rowIndex - 1, 0, rowIndex, 0));
+            s.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(rowIndex - 1, rowIndex, 0, 0));
             for (colIndex = 1; colIndex < 9; colIndex += 2)
             {
-                cell2 = r.CreateCell(colIndex);
+                cell2 = (HSSFCell)r.CreateCell(colIndex);
                 cell2.CellStyle = colIndex < 7 ? cellStyleHeaderDarkYellow : cellStyleHeaderLightYellow;
                 cell2.SetCellValue("#");
 
-                cell2 = r.CreateCell(colIndex + 1);
+                cell2 = (HSSFCell)r.CreateCell(colIndex + 1);
                 cell2.CellStyle = colIndex < 7 ? cellStyleHeaderDarkYellow : cellStyleHeaderLightYellow;
                 cell2.SetCellValue(colIndex < 5 ? "(Miles)" : "Miles");
             }
-            cell2 = r.CreateCell(9);
+            cell2 = (HSSFCell)r.CreateCell(9);
             cell2.CellStyle = cellStyleHeaderLightBlue;
             cell2.SetCellValue("Miles");
             rowIndex++;
@@ -358,9 +358,9 @@ namespace Report
                     if (lastStateName != "")
                     {
                         // (add a total row before the new state is processed)
-                        r = s.CreateRow(rowIndex);
+                        r = (HSSFRow)s.CreateRow(rowIndex);
 
-                        cell1 = r.CreateCell(0);
+                        cell1 = (HSSFCell)r.CreateCell(0);
                         cell1.SetCellValue(lastStateName + " Totals");
                         cell1.CellStyle = currentCellStyleTotalLabels;
 
@@ -370,7 +370,7 @@ namespace Report
                             String regionColumnId = Char.ConvertFromUtf32(Char.ConvertToUtf32("A", 0) + colIndex);
                             String sumFunction = String.Format("sum({0}{1}:{2}{3})", regionColumnId, rowIndex + 1 - currentCountyGroupRowCount, regionColumnId, rowIndex);
 
-                            cell2 = r.CreateCell(colIndex);
+                            cell2 = (HSSFCell)r.CreateCell(colIndex);
                             cell2.SetCellFormula(sumFunction);
                             cell2.CellStyle = (colIndex == 1 || colIndex == 3 || colIndex == 5 || colIndex == 7) ? currentCellStyleTotalCounts : currentCellStyleTotalAcres;
                         }
@@ -410,18 +410,18 @@ namespace Report
                 }
 
                 // add a row for the county
-                r = s.CreateRow(rowIndex);
+                r = (HSSFRow)s.CreateRow(rowIndex);
 
                 regionalCountyWithTotalsRowIndexes.Add(rowIndex);
                 currentCountyGroupRowCount++;
 
                 cellIndex = 0;
 
-                cell1 = r.CreateCell(cellIndex++);
+                cell1 = (HSSFCell)r.CreateCell(cellIndex++);
                 cell1.SetCellValue(GetHumanNameOfCounty(county) + " - " + lastStateName);
                 cell1.CellStyle = currentCellStyleLeft;
 
-                cell1 = r.CreateCell(cellIndex++);
+                cell1 = (HSSFCell)r.CreateCell(cellIndex++);
                 int cellValue;
                 cellValue = (countStrsGenerated.ContainsKey(county) ? countStrsGenerated[county] : 0);
                 string cellValueString = cellValue.ToString();
@@ -431,7 +431,7 @@ namespace Report
                 }
                 cell1.CellStyle = cellStyleRightGreenTimesC;
 
-                cell1 = r.CreateCell(cellIndex++);
+                cell1 = (HSSFCell)r.CreateCell(cellIndex++);
                 double cellValueD;
                 cellValueD = milesStrsGenerated.ContainsKey(county) ? milesStrsGenerated[county] : 0;
                 cellValueString = cellValueD.ToString("0.0");
@@ -441,7 +441,7 @@ namespace Report
                 }
                 cell1.CellStyle = cellStyleRightGreenTimesA;
 
-                cell1 = r.CreateCell(cellIndex++);
+                cell1 = (HSSFCell)r.CreateCell(cellIndex++);
                 cellValue = (countStrsActive.ContainsKey(county) ? countStrsActive[county] : 0);
                 cellValueString = cellValue.ToString();
                 if (cellValueString != "0")
@@ -450,7 +450,7 @@ namespace Report
                 }
                 cell1.CellStyle = cellStyleRightGreenTimesC;
 
-                cell1 = r.CreateCell(cellIndex++);
+                cell1 = (HSSFCell)r.CreateCell(cellIndex++);
                 cellValueD = milesStrsActive.ContainsKey(county) ? milesStrsActive[county] : 0;
                 cellValueString = cellValueD.ToString("0.0");
                 if (cellValueString != "0.0")
@@ -459,7 +459,7 @@ namespace Report
                 }
                 cell1.CellStyle = cellStyleRightGreenTimesA;
 
-                cell1 = r.CreateCell(cellIndex++);
+                cell1 = (HSSFCell)r.CreateCell(cellIndex++);
                 cellValue = (countStrsCompleted.ContainsKey(county) ? countStrsCompleted[county] : 0);
                 cellValueString = cellValue.ToString();
                 if (cellValueString != "0")
@@ -468,7 +468,7 @@ namespace Report
                 }
                 cell1.CellStyle = cellStyleRightGreenTimesC;
 
-                cell1 = r.CreateCell(cellIndex++);
+                cell1 = (HSSFCell)r.CreateCell(cellIndex++);
                 cellValueD = milesSirsPreInspection.ContainsKey(county) ? milesSirsPreInspection[county] : 0;
                 cellValueString = cellValueD.ToString("0.0");
                 if (cellValueString != "0.0")
@@ -477,7 +477,7 @@ namespace Report
                 }
                 cell1.CellStyle = cellStyleRightGreenTimesA;
 
-                cell1 = r.CreateCell(cellIndex++);
+                cell1 = (HSSFCell)r.CreateCell(cellIndex++);
                 cellValue = (countStrsCleared.ContainsKey(county) ? countStrsCleared[county] : 0);
                 cellValueString = cellValue.ToString();
                 if (cellValueString != "0")
@@ -486,7 +486,7 @@ namespace Report
                 }
                 cell1.CellStyle = cellStyleRightGreenTimesC;
 
-                cell1 = r.CreateCell(cellIndex++);
+                cell1 = (HSSFCell)r.CreateCell(cellIndex++);
                 cellValueD = milesSirsNoos.ContainsKey(county) ? milesSirsNoos[county] : 0;
                 cellValueString = cellValueD.ToString("0.0");
                 if (cellValueString != "0.0")
@@ -495,7 +495,7 @@ namespace Report
                 }
                 cell1.CellStyle = cellStyleRightGreenTimesA;
 
-                cell1 = r.CreateCell(cellIndex++);
+                cell1 = (HSSFCell)r.CreateCell(cellIndex++);
                 cellValueD = milesClearedToMM.ContainsKey(county) ? milesClearedToMM[county] : 0;
                 cellValueString = cellValueD.ToString("0.0");
                 if (cellValueString != "0.0")
@@ -510,9 +510,9 @@ namespace Report
             // add a total row for the last state
             if (totalStatesProcessed > 1)
             {
-                r = s.CreateRow(rowIndex);
+                r = (HSSFRow)s.CreateRow(rowIndex);
 
-                cell1 = r.CreateCell(0);
+                cell1 = (HSSFCell)r.CreateCell(0);
                 cell1.SetCellValue(lastStateName + " Totals");
                 cell1.CellStyle = currentCellStyleTotalLabels;
 
@@ -521,7 +521,7 @@ namespace Report
                     String regionColumnId = Char.ConvertFromUtf32(Char.ConvertToUtf32("A", 0) + colIndex);
                     String sumFunction = String.Format("sum({0}{1}:{2}{3})", regionColumnId, rowIndex + 1 - currentCountyGroupRowCount, regionColumnId, rowIndex);
 
-                    cell2 = r.CreateCell(colIndex);
+                    cell2 = (HSSFCell)r.CreateCell(colIndex);
                     cell2.SetCellFormula(sumFunction);
                     cell2.CellStyle = (colIndex == 1 || colIndex == 3 || colIndex == 5 || colIndex == 7) ? currentCellStyleTotalCounts : currentCellStyleTotalAcres;
                 }
@@ -530,9 +530,9 @@ namespace Report
             }
 
             // add a total row summing the county rows
-            r = s.CreateRow(rowIndex);
+            r = (HSSFRow)s.CreateRow(rowIndex);
 
-            cell1 = r.CreateCell(0);
+            cell1 = (HSSFCell)r.CreateCell(0);
             cell1.SetCellValue("Totals");
             cell1.CellStyle = cellStyleHeaderLavendar;
 
@@ -552,7 +552,7 @@ namespace Report
 
                     String sumFunction = String.Format("sum({0})", sumFormulaString);
 
-                    cell2 = r.CreateCell(colIndex);
+                    cell2 = (HSSFCell)r.CreateCell(colIndex);
                     cell2.SetCellFormula(sumFunction);
 
                     if (colIndex == 1 || colIndex == 3 || colIndex == 5)

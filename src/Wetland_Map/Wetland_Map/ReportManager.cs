@@ -547,10 +547,10 @@ namespace Report
 
         private void AddCellStyleBorders(HSSFCellStyle style)
         {
-            style.BorderTop = HSSFCellStyle.BORDER_THIN;
-            style.BorderLeft = HSSFCellStyle.BORDER_THIN;
-            style.BorderBottom = HSSFCellStyle.BORDER_THIN;
-            style.BorderRight = HSSFCellStyle.BORDER_THIN;
+            style.BorderTop = NPOI.SS.UserModel.BorderStyle.Thin;
+            style.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
+            style.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
+            style.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
         }
 
         private string GetColumnLetterFromIndex(int i)
@@ -706,64 +706,64 @@ namespace Report
 
         private void AddDashboardOilingBreakdownSheet(HSSFWorkbook workbook, string sector)
         {
-            HSSFSheet sheet = workbook.CreateSheet("Oiling Breakdown");
+            HSSFSheet sheet = (HSSFSheet)workbook.CreateSheet("Oiling Breakdown");
 
-            HSSFDataFormat format = workbook.CreateDataFormat();
+            HSSFDataFormat format = (HSSFDataFormat)workbook.CreateDataFormat();
 
-            HSSFFont boldFont = workbook.CreateFont();
-            boldFont.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+            HSSFFont boldFont = (HSSFFont)workbook.CreateFont();
+            boldFont.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
-            HSSFFont altCellFont = workbook.CreateFont();
+            HSSFFont altCellFont = (HSSFFont)workbook.CreateFont();
             altCellFont.FontName = "Times New Roman";
 
-            HSSFFont boldAltCellFont = workbook.CreateFont();
+            HSSFFont boldAltCellFont = (HSSFFont)workbook.CreateFont();
             boldAltCellFont.FontName = "Times New Roman";
-            boldAltCellFont.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+            boldAltCellFont.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
 
             HSSFPalette palette = workbook.GetCustomPalette();
-            palette.SetColorAtIndex(HSSFColor.LIGHT_GREEN.index, 0xD7, 0xE4, 0xBC);
-            palette.SetColorAtIndex(HSSFColor.LAVENDER.index, 0xCC, 0xC0, 0xDA);
-            palette.SetColorAtIndex(HSSFColor.GREY_25_PERCENT.index, 0xFD, 0xE9, 0xD9);
-            palette.SetColorAtIndex(HSSFColor.GREY_40_PERCENT.index, 0xFA, 0xC0, 0x90);
-            palette.SetColorAtIndex(HSSFColor.GREY_50_PERCENT.index, 0xF7, 0x96, 0x46);
+            palette.SetColorAtIndex(HSSFColor.LightGreen.Index, 0xD7, 0xE4, 0xBC);
+            palette.SetColorAtIndex(HSSFColor.Lavender.Index, 0xCC, 0xC0, 0xDA);
+            palette.SetColorAtIndex(HSSFColor.Grey25Percent.Index, 0xFD, 0xE9, 0xD9);
+            palette.SetColorAtIndex(HSSFColor.Grey40Percent.Index, 0xFA, 0xC0, 0x90);
+            palette.SetColorAtIndex(HSSFColor.Grey50Percent.Index, 0xF7, 0x96, 0x46);
 
             HSSFCellStyle renderedAltTextStyle = CreateCellStyle(workbook, false, true, boldAltCellFont, -1, true);
 
             HSSFCellStyle textBoldUnderlined = CreateCellStyle(workbook, true, true, boldFont, -1, true);
 
             HSSFCellStyle textUnderlined = CreateCellStyle(workbook, true, true, null, -1, true);
-            HSSFCellStyle textUnderlinedOilColor = CreateCellStyle(workbook, true, true, null, HSSFColor.LIGHT_GREEN.index, true);
+            HSSFCellStyle textUnderlinedOilColor = CreateCellStyle(workbook, true, true, null, HSSFColor.LightGreen.Index, true);
 
             HSSFCellStyle boldTextUnderlined = CreateCellStyle(workbook, true, true, boldFont, -1, true);
-            HSSFCellStyle boldTextUnderlinedOilColor = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.LIGHT_GREEN.index, true);
+            HSSFCellStyle boldTextUnderlinedOilColor = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.LightGreen.Index, true);
 
             HSSFCellStyle distanceUnderlined = CreateCellStyle(workbook, true, true, altCellFont, -1, true);
             distanceUnderlined.DataFormat = format.GetFormat("0.0");
             HSSFCellStyle percentUnderlined = CreateCellStyle(workbook, true, true, altCellFont, -1, true);
             percentUnderlined.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
-            HSSFCellStyle distanceUnderlinedOilColor = CreateCellStyle(workbook, true, true, boldAltCellFont, HSSFColor.LIGHT_GREEN.index, true);
+            HSSFCellStyle distanceUnderlinedOilColor = CreateCellStyle(workbook, true, true, boldAltCellFont, HSSFColor.LightGreen.Index, true);
             distanceUnderlinedOilColor.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle percentUnderlinedOilColor = CreateCellStyle(workbook, true, true, boldAltCellFont, HSSFColor.LIGHT_GREEN.index, true);
+            HSSFCellStyle percentUnderlinedOilColor = CreateCellStyle(workbook, true, true, boldAltCellFont, HSSFColor.LightGreen.Index, true);
             percentUnderlinedOilColor.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 
-            HSSFCellStyle renderedAltTextColor25 = CreateCellStyle(workbook, false, true, boldAltCellFont, HSSFColor.GREY_25_PERCENT.index, true);
-            HSSFCellStyle renderedAltTextColor40 = CreateCellStyle(workbook, false, true, boldAltCellFont, HSSFColor.GREY_40_PERCENT.index, true);
-            HSSFCellStyle renderedAltTextColor50 = CreateCellStyle(workbook, false, true, boldAltCellFont, HSSFColor.GREY_50_PERCENT.index, true);
+            HSSFCellStyle renderedAltTextColor25 = CreateCellStyle(workbook, false, true, boldAltCellFont, HSSFColor.Grey25Percent.Index, true);
+            HSSFCellStyle renderedAltTextColor40 = CreateCellStyle(workbook, false, true, boldAltCellFont, HSSFColor.Grey40Percent.Index, true);
+            HSSFCellStyle renderedAltTextColor50 = CreateCellStyle(workbook, false, true, boldAltCellFont, HSSFColor.Grey50Percent.Index, true);
 
-            HSSFCellStyle boldTextUnderlinedColor25 = CreateCellStyle(workbook, true, true, boldAltCellFont, HSSFColor.GREY_25_PERCENT.index, true);
-            HSSFCellStyle boldTextUnderlinedColor40 = CreateCellStyle(workbook, true, true, boldAltCellFont, HSSFColor.GREY_40_PERCENT.index, true);
-            HSSFCellStyle boldTextUnderlinedColor50 = CreateCellStyle(workbook, true, true, boldAltCellFont, HSSFColor.GREY_50_PERCENT.index, true);
-            HSSFCellStyle distanceUnderlinedColor25 = CreateCellStyle(workbook, true, true, altCellFont, HSSFColor.GREY_25_PERCENT.index, true);
+            HSSFCellStyle boldTextUnderlinedColor25 = CreateCellStyle(workbook, true, true, boldAltCellFont, HSSFColor.Grey25Percent.Index, true);
+            HSSFCellStyle boldTextUnderlinedColor40 = CreateCellStyle(workbook, true, true, boldAltCellFont, HSSFColor.Grey40Percent.Index, true);
+            HSSFCellStyle boldTextUnderlinedColor50 = CreateCellStyle(workbook, true, true, boldAltCellFont, HSSFColor.Grey50Percent.Index, true);
+            HSSFCellStyle distanceUnderlinedColor25 = CreateCellStyle(workbook, true, true, altCellFont, HSSFColor.Grey25Percent.Index, true);
             distanceUnderlinedColor25.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle percentUnderlinedColor25 = CreateCellStyle(workbook, true, true, altCellFont, HSSFColor.GREY_25_PERCENT.index, true);
+            HSSFCellStyle percentUnderlinedColor25 = CreateCellStyle(workbook, true, true, altCellFont, HSSFColor.Grey25Percent.Index, true);
             percentUnderlinedColor25.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
-            HSSFCellStyle distanceUnderlinedColor40 = CreateCellStyle(workbook, true, true, altCellFont, HSSFColor.GREY_40_PERCENT.index, true);
+            HSSFCellStyle distanceUnderlinedColor40 = CreateCellStyle(workbook, true, true, altCellFont, HSSFColor.Grey40Percent.Index, true);
             distanceUnderlinedColor40.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle percentUnderlinedColor40 = CreateCellStyle(workbook, true, true, altCellFont, HSSFColor.GREY_40_PERCENT.index, true);
+            HSSFCellStyle percentUnderlinedColor40 = CreateCellStyle(workbook, true, true, altCellFont, HSSFColor.Grey40Percent.Index, true);
             percentUnderlinedColor40.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
-            HSSFCellStyle distanceUnderlinedColor50 = CreateCellStyle(workbook, true, true, altCellFont, HSSFColor.GREY_50_PERCENT.index, true);
+            HSSFCellStyle distanceUnderlinedColor50 = CreateCellStyle(workbook, true, true, altCellFont, HSSFColor.Grey50Percent.Index, true);
             distanceUnderlinedColor50.DataFormat = format.GetFormat("0.0");
-            HSSFCellStyle percentUnderlinedColor50 = CreateCellStyle(workbook, true, true, altCellFont, HSSFColor.GREY_50_PERCENT.index, true);
+            HSSFCellStyle percentUnderlinedColor50 = CreateCellStyle(workbook, true, true, altCellFont, HSSFColor.Grey50Percent.Index, true);
             percentUnderlinedColor50.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 
             string headerText = "Segment,Total Shoreline Surveyed,Heavy,Moderate,Light,Very Light,Trace\n(< 1%),No Oil Observed,Oiled as of Last Survey";
@@ -772,30 +772,30 @@ namespace Report
             int colIndex = 0;
 
             // title
-            HSSFRow row = sheet.CreateRow(rowIndex);
-            HSSFCell cell = row.CreateCell(0);
+            HSSFRow row = (HSSFRow)sheet.CreateRow(rowIndex);
+            HSSFCell cell = (HSSFCell)row.CreateCell(0);
             cell.SetCellValue("DETAILED BREAKDOWN OF SURFACE OILING CONDITIIONS - As of Last Stage III Survey");
             cell.CellStyle = textBoldUnderlined;
             for (int i = 1; i <= 8; i++)
             {
-                cell = row.CreateCell(i);
+                cell = (HSSFCell)row.CreateCell(i);
                 cell.CellStyle = textBoldUnderlined;
             }
-            sheet.AddMergedRegion(new Region(rowIndex, 0, rowIndex, 8));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(rowIndex, rowIndex, 0, 8));
             rowIndex++;
             AddXlsHeader(sheet, ref rowIndex, headerText, "", sector, boldTextUnderlinedOilColor, XlsHeaderFormat.SummaryCountyDashboardDetail);
 
             //squigglys for 2nd column
-            row = sheet.CreateRow(rowIndex);
-            cell = row.CreateCell(0);
+            row = (HSSFRow)sheet.CreateRow(rowIndex);
+            cell = (HSSFCell)row.CreateCell(0);
             cell.CellStyle = textUnderlined;
             for (int i = 1; i <= 8; i++)
             {
-                cell = row.CreateCell(i);
+                cell = (HSSFCell)row.CreateCell(i);
                 cell.SetCellValue("Miles");
                 cell.CellStyle = textUnderlinedOilColor;
             }
-            sheet.AddMergedRegion(new Region(rowIndex - 1, 0, rowIndex, 0));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(rowIndex - 1, rowIndex, 0, 0));
             rowIndex++;
             sheet.GetRow(rowIndex - 3).GetCell(0).CellStyle = textUnderlined;
             for (int i = 1; i <= 8; i++)
@@ -825,8 +825,8 @@ namespace Report
                 {
                     if (currentState != "")
                     {
-                        row = sheet.CreateRow(rowIndex);
-                        cell = row.CreateCell(0);
+                        row = (HSSFRow)sheet.CreateRow(rowIndex);
+                        cell = (HSSFCell)row.CreateCell(0);
                         cell.SetCellValue(currentState + " Totals");
                         cell.CellStyle = boldTextUnderlinedColorX;
 
@@ -836,7 +836,7 @@ namespace Report
                             string colLetterX = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + colIndexX);
                             string formulaX = string.Format("sum({0}{1}:{2}{3})", colLetterX, (rowIndex - rowsInCounty + 1).ToString(), colLetterX, rowIndex.ToString());
 
-                            cell = row.CreateCell(colIndexX);
+                            cell = (HSSFCell)row.CreateCell(colIndexX);
                             cell.SetCellFormula(formulaX);
                             cell.CellStyle = percentUnderlinedColorX;
                         }
@@ -873,14 +873,14 @@ namespace Report
                 rowIndices.Add(rowIndex);
                 rowsInCounty++;
                 colIndex = 0;
-                row = sheet.CreateRow(rowIndex);
-                cell = row.CreateCell(colIndex++);
+                row = (HSSFRow)sheet.CreateRow(rowIndex);
+                cell = (HSSFCell)row.CreateCell(colIndex++);
                 cell.SetCellValue(GetHumanNameOfCounty(county) + " - " + currentState);
                 cell.CellStyle = renderedAltTextStyleX;
 
 
                 //total oiling
-                cell = row.CreateCell(colIndex++);
+                cell = (HSSFCell)row.CreateCell(colIndex++);
                 double dist = 0.0;
                 if (snappingReportDataD.SegmentOilingLengthsByCountyUsingMaxOiling.ContainsKey(county))
                 {
@@ -898,7 +898,7 @@ namespace Report
                 string[] oilingCategories = { "Heavy", "Moderate", "Light", "Very_Light", "Trace", "NOO" };
                 foreach (string oilingCategory in oilingCategories)
                 {
-                    cell = row.CreateCell(colIndex++);
+                    cell = (HSSFCell)row.CreateCell(colIndex++);
                     dist = 0.0;
                     if (snappingReportDataD.SegmentOilingLengthsByCountyCategoryUsingMaxOiling.ContainsKey(county + "-" + oilingCategory))
                     {
@@ -927,7 +927,7 @@ namespace Report
                 }
 
                 //oiled is the sum of the oiling categories
-                cell = row.CreateCell(colIndex++);
+                cell = (HSSFCell)row.CreateCell(colIndex++);
                 string formula = string.Format("sum(C{0}:G{0})", (rowIndex + 1).ToString());
                 cell.SetCellFormula(formula);
                 cell.CellStyle = distanceUnderlined;
@@ -938,8 +938,8 @@ namespace Report
             //Add totals for last state/sector
             if (countyCount > 1)
             {
-                row = sheet.CreateRow(rowIndex);
-                cell = row.CreateCell(0);
+                row = (HSSFRow)sheet.CreateRow(rowIndex);
+                cell = (HSSFCell)row.CreateCell(0);
                 cell.SetCellValue(currentState + " Totals");
                 cell.CellStyle = boldTextUnderlinedColorX;
 
@@ -948,7 +948,7 @@ namespace Report
                     string colLetterX = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + colIndexX);
                     string formulaX = string.Format("sum({0}{1}:{2}{3})", colLetterX, (rowIndex - rowsInCounty + 1).ToString(), colLetterX, rowIndex.ToString());
 
-                    cell = row.CreateCell(colIndexX);
+                    cell = (HSSFCell)row.CreateCell(colIndexX);
                     cell.SetCellFormula(formulaX);
                     cell.CellStyle = percentUnderlinedColorX;
                 }
@@ -956,8 +956,8 @@ namespace Report
             }
 
             // totals
-            row = sheet.CreateRow(rowIndex);
-            cell = row.CreateCell(0);
+            row = (HSSFRow)sheet.CreateRow(rowIndex);
+            cell = (HSSFCell)row.CreateCell(0);
             cell.SetCellValue("Totals");
             cell.CellStyle = boldTextUnderlined;
 
@@ -978,7 +978,7 @@ namespace Report
 
                     string formula = string.Format("sum({0})", cells);
 
-                    cell = row.CreateCell(colIndexX);
+                    cell = (HSSFCell)row.CreateCell(colIndexX);
                     cell.SetCellFormula(formula);
                     cell.CellStyle = distanceUnderlinedOilColor;
                 }

@@ -110,13 +110,13 @@ namespace Report
             // create formats
             //
             HSSFCellStyle titleCellStyle = this.CreateCellStyle(workbook, true, false, boldFont, -1, false);
-            HSSFCellStyle colHeaderCellStyle = this.CreateCellStyle(workbook, true, true, boldFont, HSSFColor.LIGHT_CORNFLOWER_BLUE.index, true);
-            HSSFCellStyle statesCellStyle = this.CreateCellStyle(workbook, false, false, boldFont, HSSFColor.LIGHT_CORNFLOWER_BLUE.index, false);
+            HSSFCellStyle colHeaderCellStyle = this.CreateCellStyle(workbook, true, true, boldFont, HSSFColor.LightCornflowerBlue.Index, true);
+            HSSFCellStyle statesCellStyle = this.CreateCellStyle(workbook, false, false, boldFont, HSSFColor.LightCornflowerBlue.Index, false);
             HSSFCellStyle dataCellStyle = this.CreateCellStyle(workbook, false, true, null, -1, false);
             HSSFCellStyle dataCellForValueStyle = this.CreateCellStyle(workbook, false, true, null, -1, false);
             dataCellForValueStyle.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
-            HSSFCellStyle totalsCellStyle = this.CreateCellStyle(workbook, false, true, boldFont, HSSFColor.LIGHT_CORNFLOWER_BLUE.index, false);
-            HSSFCellStyle totalsCellForValueStyle = this.CreateCellStyle(workbook, false, true, boldFont, HSSFColor.LIGHT_CORNFLOWER_BLUE.index, false);
+            HSSFCellStyle totalsCellStyle = this.CreateCellStyle(workbook, false, true, boldFont, HSSFColor.LightCornflowerBlue.Index, false);
+            HSSFCellStyle totalsCellForValueStyle = this.CreateCellStyle(workbook, false, true, boldFont, HSSFColor.LightCornflowerBlue.Index, false);
             totalsCellForValueStyle.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 
             //
@@ -129,22 +129,22 @@ namespace Report
             HSSFRow xlsRow;
             HSSFCell xlsCell;
 
-            HSSFSheet bigFiveSummarySheet = workbook.CreateSheet("Summary as of " + asOfDate.ToString("dd-MMM-yyyy"));
+            HSSFSheet bigFiveSummarySheet = (HSSFSheet)workbook.CreateSheet("Summary as of " + asOfDate.ToString("dd-MMM-yyyy"));
             for (int column = 0; column < columnCount; ++column)
             {
                 bigFiveSummarySheet.SetColumnWidth(column, 5 * 1024);
             }
 
-            xlsCell = bigFiveSummarySheet.CreateRow(row).CreateCell(0);
+            xlsCell = (HSSFCell)bigFiveSummarySheet.CreateRow(row).CreateCell(0);
             xlsCell.SetCellValue(sector + " ICP - Most Recent Ground Survey as of " + asOfDate.ToString("dd-MMM-yyyy"));
             xlsCell.CellStyle = titleCellStyle;
-            bigFiveSummarySheet.AddMergedRegion(new Region(row, 0, row, columnCount - 1));
+            bigFiveSummarySheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, columnCount - 1));
             ++row;
 
-            xlsCell = bigFiveSummarySheet.CreateRow(row).CreateCell(0);
+            xlsCell = (HSSFCell)bigFiveSummarySheet.CreateRow(row).CreateCell(0);
             xlsCell.SetCellValue("All lengths shown are in MILES");
             xlsCell.CellStyle = titleCellStyle;
-            bigFiveSummarySheet.AddMergedRegion(new Region(row, 0, row, columnCount - 1));
+            bigFiveSummarySheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, columnCount - 1));
             ++row;
 
             //
@@ -175,10 +175,10 @@ namespace Report
                 //
                 if (OpDivStatesHash.Count > 1)
                 {
-                    xlsCell = bigFiveSummarySheet.CreateRow(row).CreateCell(0);
+                    xlsCell = (HSSFCell)bigFiveSummarySheet.CreateRow(row).CreateCell(0);
                     xlsCell.SetCellValue(GetStateNameFromAbbreviation(state));
                     xlsCell.CellStyle = statesCellStyle;
-                    bigFiveSummarySheet.AddMergedRegion(new Region(row, 0, row, columnCount - 1));
+                    bigFiveSummarySheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, columnCount - 1));
                     ++row;
                 }
 
@@ -187,11 +187,11 @@ namespace Report
                 //
                 string[] dayColumns = new string[] { ((sector == "Houma") ? "Parish" : "County"), "Total Shoreline Surveyed", "Currently Oiled", "Currently No Oil Observed", "Total Shoreline Oiled", "SCAT Assessed to Date" };
 
-                xlsRow = bigFiveSummarySheet.CreateRow(row);
+                xlsRow = (HSSFRow)bigFiveSummarySheet.CreateRow(row);
                 cell = 0;
                 foreach (string dayColumn in dayColumns)
                 {
-                    xlsCell = bigFiveSummarySheet.CreateRow(row).CreateCell(cell);
+                    xlsCell = (HSSFCell)bigFiveSummarySheet.CreateRow(row).CreateCell(cell);
                     xlsCell.SetCellValue(dayColumn);
                     xlsCell.CellStyle = colHeaderCellStyle;
                     ++cell;
@@ -217,7 +217,7 @@ namespace Report
                     // write county data - segment/unique segment length in column A,
                     // oiled length in column D
                     //
-                    xlsRow = bigFiveSummarySheet.CreateRow(row);
+                    xlsRow = (HSSFRow)bigFiveSummarySheet.CreateRow(row);
 
                     double[] columnContents = new double[columnCount];
                     columnContents[1] = stateToSurveyedLength.ContainsKey(comp) ? stateToSurveyedLength[comp] : 0.0;
@@ -226,7 +226,7 @@ namespace Report
 
                     for (int column = 0; column < columnCount; ++column)
                     {
-                        xlsCell = xlsRow.CreateCell(column);
+                        xlsCell = (HSSFCell)xlsRow.CreateCell(column);
 
                         if (column == 0)
                         {
@@ -258,10 +258,10 @@ namespace Report
                 //
                 grandTotalsRows.Add(row + 1);
 
-                xlsRow = bigFiveSummarySheet.CreateRow(row);
+                xlsRow = (HSSFRow)bigFiveSummarySheet.CreateRow(row);
                 for (int column = 0; column < columnCount; ++column)
                 {
-                    xlsCell = xlsRow.CreateCell(column);
+                    xlsCell = (HSSFCell)xlsRow.CreateCell(column);
                     if (column == 0)
                     {
                         xlsCell.SetCellValue("Totals");
@@ -284,10 +284,10 @@ namespace Report
             //
             if (OpDivStatesHash.Count > 1)
             {
-                xlsRow = bigFiveSummarySheet.CreateRow(row);
+                xlsRow = (HSSFRow)bigFiveSummarySheet.CreateRow(row);
                 for (int column = 0; column < columnCount; ++column)
                 {
-                    xlsCell = xlsRow.CreateCell(column);
+                    xlsCell = (HSSFCell)xlsRow.CreateCell(column);
 
                     if (column == 0)
                     {
@@ -320,16 +320,16 @@ namespace Report
             ReportForm.AddOutputText("creating running total report");
             HSSFWorkbook workbook = new HSSFWorkbook();
             InitializeWorkbook(workbook);
-            HSSFDataFormat formatter = workbook.CreateDataFormat();
-            HSSFFont boldFont = workbook.CreateFont();
-            boldFont.Boldweight = HSSFFont.BOLDWEIGHT_BOLD;
+            HSSFDataFormat formatter = (HSSFDataFormat)workbook.CreateDataFormat();
+            HSSFFont boldFont = (HSSFFont)workbook.CreateFont();
+            boldFont.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
             HSSFCellStyle dataCellStyle = this.CreateCellStyle(workbook, false, false, null, -1, false);
             HSSFCellStyle dataCellStyle2 = this.CreateCellStyle(workbook, false, true, null, -1, false);
             HSSFCellStyle dataCellForValueStyle = this.CreateCellStyle(workbook, false, true, null, -1, false);
             dataCellForValueStyle.DataFormat = formatter.GetFormat("0.0");
             HSSFCellStyle titleCellStyle = this.CreateCellStyle(workbook, false, false, boldFont, -1, false);
-            HSSFCellStyle colHeaderCellStyle = this.CreateCellStyle(workbook, true, true, null, HSSFColor.LIGHT_CORNFLOWER_BLUE.index, true);
-            HSSFSheet runningTotalSheet = workbook.CreateSheet("Running Totals");
+            HSSFCellStyle colHeaderCellStyle = this.CreateCellStyle(workbook, true, true, null, HSSFColor.LightCornflowerBlue.Index, true);
+            HSSFSheet runningTotalSheet = (HSSFSheet)workbook.CreateSheet("Running Totals");
             HSSFRow xlsRow;
             HSSFCell xlsCell;
 
@@ -339,11 +339,11 @@ namespace Report
             string columnsString = "Date,Total Surveyed,Heavy,Moderate,Light,Very Light,Heavy TB,Moderate TB,Light TB,Negligible TB,TB Total,NOO,Currently Oiled";
             for (int i = 0; i < titleLines.Length; ++i)
             {
-                xlsRow = runningTotalSheet.CreateRow(row);
-                xlsCell = xlsRow.CreateCell(0);
+                xlsRow = (HSSFRow)runningTotalSheet.CreateRow(row);
+                xlsCell = (HSSFCell)xlsRow.CreateCell(0);
                 xlsCell.CellStyle = (i == 0) ? titleCellStyle : dataCellStyle;
                 xlsCell.SetCellValue(titleLines[i]);
-                runningTotalSheet.AddMergedRegion(new Region(row, 0, row, columnsString.Split(",".ToCharArray()).Length - 1));
+                runningTotalSheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, columnsString.Split(",".ToCharArray()).Length - 1));
                 ++row;
             }
 
@@ -354,11 +354,11 @@ namespace Report
             //
             foreach (OilingSummaryLine summaryLine in summaryLines)
             {
-                xlsRow = runningTotalSheet.CreateRow(row);
+                xlsRow = (HSSFRow)runningTotalSheet.CreateRow(row);
                 cell = 0;
                 foreach (string column in columnsString.Split(",".ToCharArray()))
                 {
-                    xlsCell = xlsRow.CreateCell(cell);
+                    xlsCell = (HSSFCell)xlsRow.CreateCell(cell);
                     ++cell;
                     switch (column)
                     {
@@ -416,8 +416,8 @@ namespace Report
 
         private void AddXlsHeader(HSSFSheet sheet, ref int row, string header, string state, string sector, HSSFCellStyle cellStyle, ReportManager.XlsHeaderFormat headerFormat)
         {
-            HSSFRow headerRow = sheet.CreateRow(row);
-            HSSFRow subHeaderRow = sheet.CreateRow(row + 1);
+            HSSFRow headerRow = (HSSFRow)sheet.CreateRow(row);
+            HSSFRow subHeaderRow = (HSSFRow)sheet.CreateRow(row + 1);
 
             if (headerFormat == ReportManager.XlsHeaderFormat.DashboardScatSurveys ||
                 headerFormat == ReportManager.XlsHeaderFormat.SummaryCountyDashboardDetail ||
@@ -442,8 +442,8 @@ namespace Report
 
                 sheet.SetColumnWidth(column, this.GetXlsHeaderColumnWidth(columnTitle, headerFormat));
 
-                HSSFCell centerCell = headerRow.CreateCell(column);
-                HSSFCell tbCell = subHeaderRow.CreateCell(column);
+                HSSFCell centerCell = (HSSFCell)headerRow.CreateCell(column);
+                HSSFCell tbCell = (HSSFCell)subHeaderRow.CreateCell(column);
 
 
                 centerCell.CellStyle = cellStyle;
@@ -472,13 +472,13 @@ namespace Report
                     // otherwise, just write the header as it is
                     //
                     centerCell.SetCellValue(columnTitle);
-                    sheet.AddMergedRegion(new Region(row, column, row + 1, column));
+                    sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row + 1, column, column));
                 }
 
                 ++column;
             }
 
-            sheet.AddMergedRegion(new Region(row, tbColumnStart, row, tbColumnEnd));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, tbColumnStart, tbColumnEnd));
 
             row += 2;
         }
@@ -652,15 +652,15 @@ namespace Report
 
             for (int column = 0; column < 3; ++column)
             {
-                HSSFRow xlsRow = sheet.CreateRow(row + column);
-                HSSFCell xlsCell = xlsRow.CreateCell(0);
+                HSSFRow xlsRow = (HSSFRow)sheet.CreateRow(row + column);
+                HSSFCell xlsCell = (HSSFCell)xlsRow.CreateCell(0);
                 xlsCell.SetCellValue("Totals (" + units[column] + ")");
 
                 for (int i = 1; i < 12; ++i)
                 {
                     string col = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + i);
                     string formula = string.Format("sum({0}{1}:{2}{3}) * {4}", col, (4).ToString(), col, (row).ToString(), factors[column]);
-                    xlsCell = xlsRow.CreateCell(i);
+                    xlsCell = (HSSFCell)xlsRow.CreateCell(i);
                     xlsCell.SetCellFormula(formula);
                     xlsCell.CellStyle = (units[column] == "m") ? styleWhole : styleDecimal;
                 }
@@ -735,12 +735,12 @@ namespace Report
                 }
 
                 ++dayTotalRows;
-                xlsRow = sheet.CreateRow(row);
+                xlsRow = (HSSFRow)sheet.CreateRow(row);
                 cell = 0;
                 //
                 // write name of op div in first cell
                 //
-                xlsCell = xlsRow.CreateCell(cell);
+                xlsCell = (HSSFCell)xlsRow.CreateCell(cell);
                 xlsCell.SetCellValue(opDiv);
                 xlsCell.CellStyle = cellStyleData;
 
@@ -751,7 +751,7 @@ namespace Report
                 ++cell;
                 foreach (string datum in data.Split(",".ToCharArray()))
                 {
-                    xlsCell = xlsRow.CreateCell(cell++);
+                    xlsCell = (HSSFCell)xlsRow.CreateCell(cell++);
                     xlsCell.SetCellValue(double.Parse(datum) * ReportManager.MetersToKilometers);
                     xlsCell.CellStyle = cellStyleDataRounded;
                 }
@@ -759,7 +759,7 @@ namespace Report
                 //
                 // write TB total
                 //
-                xlsCell = xlsRow.CreateCell(cell);
+                xlsCell = (HSSFCell)xlsRow.CreateCell(cell);
                 xlsCell.SetCellFormula(string.Format("sum(B{0}:G{0})", (row + 1).ToString()));
                 xlsCell.CellStyle = cellStyleDataRounded;
 
@@ -771,17 +771,17 @@ namespace Report
 
             for (int i = 0; i < units.Length; ++i)
             {
-                xlsRow = sheet.CreateRow(row);
+                xlsRow = (HSSFRow)sheet.CreateRow(row);
                 cell = 0;
 
-                xlsCell = xlsRow.CreateCell(cell++);
+                xlsCell = (HSSFCell)xlsRow.CreateCell(cell++);
                 xlsCell.SetCellValue(state + " day total (" + units[i] + ")");
                 xlsCell.CellStyle = cellStyleTotalWhole;
 
                 for (int column2 = 1; column2 < 8; ++column2)
                 {
                     string col = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + cell);
-                    xlsCell = xlsRow.CreateCell(cell++);
+                    xlsCell = (HSSFCell)xlsRow.CreateCell(cell++);
                     xlsCell.SetCellFormula(string.Format("sum({0}{1}:{0}{2}) * {3}", col, (row - i - dayTotalRows + 1).ToString(), (row - i).ToString(), factors[i].ToString()));
                     xlsCell.CellStyle = cellStyleTotalDecimal;
                 }
@@ -802,12 +802,12 @@ namespace Report
 
             for (int i = 0; i < units.Length; ++i)
             {
-                HSSFRow xlsRow = sheet.CreateRow(row++);
-                HSSFCell xlsCell = xlsRow.CreateCell(0);
+                HSSFRow xlsRow = (HSSFRow)sheet.CreateRow(row++);
+                HSSFCell xlsCell = (HSSFCell)xlsRow.CreateCell(0);
                 xlsCell.SetCellValue("Day TOTAL (" + units[i] + ")");
                 xlsCell.CellStyle = styleWhole;
 
-                xlsCell = xlsRow.CreateCell(1);
+                xlsCell = (HSSFCell)xlsRow.CreateCell(1);
                 xlsCell.CellStyle = styleWhole;
 
                 for (int column = 1; column < 8; ++column)
@@ -822,7 +822,7 @@ namespace Report
 
                     string formula = string.Join("+", columnParts.ToArray());
 
-                    xlsCell = xlsRow.CreateCell(column);
+                    xlsCell = (HSSFCell)xlsRow.CreateCell(column);
                     xlsCell.SetCellFormula(formula);
                     xlsCell.CellStyle = styleDecimal;
                 }
@@ -834,16 +834,16 @@ namespace Report
             //
             // write to-dates header
             //
-            HSSFCell cell = sheet.CreateRow(row).CreateCell(0);
+            HSSFCell cell = (HSSFCell)sheet.CreateRow(row).CreateCell(0);
             cell.SetCellValue("To-Date Totals as of " + noLaterThanDate.ToString("dd-MMM-yyyy"));
             cell.CellStyle = styleTitle;
-            sheet.AddMergedRegion(new Region(row, 0, row, 7));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, 7));
 
             ++row;
-            cell = sheet.CreateRow(row).CreateCell(0);
+            cell = (HSSFCell)sheet.CreateRow(row).CreateCell(0);
             cell.SetCellValue("All lengths shown are in KILOMETERS unless otherwise indicated");
             cell.CellStyle = styleTitle;
-            sheet.AddMergedRegion(new Region(row, 0, row, 7));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, 7));
 
             ++row;
 
@@ -864,22 +864,22 @@ namespace Report
                     //
                     // write state to-date totals out first - row
                     //
-                    HSSFRow xlsRow = sheet.CreateRow(row);
+                    HSSFRow xlsRow = (HSSFRow)sheet.CreateRow(row);
                     column = 0;
                     
-                    cell = xlsRow.CreateCell(column++);
+                    cell = (HSSFCell)xlsRow.CreateCell(column++);
                     cell.SetCellValue(state + " to-date Total (" + unitsTitle[i] + ")");
                     cell.CellStyle = styleWhole;
 
                     string data = this.GetCategorizationsString(statesToDateTotals[state], false, true);
                     foreach (string datum in data.Split(",".ToCharArray()))
                     {
-                        cell = xlsRow.CreateCell(column++);
+                        cell = (HSSFCell)xlsRow.CreateCell(column++);
                         cell.SetCellValue(double.Parse(datum) * unitsFactor[i]);
                         cell.CellStyle = styleDecimal;
                     }
 
-                    cell = xlsRow.CreateCell(column);
+                    cell = (HSSFCell)xlsRow.CreateCell(column);
                     cell.SetCellFormula(string.Format("sum(B{0}:G{0})", (row + 1).ToString()));
                     cell.CellStyle = styleDecimal;
 
@@ -899,8 +899,8 @@ namespace Report
             //
             for (int i = 0; i < unitsTitle.Length; ++i)
             {
-                HSSFRow xlsRow = sheet.CreateRow(row++);
-                HSSFCell xlsCell = xlsRow.CreateCell(0);
+                HSSFRow xlsRow = (HSSFRow)sheet.CreateRow(row++);
+                HSSFCell xlsCell = (HSSFCell)xlsRow.CreateCell(0);
                 xlsCell.SetCellValue("To-Date TOTAL (" + unitsTitle[i] + ")");
                 xlsCell.CellStyle = styleWhole;
 
@@ -916,7 +916,7 @@ namespace Report
 
                     string formula = string.Join("+", columnParts.ToArray());
 
-                    xlsCell = xlsRow.CreateCell(column);
+                    xlsCell = (HSSFCell)xlsRow.CreateCell(column);
                     xlsCell.SetCellFormula(formula);
                     xlsCell.CellStyle = styleDecimal;
                 }
