@@ -96,7 +96,7 @@ namespace Report
                 teamMembers = GetSurveyTeamMembersMM(survey);
 
                 index = 0;
-                foreach (Zone zone in sortedZones)
+                foreach (Zone zone in monitoringZones)
                 {
                     if (zone.Survey_ID != survey.Survey_ID)
                         continue;
@@ -514,6 +514,67 @@ namespace Report
                             + QuoteIfContainsComma(zone.Zone_Comment));
                     }
                 }
+            }
+
+            File.WriteAllText(outputFilePath, sb.ToString());
+        }
+
+        private void WriteAllSurveysAndSegmentsReport(string outputPath, string outputFileName)
+        {
+            ReportForm.AddOutputText("creating report All Surveys And Segments");
+
+            StringBuilder sb = new StringBuilder();
+            sb.AppendLine("DivSegName,SegLength,SurvName,SurvDate,SurvType,SurvDist,Treatment");
+
+            foreach (Segment segment in sortedSegments)
+            {
+                string segmentColumns = QuoteIfContainsComma(GetOpDivAndSegNameFromSegment(segment)) + "," + segment.Total_length.ToString("0.00");
+
+                if (cachedSegmentSurveys[segment].Count == 0)
+                    sb.AppendLine(segmentColumns + ",Not Surveyed,,,,");
+
+                foreach (Survey survey in cachedSegmentSurveys[segment])
+                {
+                    sb.AppendLine(
+                        segmentColumns + ","
+                        + QuoteIfContainsComma(survey.Survey_Name) + ","
+                        + QuoteIfContainsComma(survey.Survey_start_Date_Time.ToString("dd-MMM-yyyy HH:mm")) + ","
+                        + QuoteIfContainsComma(survey.Survey_Type) + ","
+                        + QuoteIfContainsComma(survey.Survey_dist.ToString("0.00")) + ","
+                        + QuoteIfContainsComma(sirLookups.ContainsKey(survey.Segment_Treatment_ID) ? sirLookups[survey.Segment_Treatment_ID].Value : ""));
+                }
+            }
+
+            File.WriteAllText(Path.Combine(Path.Combine(outputPath, "CSV"), outputFileName), sb.ToString());
+        }
+
+        private void WriteShorelineOilingByTeamMemberReport(string reportTitle, string peopleID, string outputFilePath)
+        {
+            ReportForm.AddOutputText("creating report " + reportTitle);
+
+            StringBuilder sb = new StringBuilder();
+            sb.AppendLine("DivSegName,SurvDate,TeamNum,Heavy,Moderate,Light,Very Light,Heavy TB,Moderate TB,Light TB,Negligible TB,TB Total,NOO");
+
+            foreach (Survey survey in sortedSurveys)
+            {
+                bool onTeam = false;
+                foreach (LinkSurveyPeople l in linkSurveyPeople.Values)
+                {
+                    if (l.Survey_ID == survey.Survey_ID && l.People_ID == peopleID)
+                        onTeam = true;
+                }
+                if (!onTeam)
+                    continue;
+
+                Dictionary<string, ZoneCount> categories = new Dictionary<string, ZoneCount>();
+                string primaryCategory, primaryESIType, notes, tarballWeathering;
+                AddCategoriesForSurvey(survey, categories, null, out primaryCategory, out primaryESIType, out notes, out tarballWeathering, true);
+
+                sb.AppendLine(
+                    QuoteIfContainsComma(GetOpDivAndSegNameFromSegment(segments[survey.Segment_ID])) + ","
+                    + QuoteIfContainsComma(survey.Survey_start_Date_Time.ToString("dd-MMM-yyyy")) + ","
+                    + QuoteIfContainsComma(survey.Survey_Name) + ","
+                    + GetCategorizationsString(categories, true, true));
             }
 
             File.WriteAllText(outputFilePath, sb.ToString());

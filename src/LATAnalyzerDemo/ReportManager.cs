@@ -29,9 +29,9 @@ namespace Report
                 "data source=\"" + dbFilePath + "\"";
 
             OleDbConnection connection = new OleDbConnection(connectionString);
-            connection.Open();
             try
             {
+                connection.Open();
                 OleDbCommand command = new OleDbCommand();
                 command.Connection = connection;
 
@@ -384,7 +384,9 @@ namespace Report
                     o.TB_Count3 = Int32.Parse(GetNumberAsString(r, "TB_Count3"));
                     o.TB_weathered3 = GetString(r, "TB_weathered3");
 
-                    if (!surveys.ContainsKey(o.Survey_ID))
+                    if (monitoringSurveys.ContainsKey(o.Survey_ID))
+                        monitoringZones.Add(o);
+                    else if (!surveys.ContainsKey(o.Survey_ID))
                     {
                         warnings["WARNING: ignoring zone with ID = " + o.Zone_ID +
                             " because its Survey_ID (" + o.Survey_ID +

@@ -112,11 +112,12 @@ namespace Report
                     opCountyAndDiv = newOpCountyAndDiv;
 
                     double strOilingLength = 0;
-                    if (snappingReportDataA.SegmentOilingLengthsUsingMaxOiling.ContainsKey(newOpCountyAndDiv))
-                        strOilingLength = snappingReportDataA.SegmentOilingLengthsUsingMaxOiling[newOpCountyAndDiv];
-                    if (oilingLengthsBySegment.ContainsKey(newOpCountyAndDiv))
-                        strOilingLength += oilingLengthsBySegment[newOpCountyAndDiv];
+                    string segmentName = GetOpDivAndSegNameFromSegment(segment);
+                    if (snappingReportDataA.SegmentOilingLengthsUsingMaxOiling.ContainsKey(segmentName))
+                        strOilingLength = snappingReportDataA.SegmentOilingLengthsUsingMaxOiling[segmentName];
                     strOilingLength *= MetersToMiles;
+                    if (oilingLengthsBySegment.ContainsKey(segmentName))
+                        strOilingLength += oilingLengthsBySegment[segmentName];
 
                     string SIRAbbrev = "";
                     Survey oilyStartSurvey = GetMostRecentSurveyForSegment(segment, DateTime.MinValue, DateTime.MaxValue, -1, false);

@@ -67,11 +67,16 @@ namespace Report
 	    public string QA_Status;
 	}
 
-	public class SegmentComment
+	public class SegmentComment : IComparable<SegmentComment>
 	{
 	    public string Segment_ID;
 	    public string Seg_Comment;
 	    public DateTime CommentDate;
+
+	    public int CompareTo(SegmentComment other)
+	    {
+		return CommentDate.CompareTo(other.CommentDate);
+	    }
 	}
 
 	public class SegmentStatus
@@ -422,6 +427,7 @@ namespace Report
 	private Dictionary<Survey, List<Trench>> cachedSurveyTrenches = new Dictionary<Survey, List<Trench>>();
 
 	private Dictionary<string, Zone> zones = new Dictionary<string, Zone>();
+	private List<Zone> monitoringZones = new List<Zone>();
 	private Dictionary<string, Trench> trenches = new Dictionary<string, Trench>();
 	private Dictionary<string, Person> people = new Dictionary<string, Person>();
 	private Dictionary<string, LinkSurveyPeople> linkSurveyPeople = new Dictionary<string, LinkSurveyPeople>();

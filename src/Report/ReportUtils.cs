@@ -4,6 +4,7 @@ using System.Text;
 using System.Collections.Generic;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
+using SocialExplorer.IO.FastDBF;
 
 namespace Report
 {
@@ -405,6 +406,56 @@ namespace Report
 
             return ols;
 		}
+
+        private void AppendTotalsLine(StringBuilder sb, string unitTitle, double factor, double totalSegmentLength, Dictionary<string, ZoneCount> totals)
+        {
+            sb.Append("Totals (" + unitTitle + ")," + (totalSegmentLength * factor).ToString("0.00"));
+            foreach (string category in new string[] { "Heavy", "Moderate", "Light", "Very Light", "Heavy TB Oiling", "Moderate TB Oiling", "Light TB Oiling",
+                "Negligible TB Oiling", "TB Total", "NOO" })
+            {
+                double length = totals.ContainsKey(category) ? totals[category].TotalLength : 0;
+                sb.Append("," + (length * factor).ToString("0.00"));
+            }
+            sb.Append("\r\n");
+        }
+
+        private void WriteShorelineOilingBySegmentForMappingReport(string reportTitle, ReportType rType, DateTime noEarlierThanDate, DateTime noLaterThanDate,
+                                                                   bool includeUnsurveyedSegments, string outputPath, string outputFileName)
+        {
+            ReportForm.AddOutputText("creating report " + reportTitle + " for mapping");
+
+            Directory.CreateDirectory(Path.Combine(outputPath, "DBF"));
+            DbfFile dbf = new DbfFile();
+            dbf.Open(Path.Combine(Path.Combine(outputPath, "DBF"), outputFileName.Replace("csv", "dbf")), FileMode.Create);
+            dbf.Header.AddColumn(new DbfColumn("DivSegName", DbfColumn.DbfColumnType.Character, 16, 0));
+            dbf.Header.AddColumn(new DbfColumn("SegLength", DbfColumn.DbfColumnType.Number, 10, 2));
+            dbf.Header.AddColumn(new DbfColumn("SurvDate", DbfColumn.DbfColumnType.Date));
+            dbf.Header.AddColumn(new DbfColumn("OilingCat", DbfColumn.DbfColumnType.Character, 20, 0));
+            dbf.Header.AddColumn(new DbfColumn("OilCatCode", DbfColumn.DbfColumnType.Character, 12, 0));
+            dbf.Header.AddColumn(new DbfColumn("ESIType", DbfColumn.DbfColumnType.Character, 10, 0));
+
+            foreach (Segment seg in sortedSegments)
+            {
+                string primaryCategory, notes, tarBallWeathering, majorityESIType, primaryESIType;
+                DateTime surveyDate;
+                GetCategoriesForSegment(seg, rType, noEarlierThanDate, noLaterThanDate, out primaryCategory, out surveyDate,
+                                        out notes, out tarBallWeathering, out majorityESIType, out primaryESIType);
+                if (surveyDate == DateTime.MinValue && !includeUnsurveyedSegments)
+                    continue;
+
+                DbfRecord dbfRecord = new DbfRecord(dbf.Header);
+                dbfRecord.AllowDecimalTruncate = true;
+                dbfRecord[0] = GetOpDivAndSegNameFromSegment(seg);
+                dbfRecord[1] = seg.Total_length.ToString();
+                dbfRecord[2] = surveyDate == DateTime.MinValue ? "" : surveyDate.ToString("MM/dd/yyyy");
+                dbfRecord[3] = SimplifyTBUndeterminedValues(primaryCategory);
+                dbfRecord[4] = MapCategorizationToCode(primaryCategory);
+                dbfRecord[5] = majorityESIType == "<none>" ? "" : majorityESIType;
+                dbf.Write(dbfRecord, true);
+            }
+
+            dbf.Close();
+        }
 
         private void WriteCoastGuardStateCountySummary(string sector, DateTime date, string outputFilePath)
 		{

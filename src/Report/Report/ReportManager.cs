@@ -96,7 +96,7 @@ namespace Report
             }
 
             AddXlsHeader(sheet, ref row, header, "", sector, isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsWhole2 : cellStyleColumnHeader, isOnDashboardDetailedOilingSheet ?
-                XlsHeaderFormat.FORMAT_DEFAULT_ON_DASH_OILING_DETAIL_3 : XlsHeaderFormat.FORMAT_DEFAULT);
+                XlsHeaderFormat.SummaryCountyDashboardDetail : XlsHeaderFormat.SummaryCounty);
 
             if (isOnDashboardDetailedOilingSheet)
             {
@@ -372,7 +372,7 @@ namespace Report
             }
 
             AddXlsHeader(sheet, ref row, header, "", sector, isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsWhole2 : cellStyleColumnHeader,
-                isOnDashboardDetailedOilingSheet ? XlsHeaderFormat.FORMAT_DEFAULT_ON_DASH_OILING_DETAIL_4 : XlsHeaderFormat.FORMAT_DEFAULT_SUMMARY_BY_HABITAT);
+                isOnDashboardDetailedOilingSheet ? XlsHeaderFormat.SummaryHabitatDashboardDetail : XlsHeaderFormat.SummaryHabitat);
 
             if (isOnDashboardDetailedOilingSheet)
             {
@@ -612,15 +612,15 @@ namespace Report
             }
         }
 
-        private HSSFCellStyle CreateCellStyle(HSSFWorkbook workbook, bool centered, bool borders, HSSFFont font, short colorIndex, bool wrapText)
+        private HSSFCellStyle CreateCellStyle(HSSFWorkbook workbook, bool isHeader, bool hasBorder, HSSFFont font = null, short backgroundColor = -1, bool formatAsNumber = false)
         {
             HSSFCellStyle cellStyle = (HSSFCellStyle)workbook.CreateCellStyle();
-            if (centered)
+            if (isHeader)
             {
                 cellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
             }
             cellStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
-            if (borders)
+            if (hasBorder)
             {
                 AddCellStyleBorders(cellStyle);
             }
@@ -628,12 +628,12 @@ namespace Report
             {
                 cellStyle.SetFont(font);
             }
-            if (colorIndex != -1)
+            if (backgroundColor != -1)
             {
                 cellStyle.FillPattern = NPOI.SS.UserModel.FillPattern.SolidForeground;
-                cellStyle.FillForegroundColor = colorIndex;
+                cellStyle.FillForegroundColor = backgroundColor;
             }
-            if (wrapText)
+            if (formatAsNumber)
             {
                 cellStyle.WrapText = true;
             }

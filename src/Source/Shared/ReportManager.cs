@@ -71,18 +71,19 @@ namespace Report
                     county = segmentCounty;
 
                     double miles = 0;
+                    String segmentName = this.GetOpDivAndSegNameFromSegment(segment);
                     
-                    if (this.snappingReportDataA.SegmentOilingLengthsUsingMaxOiling.ContainsKey(segmentCounty))
+                    if (this.snappingReportDataA.SegmentOilingLengthsUsingMaxOiling.ContainsKey(segmentName))
                     {
-                        miles = this.snappingReportDataA.SegmentOilingLengthsUsingMaxOiling[segmentCounty];
-                    }
-
-                    if (trenchOnlyOilingLengthsBySegment.ContainsKey(segmentCounty))
-                    {
-                        miles += trenchOnlyOilingLengthsBySegment[segmentCounty];
+                        miles = this.snappingReportDataA.SegmentOilingLengthsUsingMaxOiling[segmentName];
                     }
 
                     miles *= MetersToMiles;
+
+                    if (trenchOnlyOilingLengthsBySegment.ContainsKey(segmentName))
+                    {
+                        miles += trenchOnlyOilingLengthsBySegment[segmentName];
+                    }
 
                     // get segment status
                     string segmentStatusAbbrev = "";

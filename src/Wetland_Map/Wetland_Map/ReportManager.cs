@@ -913,7 +913,7 @@ namespace Report
                         {
                             if (snappingReportDataD.SegmentOilingLengthsByCountyCategoryUsingMaxOiling.ContainsKey(county + "-" + tarBallCategory))
                             {
-                                dist = snappingReportDataD.SegmentOilingLengthsByCountyCategoryUsingMaxOiling[county + "-" + tarBallCategory];
+                                dist += snappingReportDataD.SegmentOilingLengthsByCountyCategoryUsingMaxOiling[county + "-" + tarBallCategory];
                             }
                         }
                     }
