@@ -176,6 +176,7 @@ namespace Report.Tests
 
             Assert.True(Find<Label>(form, "ErrorMessageId").Visible);
             Assert.Contains(">>>>> exception error while writing reports", Find<TextBox>(form, "OutputId").Text);
+            ClearError(form);
         }
 
         [Fact]
@@ -210,6 +211,7 @@ namespace Report.Tests
             string reports = Path.Combine(dir, "reports");
             Single(reports, "Dashboard_*.xls");
             Assert.True(File.Exists(Path.Combine(reports, "HTML", "Segment_Length_Report.html")));
+            Assert.DoesNotContain(">>>>> exception", File.ReadAllText(Path.Combine(reports, "warnings.txt")));
             Assert.Contains(File.ReadAllLines(Path.Combine(reports, "warnings.txt")), w => w.Contains("survey SV4 of segment LAJF1-003 total 300 m but the survey length is 400 m and we are not adding a virtual NOO zone"));
         }
     }

@@ -50,6 +50,12 @@ namespace Report.Tests
             return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
+        /// <summary>Every form of a test run keeps its timer, which hands its error flag on to the newest form: a test that flags an error clears it when done.</summary>
+        public static void ClearError(ReportForm form)
+        {
+            form.GetType().GetField("errorEncountered", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, false);
+        }
+
         public static object Call(object o, string method, params object[] args)
         {
             return o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
@@ -78,6 +84,7 @@ namespace Report.Tests
                 Get<ReportManager.SnappingReportData>(form, "snappingReportDataA"),
                 Get<ReportManager.SnappingReportData>(form, "snappingReportDataB"),
                 Get<ReportManager.SnappingReportData>(form, "snappingReportDataD"));
+            Assert.DoesNotContain(">>>>> exception", OutputText(form));
             return outputDir;
         }
 
