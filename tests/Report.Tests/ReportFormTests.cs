@@ -56,6 +56,9 @@ namespace Report.Tests
             box.Text = "";
             box.Text = dir;
             Assert.Equal(db, box.Text);
+            box.Text = "";
+            Call(form, "DatabaseFilePathId_DragDrop", box, new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { db }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+            Assert.Equal(db, box.Text);
 
             File.Copy(db, Path.Combine(dir, "other.mdb"));
             box.Text = Path.Combine(dir, "other.mdb");
