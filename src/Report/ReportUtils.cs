@@ -409,14 +409,13 @@ namespace Report
 
         private void AppendTotalsLine(StringBuilder sb, string unitTitle, double factor, double totalSegmentLength, Dictionary<string, ZoneCount> totals)
         {
-            sb.Append("Totals (" + unitTitle + ")," + (totalSegmentLength * factor).ToString("0.00"));
-            foreach (string category in new string[] { "Heavy", "Moderate", "Light", "Very Light", "Heavy TB Oiling", "Moderate TB Oiling", "Light TB Oiling",
-                "Negligible TB Oiling", "TB Total", "NOO" })
-            {
-                double length = totals.ContainsKey(category) ? totals[category].TotalLength : 0;
-                sb.Append("," + (length * factor).ToString("0.00"));
-            }
-            sb.Append("\r\n");
+            Dictionary<string, ZoneCount> scaledTotals = new Dictionary<string, ZoneCount>();
+            foreach (string category in totals.Keys)
+                scaledTotals[category] = new ZoneCount { NumZones = totals[category].NumZones, TotalLength = totals[category].TotalLength * factor };
+
+            sb.Append(GetSegmentCategorizationsString(null, scaledTotals, null)
+                .Replace("<NAME>", "Totals (" + unitTitle + ")")
+                .Replace("<LENGTH>", (totalSegmentLength * factor).ToString("0.00")) + "\r\n");
         }
 
         private void WriteShorelineOilingBySegmentForMappingReport(string reportTitle, ReportType rType, DateTime noEarlierThanDate, DateTime noLaterThanDate,
