@@ -555,15 +555,16 @@ namespace Report
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("DivSegName,SurvDate,TeamNum,Heavy,Moderate,Light,Very Light,Heavy TB,Moderate TB,Light TB,Negligible TB,TB Total,NOO");
 
+            Dictionary<string, object> memberSurveyIDs = new Dictionary<string, object>();
+            foreach (LinkSurveyPeople l in linkSurveyPeople.Values)
+            {
+                if (l.People_ID == peopleID)
+                    memberSurveyIDs[l.Survey_ID] = null;
+            }
+
             foreach (Survey survey in sortedSurveys)
             {
-                bool onTeam = false;
-                foreach (LinkSurveyPeople l in linkSurveyPeople.Values)
-                {
-                    if (l.Survey_ID == survey.Survey_ID && l.People_ID == peopleID)
-                        onTeam = true;
-                }
-                if (!onTeam)
+                if (!memberSurveyIDs.ContainsKey(survey.Survey_ID))
                     continue;
 
                 Dictionary<string, ZoneCount> categories = new Dictionary<string, ZoneCount>();
