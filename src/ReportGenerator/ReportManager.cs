@@ -171,6 +171,8 @@ namespace Report
                         d, columns, sheet, ref row, d == minSurveyDate.Date,
                         ref numTeamsByHabitatTotals, ref numDaysByHabitat, cellStyleStateHeader, cellStyleHeader, cellStyleText, cellStyleNumber);
                 }
+                if (row == firstRowForState - 4)
+                    continue;
 
                 HSSFRow sRow = (HSSFRow)sheet.CreateRow(row);
                 HSSFCell sCell = (HSSFCell)sRow.CreateCell(0);

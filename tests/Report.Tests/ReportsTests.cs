@@ -184,6 +184,9 @@ namespace Report.Tests
             Assert.Equal(3, coverage.NumberOfSheets);
             var cells = Cells(coverage.GetSheetAt(0));
             Assert.Equal("0.2485", cells[cells.IndexOf("03-Jun-2010") + 2]);
+            string oneDay = RunReports(MakeDatabase("UPDATE tblSurvey SET Survey_start_Date_Time = '2010-07-15 09:00:00';"), html: false);
+            Assert.Equal(3, Workbook(Single(oneDay, "DailyTeamCoverage_*.xls")).NumberOfSheets);
+            Single(oneDay, "Dashboard_*.xls");
         }
 
         [Fact]
