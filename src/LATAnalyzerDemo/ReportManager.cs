@@ -783,6 +783,7 @@ namespace Report
                         mostRecentDateTime = s.Survey_start_Date_Time;
                     }
                 }
+                DateTime lastDaySurveyed = mostRecentDateTime;
 
                 if (includeHTML)
                     WriteSegmentLengthReport("Segment Length Report", "Surveyed Segments", "All Segments",
@@ -1020,7 +1021,7 @@ namespace Report
                 writingSegmentStatusReports = false;
 
                 WriteDailyTeamCoverageReport(
-                    mostRecentDateTime,
+                    lastDaySurveyed,
                     outputDirPath,
                     String.Format("DailyTeamCoverage_{0}.xls", lastSurveyDateTime.ToString("yyyy-MM-dd")));
 

@@ -182,10 +182,15 @@ namespace Report.Tests
         {
             HSSFWorkbook coverage = Workbook(Single(run.Output, "DailyTeamCoverage_*.xls"));
             Assert.Equal(3, coverage.NumberOfSheets);
+            Assert.Equal("As Of 05-Jun-2010", coverage.GetSheetName(0));
             var cells = Cells(coverage.GetSheetAt(0));
             Assert.Equal("0.2485", cells[cells.IndexOf("03-Jun-2010") + 2]);
             string oneDay = RunReports(MakeDatabase("UPDATE tblSurvey SET Survey_start_Date_Time = '2010-07-15 09:00:00';"), html: false);
-            Assert.Equal(3, Workbook(Single(oneDay, "DailyTeamCoverage_*.xls")).NumberOfSheets);
+            coverage = Workbook(Single(oneDay, "DailyTeamCoverage_*.xls"));
+            Assert.Equal(3, coverage.NumberOfSheets);
+            Assert.Equal("As Of 15-Jul-2010", coverage.GetSheetName(0));
+            cells = Cells(coverage.GetSheetAt(0));
+            Assert.Equal("4.0000", cells[cells.IndexOf("15-Jul-2010") + 1]);
             Single(oneDay, "Dashboard_*.xls");
         }
 
