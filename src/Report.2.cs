@@ -268,11 +268,11 @@ namespace Report
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(outcome);
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + outcome);
+                header2.Append("," + QuoteIfContainsComma(outcome));
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(stageDescription);
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + stageDescription);
+                header2.Append("," + QuoteIfContainsComma(stageDescription));
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(surveyType);
                 cell.CellStyle = cellStyleData;
@@ -295,7 +295,7 @@ namespace Report
                 if (maxSurvey != null)
                 {
                     zoneCount = new Dictionary<string, ZoneCount>();
-                    AddCategoriesForSurvey(maxSurvey, zoneCount, null, out anyAffected, out anyCleanAffected, out minorAffected, out lightAffected, false);
+                    AddCategoriesForSurvey(maxSurvey, zoneCount, null, out _, out anyCleanAffected, out minorAffected, out lightAffected, false);
 
                     foreach (string category in zoneCount.Keys)
                     {
@@ -793,11 +793,11 @@ namespace Report
                     cell = (HSSFCell)row.CreateCell(columnNumber++);
                     cell.SetCellValue(change.Status);
                     cell.CellStyle = cellStyleData;
-                    csv.Append("," + change.Status);
+                    csv.Append("," + QuoteIfContainsComma(change.Status));
                     cell = (HSSFCell)row.CreateCell(columnNumber++);
                     cell.SetCellValue(change.Stage);
                     cell.CellStyle = cellStyleData;
-                    csv.Append("," + change.Stage);
+                    csv.Append("," + QuoteIfContainsComma(change.Stage));
                     cell = (HSSFCell)row.CreateCell(columnNumber++);
                     cell.SetCellValue(change.StatusType);
                     cell.CellStyle = cellStyleData;

@@ -109,8 +109,11 @@ namespace Report
                 sb.AppendFormat( "<tr> <td>{0}</td> <td></td> <td>{1}</td> <td></td> <td>{2}</td> <td></td> <td>{3}</td></tr>",
                     first ? area : "", category, zoneCount.NumZones, zoneCount.TotalLength == 0 ? "-" : zoneCount.TotalLength.ToString() );
 
-                totalZones += zoneCount.NumZones;
-                totalLength = totalLength + zoneCount.TotalLength;
+                if( category != "TB Total" )
+                {
+                    totalZones += zoneCount.NumZones;
+                    totalLength = totalLength + zoneCount.TotalLength;
+                }
 
                 first = false;
             }
@@ -544,7 +547,7 @@ namespace Report
                     DateTime onDate = survey.Survey_start_Date_Time.Date;
                     foreach( Survey s in cachedSegmentSurveys[ segment ] )
                     {
-                        if( s.Survey_start_Date_Time.Date <= onDate )
+                        if( s.Survey_start_Date_Time.Date == onDate && s.Survey_Type.ToLower().StartsWith( "pist" ) )
                         {
                             if( cachedSurveyZones.ContainsKey( s ) && cachedSurveyZones[ s ].Count > 0 )
                             {

@@ -586,11 +586,11 @@ namespace Report
 					{
 						if (formula_group != "")
 						{
-							formula_group += ",";
+							formula_group += totals_row_indexes.IndexOf(totals_row_index) % 30 == 0 ? "),sum(" : ","; // an .xls function takes at most 30 arguments
 						}
 						formula_group += alphas + (totals_row_index + 1);
 					}
-					string formula = string.Format("sum({0})", formula_group);
+					string formula = string.Format("sum(sum({0}))", formula_group);
 					xls_cell = (HSSFCell)xls_row.CreateCell(xls_current_cell);
 					xls_cell.SetCellFormula(formula);
 					xls_cell.CellStyle = df_1digit_green_cell_style;

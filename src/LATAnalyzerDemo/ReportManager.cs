@@ -783,6 +783,8 @@ namespace Report
                         mostRecentDateTime = s.Survey_start_Date_Time;
                     }
                 }
+                if (mostRecentDateTime == DateTime.MinValue)
+                    mostRecentDateTime = lastSurveyDateTime; // no survey on or before the last day: report as of that day
                 DateTime lastDaySurveyed = mostRecentDateTime;
 
                 if (includeHTML)

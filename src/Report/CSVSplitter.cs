@@ -86,7 +86,7 @@ namespace Report
                         // otherwise, set endquote = true (and ignore this ")
                         if (GetNextChar(false) == '"')
                         {
-                            builder.Append(GetNextChar(true));
+                            GetNextChar(true);
                         }
                         else
                         {

@@ -62,7 +62,7 @@ namespace Report
                 bool isNOO =
                     SIRAbbrev.ToLower().Contains("noo");
                 
-                if (isTrench || isCleared)
+                if (isTrench || isCleared || isNOO)
                 {
                     if (!nftLengthsByCounty.ContainsKey(county))
                         nftLengthsByCounty[county] = 0;
@@ -545,11 +545,11 @@ namespace Report
                         foreach (int dataRowNumber in dataRowNumbers)
                         {
                             if (sums != "")
-                                sums += ",";
+                                sums += dataRowNumbers.IndexOf(dataRowNumber) % 30 == 0 ? "),sum(" : ","; // an .xls function takes at most 30 arguments
                             sums += columnLetter + (dataRowNumber + 1).ToString(); // NPOI's row indices start at 0, but Excel's at 1
                         }
 
-                        string formula = string.Format("sum({0})", sums);
+                        string formula = string.Format("sum(sum({0}))", sums);
 
                         cell = (HSSFCell)row.CreateCell(i);
                         cell.SetCellFormula(formula);

@@ -553,7 +553,7 @@ namespace Report
                 String[] columns = CSVSplitter.Split(data[i]);
                 for (int j = 0; j < columns.Length; j++)
                 {
-                    String data2 = HttpUtility.HtmlEncode(columns[j]).Replace(";", "<br />");
+                    String data2 = HttpUtility.HtmlEncode(columns[j].Replace(";", "\n")).Replace("\n", "<br />");
                     b.AppendLine("<div><b>" + titles[j] + "</b>: " + data2 + "</div>");
                 }
             }

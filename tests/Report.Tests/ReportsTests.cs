@@ -111,6 +111,8 @@ namespace Report.Tests
             HSSFWorkbook bigFive = Workbook(Single(run.Output, "BigFiveSummary_*.xls"));
             Assert.StartsWith("Summary as of ", bigFive.GetSheetAt(0).SheetName);
             Assert.Contains("Louisiana", string.Join(" ", Cells(bigFive.GetSheetAt(0))));
+            Assert.Equal(new[] { "Parish", "Total Shoreline Surveyed", "Currently Oiled", "Currently No Oil Observed", "Total Shoreline Oiled", "SCAT Assessed to Date" },
+                bigFive.GetSheetAt(0).GetRow(4).Cells.Select(c => c.StringCellValue));
         }
 
         [Fact]
@@ -161,6 +163,7 @@ namespace Report.Tests
             Assert.Equal(new[] { "LAJF1-001,01-Jun-2010,Survey,debris seen", "LAJF1-001,01-Jun-2010,Zone,rig debris" },
                 File.ReadAllLines(run.Csv("DebrisAsOf_*.csv")).Skip(1));
             Assert.Contains("STR-1,Grand Isle,Active,Stage III", Line(run.Csv("STRReportAsOf_*.csv"), ",Doe,"));
+            Assert.Contains("<b>Comments</b>: tar &amp; mousse<br /> raked</div>", File.ReadAllText(Single(Path.Combine(run.Output, "HTML"), "STRReportAsOf_*.html")));
         }
 
         [Fact]
@@ -175,6 +178,19 @@ namespace Report.Tests
                 Single(run.Output, name);
             Assert.Contains("STR Active", Cells(Workbook(Single(run.Output, "SegmentStatusFullHistory_*.xls")).GetSheet("Segment History LA")));
             Single(run.Output, "SegmentStatusFullHistoryStage4Only_*.xls");
+
+            // a later survey with another primary category than the max-oiling one, and an outcome typed in with a comma
+            string output = RunReports(MakeDatabase(
+                "INSERT INTO tblSurvey VALUES ('SV6', 'S1', 'Team D', '', '', '', '', '2010-06-07 09:00:00', 1000.0, 1, 3, '', 3, 0, NULL, 'Ground', '2010-06-07 00:00:00', 'OK');" +
+                "INSERT INTO tblZone SELECT * FROM tblZone WHERE Zone_ID = 'Z3';" +
+                "UPDATE tblZone SET Zone_ID = 'Z8', Survey_ID = 'SV6', Zone_length = 100, SO_Categorization = 'Very Light' WHERE rowid = last_insert_rowid();" +
+                "INSERT INTO tblLookup_Segment_Treatment VALUES (4, 'Other');" +
+                "UPDATE tblSurvey SET Segment_Treatment_ID = 4, Segment_Treatment_Required_Other = 'rake, then watch' WHERE Survey_ID = 'SV5';"), html: false);
+            string csv = Single(Path.Combine(output, "CSV"), "SegmentStatusCurrent_*.csv");
+            Assert.EndsWith(",Very Light,1,1,0,0", Line(csv, "LAJF1-001"));
+            Assert.Equal("Very Light", Dbf(Single(Path.Combine(output, "DBF"), "SegmentStatusCurrent_*.dbf"))[0]["PriOilCat"]);
+            Assert.StartsWith("LAJF1-003,400,\"rake, then watch\",Stage III,PIST,", Line(csv, "LAJF1-003"));
+            Assert.Contains(File.ReadAllLines(Single(Path.Combine(output, "CSV"), "SegmentStatusFullHistory_*.csv")), l => l.Contains(",\"rake, then watch\",Stage III,"));
         }
 
         [Fact]
@@ -205,6 +221,23 @@ namespace Report.Tests
             Assert.Contains("0.1500", breakdown);
             Assert.Contains("PARISH", breakdown);
             Assert.Contains("Shoreline Habitat", Cells(dashboard.GetSheet("Habitat")));
+
+            // 31 more parishes, in the snapping report too, and a segment whose status is NOO with NOO shoreline in the _D report
+            string db = MakeDatabase(
+                "WITH RECURSIVE n(i) AS (SELECT 10 UNION ALL SELECT i + 1 FROM n WHERE i < 40) INSERT INTO tblOpDivisions SELECT 'ODC' || i, 'LA' || i || '1', '' FROM n;" +
+                "WITH RECURSIVE n(i) AS (SELECT 10 UNION ALL SELECT i + 1 FROM n WHERE i < 40) INSERT INTO tblSegment SELECT 'SC' || i, 'ODC' || i, '001', 100.0, '', '', 0, '', '2010-06-01 00:00:00', 'OK' FROM n;" +
+                "INSERT INTO tblLookup_SegmentStatus VALUES (4, 'NOO', 'No oil observed');" +
+                "INSERT INTO tblSegmentStatus VALUES ('SS3', 'S4', 4, 3, 'Survey', '2010-06-04 00:00:00', 0);");
+            string parishes = string.Concat(Enumerable.Range(10, 31).Select(i => "LA" + i + "\t0.1\n"));
+            foreach (string suffix in new[] { "A", "B", "D" })
+            {
+                string snapping = Path.Combine(Path.GetDirectoryName(db), "snapping_report_test_" + suffix + ".txt");
+                string text = File.ReadAllText(snapping).Replace("LAJF\t0.4\n", "LAJF\t0.4\n" + parishes);
+                File.WriteAllText(snapping, suffix == "D" ? text.Replace("LAJF1-001\t500\n", "LAJF1-001\t500\nLAJF1-003\t400\n") : text);
+            }
+            dashboard = Workbook(Single(RunReports(db, html: false), "Dashboard_*.xls"));
+            var nft = Cells(dashboard.GetSheet("NFT Progress Tracker"));
+            Assert.Equal((400 * MetersToMiles).ToString("0.0000"), nft[nft.IndexOf("Jefferson - LA") + 6]);
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Report.Tests
         [Fact]
         public void CsvSplitterHandlesQuotesAndLeadingSpaces()
         {
-            Assert.Equal(new[] { "a", "b,c", "", "f" }, CSVSplitter.Split("a, \"b,c\",,f"));
+            Assert.Equal(new[] { "a", "b,c", "", "say \"hi\"", "f" }, CSVSplitter.Split("a, \"b,c\",,\"say \"\"hi\"\"\",f"));
         }
 
         [Fact]
@@ -52,11 +52,18 @@ namespace Report.Tests
         }
 
         [Fact]
-        public void VirtualNooZoneFillsTheSurveyAndAPistSurveyBacktracksToEarlierZones()
+        public void VirtualNooZoneFillsTheSurveyAndAPistSurveyBacktracksToSameDayPistZones()
         {
-            string output = RunReports(MakeDatabase(), addVirtualNOO: true, minimumVirtualNOOLength: 55, html: false);
-            Assert.Equal("LAJF1-003,400.00,0.00,300.00,0.00,0.00,0.00,0.00,0.00,0.00,0.00,100.00,04-Jun-2010,4",
-                Line(Single(Path.Combine(output, "CSV"), "SOBySeg_MostRecentSurvey_*.csv"), "LAJF1-003"));
+            // LAJF1-002 gets two PIST surveys on 07-Jun, the later one without zones; LAJF1-003's PIST survey has only an earlier Ground survey
+            string output = RunReports(MakeDatabase(
+                "INSERT INTO tblSurvey VALUES ('SV6', 'S2', 'Team D', '', '', '', '', '2010-06-07 08:00:00', 500.0, 1, 3, '', 3, 0, NULL, 'PIST', '2010-06-07 00:00:00', 'OK')," +
+                "  ('SV7', 'S2', 'Team D', '', '', '', '', '2010-06-07 09:00:00', 500.0, 1, 3, '', 3, 0, NULL, 'PIST', '2010-06-07 00:00:00', 'OK');" +
+                "INSERT INTO tblZone SELECT * FROM tblZone WHERE Zone_ID = 'Z3';" +
+                "UPDATE tblZone SET Zone_ID = 'Z8', Survey_ID = 'SV6', Zone_length = 200 WHERE rowid = last_insert_rowid();"),
+                addVirtualNOO: true, minimumVirtualNOOLength: 55, html: false);
+            string csv = Single(Path.Combine(output, "CSV"), "SOBySeg_MostRecentSurvey_*.csv");
+            Assert.StartsWith("LAJF1-002,500.00,0.00,0.00,200.00,0.00,0.00,0.00,0.00,0.00,0.00,300.00,07-Jun-2010,", Line(csv, "LAJF1-002"));
+            Assert.StartsWith("LAJF1-003,400.00,0.00,0.00,0.00,0.00,0.00,0.00,0.00,0.00,0.00,0.00,04-Jun-2010,", Line(csv, "LAJF1-003"));
         }
 
         [Fact]
@@ -67,6 +74,9 @@ namespace Report.Tests
             Assert.Equal("LAJF1-001,1000.00,400.00,0.00,0.00,0.00,0.00,0.00,0.00,0.00,0.00,600.00,01-Jun-2010,10A", Line(csv, "LAJF1-001"));
             Assert.DoesNotContain(File.ReadAllLines(csv), l => l.StartsWith("LAJF1-002"));
             Assert.Single(File.ReadAllLines(Path.Combine(output, "CSV", "STRReportAsOf_2010-06-04.csv")));
+
+            output = RunReports(MakeDatabase(), html: false, limitToDate: true, limitDate: new DateTime(2010, 5, 15));
+            Single(output, "DailyTeamCoverage_2010-05-15.xls");
         }
 
         [Fact]

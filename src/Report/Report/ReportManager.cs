@@ -308,11 +308,11 @@ namespace Report
                     {
                         if (formulaRows != "")
                         {
-                            formulaRows += ",";
+                            formulaRows += countyTotalRows.IndexOf(r) % 30 == 0 ? "),sum(" : ","; // an .xls function takes at most 30 arguments
                         }
                         formulaRows += rc + (r + 1);
                     }
-                    String totalFormula = String.Format("sum({0})", formulaRows);
+                    String totalFormula = String.Format("sum(sum({0}))", formulaRows);
                     cell = (HSSFCell)dataRow.CreateCell(c);
                     cell.SetCellFormula(totalFormula);
                     cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsDecimal2 : cellStyleTotalDecimal;

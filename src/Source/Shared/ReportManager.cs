@@ -547,11 +547,11 @@ namespace Report
 
                     foreach (int regionalCountyWithTotalsRowIndex in regionalCountyWithTotalsRowIndexes)
                     {
-                        if (sumFormulaString != "") sumFormulaString += ",";
+                        if (sumFormulaString != "") sumFormulaString += regionalCountyWithTotalsRowIndexes.IndexOf(regionalCountyWithTotalsRowIndex) % 30 == 0 ? "),sum(" : ","; // an .xls function takes at most 30 arguments
                         sumFormulaString = sumFormulaString + regionColumnId + (regionalCountyWithTotalsRowIndex + 1);
                     }
 
-                    String sumFunction = String.Format("sum({0})", sumFormulaString);
+                    String sumFunction = String.Format("sum(sum({0}))", sumFormulaString);
 
                     cell2 = (HSSFCell)r.CreateCell(colIndex);
                     cell2.SetCellFormula(sumFunction);

@@ -971,12 +971,12 @@ namespace Report
                     {
                         if (cells != "")
                         {
-                            cells += ",";
+                            cells += rowIndices.IndexOf(rowIndexX) % 30 == 0 ? "),sum(" : ","; // an .xls function takes at most 30 arguments
                         }
                         cells += colLetter + (rowIndexX + 1).ToString();
                     }
 
-                    string formula = string.Format("sum({0})", cells);
+                    string formula = string.Format("sum(sum({0}))", cells);
 
                     cell = (HSSFCell)row.CreateCell(colIndexX);
                     cell.SetCellFormula(formula);

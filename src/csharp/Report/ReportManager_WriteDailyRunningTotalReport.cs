@@ -191,7 +191,7 @@ namespace Report
                 cell = 0;
                 foreach (string dayColumn in dayColumns)
                 {
-                    xlsCell = (HSSFCell)bigFiveSummarySheet.CreateRow(row).CreateCell(cell);
+                    xlsCell = (HSSFCell)xlsRow.CreateCell(cell);
                     xlsCell.SetCellValue(dayColumn);
                     xlsCell.CellStyle = colHeaderCellStyle;
                     ++cell;

@@ -46,4 +46,4 @@ INSERT INTO tblSTR (STR_ID, STR_Number, STR_LocalName, Segment_ID, SegmentName, 
   STR_TT_Submerged, STR_TT_Manual, STR_TT_Mechanical, CleanupRec, StagingRec, EcologicalRec, CulturalRec, SafetyRec, SegMap, Sketch, SCATForm,
   OtherDescription, Location, Comments, PreparedBy, DeliveredTo, Amount_Collected, Amount_Collected_Units) VALUES
   ('STR1', 'STR-1', 'Grand Isle', 'S1', '001', 'Active', 3, '2010-06-07 00:00:00', '2010-06-08 00:00:00', 'S1', '001', 'SV2', '1000',
-   '2010-06-05 00:00:00', '10A', '', 1, 0, 0, 1, 0, 'manual', '', '', '', '', 1, 0, 1, '', 'Grand Isle', '', 'Smith', 'Doe', 2.5, 'bags');
+   '2010-06-05 00:00:00', '10A', '', 1, 0, 0, 1, 0, 'manual', '', '', '', '', 1, 0, 1, '', 'Grand Isle', 'tar & mousse; raked', 'Smith', 'Doe', 2.5, 'bags');
