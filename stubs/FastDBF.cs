@@ -6,13 +6,11 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 
-namespace SocialExplorer.FastDBF { }
-
 namespace SocialExplorer.IO.FastDBF
 {
     public class DbfColumn
     {
-        public enum DbfColumnType { Character, Number, Date, Logical, Boolean }
+        public enum DbfColumnType { Character, Number, Date, Boolean }
 
         public string Name;
         public DbfColumnType ColumnType;
@@ -37,7 +35,6 @@ namespace SocialExplorer.IO.FastDBF
                 {
                     case DbfColumnType.Number: return 'N';
                     case DbfColumnType.Date: return 'D';
-                    case DbfColumnType.Logical:
                     case DbfColumnType.Boolean: return 'L';
                     default: return 'C';
                 }

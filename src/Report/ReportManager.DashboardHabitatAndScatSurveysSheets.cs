@@ -14,7 +14,7 @@ using NPOI.HSSF.UserModel;
 using NPOI.HPSF;
 using NPOI.POIFS.FileSystem;
 using NPOI.Util;
-using SocialExplorer.FastDBF;
+using SocialExplorer.IO.FastDBF;
 
 #endregion
 

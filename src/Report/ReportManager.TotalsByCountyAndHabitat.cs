@@ -7,7 +7,7 @@ using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
 using NPOI.POIFS.FileSystem;
-using SocialExplorer.FastDBF;
+using SocialExplorer.IO.FastDBF;
 
 namespace Report
 {

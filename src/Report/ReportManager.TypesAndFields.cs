@@ -7,7 +7,6 @@ using SocialExplorer.IO.FastDBF;
 using System.Data.OleDb;
 using System.Web;
 
-/*********************** NPOI_2.0 ***********************/
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.Util;

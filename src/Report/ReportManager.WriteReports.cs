@@ -13,7 +13,7 @@ using NPOI.HSSF.Record;
 using NPOI.HSSF.UserModel;
 using NPOI.Util;
 
-using SocialExplorer.FastDBF;
+using SocialExplorer.IO.FastDBF;
 
 
 namespace Report

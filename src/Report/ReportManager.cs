@@ -8,8 +8,6 @@ using NPOI.HSSF.UserModel;
 using NPOI.SS.Util;
 using NPOI.HPSF;
 
-using Excel = NPOI.SS.UserModel.ISheet;
-
 namespace Report
    {
    public partial class ReportManager
