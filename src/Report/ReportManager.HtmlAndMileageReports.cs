@@ -249,9 +249,8 @@ namespace Report
 					}
 
 					double combined = 0;
-					foreach (string z in d2.Keys)
+					foreach (string zone in d2.Keys)
 					{
-						string zone = z;
 						combined += d2[zone].TotalLength;
 					}
 					d2["combined"] = new ZoneCount();
@@ -259,9 +258,8 @@ namespace Report
 
 					sb.AppendFormat("<tr> <td>{0}</td> <td></td> ", sortedStates[i]);
 
-					foreach (string rz in new string[] { "combined", "Heavy", "Moderate", "Light", "Very Light", "Heavy TB Oiling", "Moderate TB Oiling", "Light TB Oiling", "Negligible TB Oiling", "NOO" })
+					foreach (string zone in new string[] { "combined", "Heavy", "Moderate", "Light", "Very Light", "Heavy TB Oiling", "Moderate TB Oiling", "Light TB Oiling", "Negligible TB Oiling", "NOO" })
 					{
-						string zone = rz;
 
 						double totalLength = 0;
 						if (d2.ContainsKey(zone))
@@ -281,9 +279,8 @@ namespace Report
 				}
 
 				double total = 0;
-				foreach (string zn in d.Keys)
+				foreach (string zone in d.Keys)
 				{
-					string zone = zn;
 					if (zone != "combined")
 						total += d[zone].TotalLength;
 				}
@@ -292,9 +289,8 @@ namespace Report
 
 				sb.Append("<tr> <td>Total</td> <td></td> ");
 
-				foreach (string rz in new string[] { "combined", "Heavy", "Moderate", "Light", "Very Light", "Heavy TB Oiling", "Moderate TB Oiling", "Light TB Oiling", "Negligible TB Oiling", "NOO" })
+				foreach (string zone in new string[] { "combined", "Heavy", "Moderate", "Light", "Very Light", "Heavy TB Oiling", "Moderate TB Oiling", "Light TB Oiling", "Negligible TB Oiling", "NOO" })
 				{
-					string zone = rz;
 
 					double totalLength = 0;
 					if (d.ContainsKey(zone))
@@ -329,9 +325,8 @@ namespace Report
 			List<DateTime> surveyDates = new List<DateTime>();
 
 			DateTime lastSurveyDateAdded = DateTime.MinValue;
-			foreach (Survey su in sortedSurveys)
+			foreach (Survey s in sortedSurveys)
 			{
-				Survey s = su;
 
 				if (s.Survey_start_Date_Time.Date != lastSurveyDateAdded.Date)
 				{
@@ -343,7 +338,7 @@ namespace Report
 			Dictionary<string, object> d_cumulativeSegmentsSurveyed = new Dictionary<string, object>();
 			double totalSurveyedLength = 0;
 			double totalUniqueSurveyedLength = 0;
-			int totalNumberSurvedsSurveyed = 0;
+			int totalNumberSurveysSurveyed = 0;
 			int totalNumberSegmentsSurveyed = 0;
 
 			foreach (DateTime dt in surveyDates)
@@ -355,9 +350,8 @@ namespace Report
 				int dailyNumberSurveysSurveyed = 0;
 				int dailyNumberSegmentsSurveyed = 0;
 
-				foreach (Survey su in sortedSurveys)
+				foreach (Survey s in sortedSurveys)
 				{
-					Survey s = su;
 
 					if (s.Survey_start_Date_Time.Date != dt.Date)
 						continue;
@@ -365,7 +359,7 @@ namespace Report
 					double segmentLength = GetLengthOfSegmentSurvey(s, segments[s.Segment_ID]);
 					double segmentLengthInMiles = segmentLength * MetersToMiles;
 
-					totalNumberSurvedsSurveyed++;
+					totalNumberSurveysSurveyed++;
 
 					totalSurveyedLength += segmentLengthInMiles;
 
@@ -397,7 +391,7 @@ namespace Report
 					QuoteIfContainsComma(dailyNumberSegmentsSurveyed.ToString()),
 					QuoteIfContainsComma(totalSurveyedLength.ToString("0.00")), // these are in miles at this point.
 					QuoteIfContainsComma(totalUniqueSurveyedLength.ToString("0.00")),
-					QuoteIfContainsComma(totalNumberSurvedsSurveyed.ToString()),
+					QuoteIfContainsComma(totalNumberSurveysSurveyed.ToString()),
 					QuoteIfContainsComma(totalNumberSegmentsSurveyed.ToString())
 					);
 			}
@@ -421,9 +415,8 @@ namespace Report
 				int numberSurveysSurveyed = 0;
 				int numberSegmentsSurveyed = 0;
 
-				foreach (Survey su in sortedSurveys)
+				foreach (Survey s in sortedSurveys)
 				{
-					Survey s = su;
 
 					string opdivAndSegName = GetOpDivAndSegNameFromSegment(segments[s.Segment_ID]);
 

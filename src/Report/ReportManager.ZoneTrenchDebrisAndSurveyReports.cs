@@ -79,7 +79,7 @@ namespace Report
 
             Segment segment;
             List<string> teamMembers;
-            int index;
+            int countZonesWithNoName;
             string zoneName;
             string uniqueZoneID;
             string segNameOpDiv;
@@ -87,7 +87,7 @@ namespace Report
             string opDiv;
             string stateName;
             string county;
-            int indx1;
+            int i;
 
             foreach (Survey survey in monitoringSurveys.Values)
             {
@@ -95,7 +95,7 @@ namespace Report
 
                 teamMembers = GetSurveyTeamMembersMM(survey);
 
-                index = 0;
+                countZonesWithNoName = 0;
                 foreach (Zone zone in monitoringZones)
                 {
                     if (zone.Survey_ID != survey.Survey_ID)
@@ -104,8 +104,8 @@ namespace Report
                     zoneName = zone.Zone_name;
                     if (zoneName == "")
                     {
-                        zoneName = (char.ConvertFromUtf32(char.ConvertToUtf32("z", 0) - index)).ToString();
-                        index++;
+                        zoneName = char.ConvertFromUtf32(char.ConvertToUtf32("z", 0) - countZonesWithNoName);
+                        countZonesWithNoName++;
                     }
 
                     uniqueZoneID = GetOpDivAndSegNameFromSegment(segments[survey.Segment_ID]) + survey.Survey_start_Date_Time.ToString("yyyyMMdd") + zoneName;
@@ -163,9 +163,9 @@ namespace Report
                     dbfRecord[41] = zone.TB_Count3.ToString();
                     dbfRecord[42] = zone.TB_weathered3;
 
-                    for (indx1 = 0; indx1 < 8; indx1++)
+                    for (i = 0; i < 8; i++)
                     {
-                        dbfRecord[43 + indx1] = teamMembers == null ? "" : teamMembers[indx1];
+                        dbfRecord[43 + i] = teamMembers == null ? "" : teamMembers[i];
                     }
 
                     dbfFile.Write(dbfRecord, true);
@@ -235,14 +235,14 @@ namespace Report
                 -1,
                 false);
 
-            HSSFCellStyle dataColoradoStyle = CreateCellStyle(
+            HSSFCellStyle decimalCellStyle = CreateCellStyle(
                 workbook,
                 false,
                 true,
                 null,
                 -1,
                 false);
-            dataColoradoStyle.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
+            decimalCellStyle.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 
             int rowIndex = 0, indx;
             HSSFRow row;
@@ -321,15 +321,15 @@ namespace Report
 
                     cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(trench.Trench_depth);
-                    cell.CellStyle = dataColoradoStyle;
+                    cell.CellStyle = decimalCellStyle;
 
                     cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(trench.Oiled_Interval_Top);
-                    cell.CellStyle = dataColoradoStyle;
+                    cell.CellStyle = decimalCellStyle;
 
                     cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(trench.Oiled_Interval_Bottom);
-                    cell.CellStyle = dataColoradoStyle;
+                    cell.CellStyle = decimalCellStyle;
 
                     cell = (HSSFCell)row.CreateCell(cellRef++);
                     cell.SetCellValue(trench.OilDistribution);
@@ -381,13 +381,11 @@ namespace Report
             sb.AppendLine("CountyPrsh,ESIType,Heavy,Moderate,Light,Very_Light");
 
             List<Zone> localZones;
-            Zone zone;
             string opDiv;
-            Dictionary<string, object> sortedEsiTypes;
+            Dictionary<string, object> esiTypes;
             string t;
             List<string> sortedEsiTypeList;
             Dictionary<string, double> lengthsByCategory;
-            string c;
             double val;
 
             //  for each county
@@ -396,9 +394,8 @@ namespace Report
                 //  find all the zones in that county
                 localZones = new List<Zone>();
 
-                foreach (Zone z in sortedZones)
+                foreach (Zone zone in sortedZones)
                 {
-                    zone = z;
                     opDiv = GetOpDivFromSegment(segments[surveys[zone.Survey_ID].Segment_ID]);
                     if (opDiv.StartsWith(county))
                     {
@@ -406,20 +403,19 @@ namespace Report
                     }
                 }
 
-                sortedEsiTypes = new Dictionary<string, object>();
+                esiTypes = new Dictionary<string, object>();
 
                 //  figure out the esi types for the zones in that county
-                foreach (Zone z in localZones)
+                foreach (Zone zone in localZones)
                 {
-                    zone = z;
                     t = GetZoneEsiType(zone);
                     if (t == "")
                         t = "<none>";
-                    sortedEsiTypes[t] = null;
+                    esiTypes[t] = null;
                 }
 
                 sortedEsiTypeList = new List<string>();
-                sortedEsiTypeList.AddRange(sortedEsiTypes.Keys);
+                sortedEsiTypeList.AddRange(esiTypes.Keys);
                 sortedEsiTypeList.Sort(
                     new Comparison<string>((string a, string b) =>
                     {
@@ -444,9 +440,8 @@ namespace Report
                 {
                     //  for each oiling category
                     lengthsByCategory = new Dictionary<string, double>();
-                    foreach (Zone z in localZones)
+                    foreach (Zone zone in localZones)
                     {
-                        zone = z;
                         t = GetZoneEsiType(zone);
                         if (t == "")
                             t = "<none>";
@@ -459,9 +454,8 @@ namespace Report
                     }
 
                     sb.Append(QuoteIfContainsComma(county) + "," + QuoteIfContainsComma(esiType));
-                    foreach (string categ in new string[] { "Heavy", "Moderate", "Light", "Very Light" })
+                    foreach (string c in new string[] { "Heavy", "Moderate", "Light", "Very Light" })
                     {
-                        c = categ;
                         val = lengthsByCategory.ContainsKey(c) ? lengthsByCategory[c] : 0;
                         sb.Append("," + QuoteIfContainsComma(val.ToString()));
                     }
