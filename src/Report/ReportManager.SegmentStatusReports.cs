@@ -48,16 +48,16 @@ namespace Report
             dbf.Header.AddColumn(new DbfColumn("AnySubsurf", DbfColumn.DbfColumnType.Number, 10, 0));
             dbf.Header.AddColumn(new DbfColumn("AnySubmrgd", DbfColumn.DbfColumnType.Number, 10, 0));
 
-            var header2 = new StringBuilder();
+            var csv = new StringBuilder();
             foreach (var headerValue in header)
             {
                 if (headerValue != header[0])
                 {
-                    header2.Append(",");
+                    csv.Append(",");
                 }
-                header2.Append(headerValue);
+                csv.Append(headerValue);
             }
-            header2.AppendLine();
+            csv.AppendLine();
 
             HSSFWorkbook wb = new HSSFWorkbook();
             InitializeWorkbook(wb);
@@ -130,12 +130,12 @@ namespace Report
                     lastOpDiv = opDiv;
                 }
 
-                Dictionary<string, ZoneCount> zoneCount = new Dictionary<string, ZoneCount>();
-                string anyAffected;
-                string anyCleanAffected;
-                string minorAffected;
-                string lightAffected;
-                AddCategoriesForSurvey(survey, zoneCount, null, out anyAffected, out anyCleanAffected, out minorAffected, out lightAffected, true);
+                Dictionary<string, ZoneCount> categories = new Dictionary<string, ZoneCount>();
+                string primaryCategory;
+                string primaryESIType;
+                string notes;
+                string tarballWeathering;
+                AddCategoriesForSurvey(survey, categories, null, out primaryCategory, out primaryESIType, out notes, out tarballWeathering, true);
 
                 string outcome = "other";
                 string surveyType = survey.Survey_Type;
@@ -170,9 +170,7 @@ namespace Report
                         }
                         bool useThisStatus = false;
                         bool ignoreActive = true;
-                        bool currentStageIsGreaterThanOrEqualTo5 = currentStage >= 5;
-                        bool stageFromStatusIsGreaterThanOrEqualTo5 = stageFromStatus >= 5;
-                        if (currentStageIsGreaterThanOrEqualTo5 || stageFromStatusIsGreaterThanOrEqualTo5)
+                        if (currentStage >= 5 || stageFromStatus >= 5)
                         {
                             ignoreActive = false;
                         }
@@ -260,50 +258,50 @@ namespace Report
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(GetOpDivAndSegNameFromSegment(segment));
                 cell.CellStyle = cellStyleData;
-                header2.Append(GetOpDivAndSegNameFromSegment(segment));
+                csv.Append(GetOpDivAndSegNameFromSegment(segment));
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(segment.Total_length);
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + segment.Total_length.ToString());
+                csv.Append("," + segment.Total_length.ToString());
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(outcome);
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + QuoteIfContainsComma(outcome));
+                csv.Append("," + QuoteIfContainsComma(outcome));
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(stageDescription);
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + QuoteIfContainsComma(stageDescription));
+                csv.Append("," + QuoteIfContainsComma(stageDescription));
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(surveyType);
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + surveyType);
+                csv.Append("," + surveyType);
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(strStatusFull);
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + strStatusFull);
+                csv.Append("," + strStatusFull);
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(changeDate.ToString("yyyy-MMM-dd"));
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + changeDate.ToString("yyyy-MMM-dd"));
+                csv.Append("," + changeDate.ToString("yyyy-MMM-dd"));
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
-                cell.SetCellValue(anyAffected);
+                cell.SetCellValue(primaryCategory);
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + anyAffected);
+                csv.Append("," + primaryCategory);
 
                 Survey maxSurvey = GetMaxOilingByLengthSurveyForSegment(segment, DateTime.MinValue, DateTime.Now, stageRestriction);
                 bool everOiled = false;
                 if (maxSurvey != null)
                 {
-                    zoneCount = new Dictionary<string, ZoneCount>();
-                    AddCategoriesForSurvey(maxSurvey, zoneCount, null, out _, out anyCleanAffected, out minorAffected, out lightAffected, false);
+                    categories = new Dictionary<string, ZoneCount>();
+                    AddCategoriesForSurvey(maxSurvey, categories, null, out _, out primaryESIType, out notes, out tarballWeathering, false);
 
-                    foreach (string category in zoneCount.Keys)
+                    foreach (string category in categories.Keys)
                     {
                         if (category == "NOO")
                         {
                             continue;
                         }
-                        if (zoneCount[category].TotalLength > 0)
+                        if (categories[category].TotalLength > 0)
                         {
                             everOiled = true;
                         }
@@ -312,7 +310,7 @@ namespace Report
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(everOiled ? 1 : 0);
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + (everOiled ? 1 : 0).ToString());
+                csv.Append("," + (everOiled ? 1 : 0).ToString());
 
                 bool anySurface;
                 bool anySubsurface;
@@ -321,16 +319,16 @@ namespace Report
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(anySurface ? 1 : 0);
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + (anySurface ? 1 : 0).ToString());
+                csv.Append("," + (anySurface ? 1 : 0).ToString());
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(anySubsurface ? 1 : 0);
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + (anySubsurface ? 1 : 0).ToString());
+                csv.Append("," + (anySubsurface ? 1 : 0).ToString());
                 cell = (HSSFCell)row.CreateCell(columnNumber++);
                 cell.SetCellValue(anySubmerged ? 1 : 0);
                 cell.CellStyle = cellStyleData;
-                header2.Append("," + (anySubmerged ? 1 : 0).ToString());
-                header2.AppendLine();
+                csv.Append("," + (anySubmerged ? 1 : 0).ToString());
+                csv.AppendLine();
 
                 var dbfRecord = new DbfRecord(dbf.Header);
                 dbfRecord.AllowDecimalTruncate = true;
@@ -341,7 +339,7 @@ namespace Report
                 dbfRecord[4] = surveyType;
                 dbfRecord[5] = strStatusForMapping;
                 dbfRecord[6] = changeDate.ToString("MM/dd/yyyy");
-                dbfRecord[7] = anyAffected;
+                dbfRecord[7] = primaryCategory;
                 dbfRecord[8] = everOiled ? "1" : "0";
                 dbfRecord[9] = anySurface ? "1" : "0";
                 dbfRecord[10] = anySubsurface ? "1" : "0";
@@ -360,7 +358,7 @@ namespace Report
             wb.Write(file);
             file.Close();
 
-            File.WriteAllText(Path.Combine(Path.Combine(outputPath, "CSV"), outputFileName.Replace("xls", "csv")), header2.ToString());
+            File.WriteAllText(Path.Combine(Path.Combine(outputPath, "CSV"), outputFileName.Replace("xls", "csv")), csv.ToString());
         }
 
         private void GetOilLocationsForSegment(Segment segment, int stageRestriction, out bool anySurface, out bool anySubsurface, out bool anySubmerged)
@@ -639,12 +637,12 @@ namespace Report
                 foreach (Survey survey in cachedSegmentSurveys[segment])
                 {
                     Survey thisSurvey = (Survey)survey;
-                    var dupCount = new Dictionary<string, ZoneCount>();
-                    string anyAffected;
-                    string anyCleanAffected;
-                    string minorAffected;
-                    string lightAffected;
-                    AddCategoriesForSurvey(thisSurvey, dupCount, null, out anyAffected, out anyCleanAffected, out minorAffected, out lightAffected, false);
+                    var categories = new Dictionary<string, ZoneCount>();
+                    string primaryCategory;
+                    string primaryESIType;
+                    string notes;
+                    string tarballWeathering;
+                    AddCategoriesForSurvey(thisSurvey, categories, null, out primaryCategory, out primaryESIType, out notes, out tarballWeathering, false);
                     string outcome = "other";
                     if (sirLookups.ContainsKey(thisSurvey.Segment_Treatment_ID))
                     {
@@ -664,18 +662,18 @@ namespace Report
                         surveyType = surveyType + " / SIR";
                         if (thisSurvey.SIROilConditionStatus != "")
                         {
-                            if (anyAffected != "")
+                            if (primaryCategory != "")
                             {
-                                anyAffected = anyAffected + " ";
+                                primaryCategory = primaryCategory + " ";
                             }
-                            anyAffected = anyAffected + "(SIR result: " + thisSurvey.SIROilConditionStatus + ")";
+                            primaryCategory = primaryCategory + "(SIR result: " + thisSurvey.SIROilConditionStatus + ")";
                         }
                         if (thisSurvey.SIRDateSubmitted != DateTime.MaxValue)
                         {
                             changes.Add(new SegmentStatusChange(SegmentStatusChangeType.SIRSubmitted, thisSurvey.SIRDateSubmitted, StripWordsFromId(thisSurvey.Survey_ID), thisSurvey.SIROilConditionStatus + " (SIR)", "SIR Submitted", segmentStageLookups[thisSurvey.Segment_Treatment_Stage_ID].Segment_Treatment_Stage_Description, ""));
                         }
                     }
-                    changes.Add(new SegmentStatusChange(SegmentStatusChangeType.Survey, thisSurvey.Survey_start_Date_Time, StripWordsFromId(thisSurvey.Survey_ID), outcome, surveyType, segmentStageLookups[thisSurvey.Segment_Treatment_Stage_ID].Segment_Treatment_Stage_Description, anyAffected));
+                    changes.Add(new SegmentStatusChange(SegmentStatusChangeType.Survey, thisSurvey.Survey_start_Date_Time, StripWordsFromId(thisSurvey.Survey_ID), outcome, surveyType, segmentStageLookups[thisSurvey.Segment_Treatment_Stage_ID].Segment_Treatment_Stage_Description, primaryCategory));
                 }
                 foreach (var survey in monitoringSurveys.Values)
                 {
@@ -684,12 +682,12 @@ namespace Report
                     {
                         continue;
                     }
-                    var dupCount = new Dictionary<string, ZoneCount>();
-                    string anyAffected;
-                    string anyCleanAffected;
-                    string minorAffected;
-                    string lightAffected;
-                    AddCategoriesForSurvey(thisSurvey, dupCount, null, out anyAffected, out anyCleanAffected, out minorAffected, out lightAffected, false);
+                    var categories = new Dictionary<string, ZoneCount>();
+                    string primaryCategory;
+                    string primaryESIType;
+                    string notes;
+                    string tarballWeathering;
+                    AddCategoriesForSurvey(thisSurvey, categories, null, out primaryCategory, out primaryESIType, out notes, out tarballWeathering, false);
                     string outcome = "other";
                     if (sirLookups.ContainsKey(thisSurvey.Segment_Treatment_ID))
                     {
@@ -700,7 +698,7 @@ namespace Report
                         outcome = thisSurvey.Segment_Treatment_Required_Other;
                     }
                     string surveyType = "Monitoring";
-                    changes.Add(new SegmentStatusChange(SegmentStatusChangeType.Survey, thisSurvey.Survey_start_Date_Time, StripWordsFromId(thisSurvey.Survey_ID), outcome, surveyType, segmentStageLookups[thisSurvey.Segment_Treatment_Stage_ID].Segment_Treatment_Stage_Description, anyAffected));
+                    changes.Add(new SegmentStatusChange(SegmentStatusChangeType.Survey, thisSurvey.Survey_start_Date_Time, StripWordsFromId(thisSurvey.Survey_ID), outcome, surveyType, segmentStageLookups[thisSurvey.Segment_Treatment_Stage_ID].Segment_Treatment_Stage_Description, primaryCategory));
                 }
                 foreach (var str in sortedSTRs)
                 {
@@ -753,9 +751,8 @@ namespace Report
                 if (stage4Only)
                 {
                     bool hasAtLeastOneStage4Change = false;
-                    foreach (var c in changes)
+                    foreach (SegmentStatusChange change in changes)
                     {
-                        SegmentStatusChange change = (SegmentStatusChange)c;
                         if (change.Stage.StartsWith("4"))
                         {
                             hasAtLeastOneStage4Change = true;
@@ -768,9 +765,8 @@ namespace Report
                     }
                 }
                 DateTime prevStageChangeSurveyDate = DateTime.MinValue;
-                foreach (var c in changes)
+                foreach (SegmentStatusChange change in changes)
                 {
-                    SegmentStatusChange change = (SegmentStatusChange)c;
                     if (stage4Only && !change.Stage.StartsWith("4"))
                     {
                         // only show changes associated with Stage 4
