@@ -48,7 +48,7 @@ namespace Report
 
                 if( categorizations.ContainsKey( category ) )
                 {
-                    ZoneCount count = categorizations[ category ] as ZoneCount;
+                    ZoneCount count = categorizations[ category ];
                     totalLength = count.TotalLength;
                 }
 
@@ -104,7 +104,7 @@ namespace Report
             bool first = true;
             foreach( string category in keys )
             {
-                ZoneCount zoneCount = categorizations[ category ] as ZoneCount;
+                ZoneCount zoneCount = categorizations[ category ];
 
                 sb.AppendFormat( "<tr> <td>{0}</td> <td></td> <td>{1}</td> <td></td> <td>{2}</td> <td></td> <td>{3}</td></tr>",
                     first ? area : "", category, zoneCount.NumZones, zoneCount.TotalLength == 0 ? "-" : zoneCount.TotalLength.ToString() );
@@ -244,8 +244,7 @@ namespace Report
 
                     prevZoneName = zone.Zone_name;
 
-                    double origLength = zone.Zone_length;
-                    double length = origLength;
+                    double length = zone.Zone_length;
 
                     if( length == 0 )
                     {
@@ -528,14 +527,14 @@ namespace Report
             tarballWeatheringString = "";
             primaryESIType = "<none>";
 
-            Segment segment = segments[ survey.Segment_ID ] as Segment;
+            Segment segment = segments[ survey.Segment_ID ];
 
             if( !cachedSurveyZones.ContainsKey( survey ) )
             {
                 return;
             }
 
-            List<Zone> zones = cachedSurveyZones[ survey ] as List<Zone>;
+            List<Zone> zones = cachedSurveyZones[ survey ];
             // 03/20/2013: instead of just skipping segments with no zones, go back and
             // find a previous PIST survey with zones that falls on the same day:
             // (see query in MIDWEST-165)
@@ -829,12 +828,12 @@ namespace Report
                     }
                 }
 
-                if( !( stageRestriction == -1 ) )
+                if( stageRestriction != -1 )
                 {
                     int surveyStage = GetStageFromDescriptionOrStrAsInteger( segmentStageLookups[ survey.Segment_Treatment_Stage_ID ].
                         Segment_Treatment_Stage_Description, null );
 
-                    if( !( surveyStage == stageRestriction ) )
+                    if( surveyStage != stageRestriction )
                     {
                         continue;
                     }
@@ -922,12 +921,12 @@ namespace Report
                     continue;
                 }
 
-                if( !( stageRestriction == -1 ) )
+                if( stageRestriction != -1 )
                 {
                     int surveyStage = GetStageFromDescriptionOrStrAsInteger( segmentStageLookups[ survey.Segment_Treatment_Stage_ID ].
                         Segment_Treatment_Stage_Description, null );
 
-                    if( !( surveyStage == stageRestriction ) )
+                    if( surveyStage != stageRestriction )
                     {
                         continue;
                     }
