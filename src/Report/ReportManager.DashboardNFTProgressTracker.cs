@@ -15,8 +15,8 @@ namespace Report
     {
         private void AddDashboardNFTProgressTrackerSheet(HSSFWorkbook workbook, string sector)
         {
-            Dictionary<string, double> oilingLengthsBySegment = GetTrenchOnlyOilingLengthsBySegment();
-            Dictionary<string, double> oilingLengthsByCounty = GetTrenchOnlyOilingLengthsByCounty();
+            Dictionary<string, double> trenchOnlyOilingLengthsBySegment = GetTrenchOnlyOilingLengthsBySegment();
+            Dictionary<string, double> trenchOnlyOilingLengthsByCounty = GetTrenchOnlyOilingLengthsByCounty();
             Dictionary<string, double> nftLengthsByCounty = new Dictionary<string, double>();
             Dictionary<string, double> nftRemediatedLengthsByCounty = new Dictionary<string, double>();
             Dictionary<string, double> nftNotRemediatedLengthsByCounty = new Dictionary<string, double>();
@@ -55,14 +55,14 @@ namespace Report
                             * MetersToMiles
                         - lengthsBasedOnMostRecentOiling;
 
-                bool isTrench =
+                bool isNFT =
                     SIRAbbrev.ToLower().Contains("nft");
                 bool isCleared =
                     SIRAbbrev.ToLower().Contains("monitor") && SIRAbbrev.ToLower().Contains("maintenance");
                 bool isNOO =
                     SIRAbbrev.ToLower().Contains("noo");
                 
-                if (isTrench || isCleared || isNOO)
+                if (isNFT || isCleared || isNOO)
                 {
                     if (!nftLengthsByCounty.ContainsKey(county))
                         nftLengthsByCounty[county] = 0;
@@ -116,21 +116,21 @@ namespace Report
                     if (snappingReportDataA.SegmentOilingLengthsUsingMaxOiling.ContainsKey(segmentName))
                         strOilingLength = snappingReportDataA.SegmentOilingLengthsUsingMaxOiling[segmentName];
                     strOilingLength *= MetersToMiles;
-                    if (oilingLengthsBySegment.ContainsKey(segmentName))
-                        strOilingLength += oilingLengthsBySegment[segmentName];
+                    if (trenchOnlyOilingLengthsBySegment.ContainsKey(segmentName))
+                        strOilingLength += trenchOnlyOilingLengthsBySegment[segmentName];
 
                     string SIRAbbrev = "";
-                    Survey oilyStartSurvey = GetMostRecentSurveyForSegment(segment, DateTime.MinValue, DateTime.MaxValue, -1, false);
-                    if (oilyStartSurvey != null)
+                    Survey mostRecentSurvey = GetMostRecentSurveyForSegment(segment, DateTime.MinValue, DateTime.MaxValue, -1, false);
+                    if (mostRecentSurvey != null)
                     {
-                        if (sirLookups.ContainsKey(oilyStartSurvey.Segment_Treatment_ID))
-                            SIRAbbrev = sirLookups[oilyStartSurvey.Segment_Treatment_ID].Value;
+                        if (sirLookups.ContainsKey(mostRecentSurvey.Segment_Treatment_ID))
+                            SIRAbbrev = sirLookups[mostRecentSurvey.Segment_Treatment_ID].Value;
                     }
                     if (segmentStatuses.ContainsKey(segment.Segment_ID))
                     {
                         SegmentStatus currentStatus = segmentStatuses[segment.Segment_ID][segmentStatuses[segment.Segment_ID].Count - 1];
-                        if (oilyStartSurvey == null || currentStatus.StatusDate != DateTime.MaxValue
-                            && currentStatus.StatusDate >= oilyStartSurvey.Survey_start_Date_Time.Date)
+                        if (mostRecentSurvey == null || currentStatus.StatusDate != DateTime.MaxValue
+                            && currentStatus.StatusDate >= mostRecentSurvey.Survey_start_Date_Time.Date)
                             SIRAbbrev = segmentStatusLookups[currentStatus.SegmentStatus_ID].SegmentStatus_Abbrev;
                     }
 
@@ -174,7 +174,7 @@ namespace Report
             palette.SetColorAtIndex(HSSFColor.LightYellow.Index, (byte)(0xff), (byte)(0xff), (byte)(0x66));
             palette.SetColorAtIndex(HSSFColor.LightBlue.Index, (byte)(0x8d), (byte)(0xb4), (byte)(0xe3));
 
-            HSSFCellStyle styleTitle = CreateCellStyle(workbook, false, true, boldRegularFont, -1, true);
+            HSSFCellStyle styleDataDefault = CreateCellStyle(workbook, false, true, boldRegularFont, -1, true);
             HSSFCellStyle titleStyle = CreateCellStyle(workbook, true, true, boldFont, -1, true);
 
             HSSFCellStyle styleHeaderFirstCol = CreateCellStyle(workbook, true, true, null, -1, true);
@@ -350,7 +350,7 @@ namespace Report
             string currentOp = "";
             int subtotalRows = 0;
             int dataRows = 0;
-            HSSFCellStyle styleData = styleTitle;
+            HSSFCellStyle styleData = styleDataDefault;
             HSSFCellStyle styleDataBold = titleStyle;
             HSSFCellStyle dataStyleNonEmptyCol = styleHeaderNonEmptyCol;
             HSSFCellStyle dataStyleNonEmptyColYellow = styleHeaderEmptyCol;
@@ -430,8 +430,8 @@ namespace Report
                 double val = 0.0;
                 if (snappingReportDataA.SegmentOilingLengthsByCountyUsingMostRecentOiling.ContainsKey(county))
                     val = snappingReportDataA.SegmentOilingLengthsByCountyUsingMostRecentOiling[county];
-                if (oilingLengthsByCounty.ContainsKey(county))
-                    val += oilingLengthsByCounty[county];
+                if (trenchOnlyOilingLengthsByCounty.ContainsKey(county))
+                    val += trenchOnlyOilingLengthsByCounty[county];
                 string displayVal = val.ToString("0.0");
                 if (displayVal != "0.0")
                     cell.SetCellValue(val);
