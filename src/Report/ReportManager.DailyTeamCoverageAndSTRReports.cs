@@ -133,9 +133,9 @@ namespace Report
             HSSFCellStyle cellStyleSummaryNumber = CreateCellStyle(workbook, false, true, boldFont, HSSFColor.LightCornflowerBlue.Index, false);
             cellStyleSummaryNumber.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 
-            Dictionary<string, Object> operationDivisions = new Dictionary<string, object>();
+            Dictionary<string, Object> statesWithSegments = new Dictionary<string, object>();
             foreach (Segment segment in sortedSegments)
-                operationDivisions[GetOpDivFromSegment(segment).Substring(0, 2)] = null;
+                statesWithSegments[GetOpDivFromSegment(segment).Substring(0, 2)] = null;
 
             DateTime minSurveyDate = DateTime.MaxValue;
             DateTime maxSurveyDate = DateTime.MinValue;
@@ -157,7 +157,7 @@ namespace Report
             List<int>summaryRows = new List<int>();
             foreach (string state in sortedStates)
             {
-                if (!operationDivisions.ContainsKey(state))
+                if (!statesWithSegments.ContainsKey(state))
                     continue;
 
                 int firstRowForState = row + 4;
@@ -242,7 +242,7 @@ namespace Report
             Dictionary<string, ZoneCount> categorizationsOnDate = new Dictionary<string, ZoneCount>();
             Dictionary<string, Object> segmentsSurveyedOnDate = new Dictionary<string, object>();
             int numSurveys = 0;
-            double nooMilesSurveyed = 0;
+            double oiledMilesSurveyed = 0;
 
             foreach (Survey survey in sortedSurveys)
             {
@@ -260,9 +260,8 @@ namespace Report
                 }
 
                 int teamIndex = -1;
-                foreach (String person in cachedSurveyTeamMembers[survey])
+                foreach (String personId in cachedSurveyTeamMembers[survey])
                 {
-                    String personId = person;
                     if (personId.Trim() == "")
                         continue;
 
@@ -283,9 +282,8 @@ namespace Report
                     teamsOnDate.Add(new Team());
                 }
 
-                foreach (String person in cachedSurveyTeamMembers[survey])
+                foreach (String personId in cachedSurveyTeamMembers[survey])
                 {
-                    String personId = person;
                     teamsOnDate[teamIndex].people[personId] = null;
                 }
 
@@ -298,21 +296,20 @@ namespace Report
                 teamsOnDate[teamIndex].habitats["Total"] = null;
 
                 Dictionary<string, ZoneCount> categorizations = new Dictionary<string, ZoneCount>();
-                String concern, esiCode, codedValue, slMapped;                
+                String primaryCategory, primaryESIType, notes, tarballWeathering;                
 
                 AddCategoriesForSurvey(survey, categorizations, null,
-                    out concern, out esiCode, out codedValue, out slMapped, false);
+                    out primaryCategory, out primaryESIType, out notes, out tarballWeathering, false);
                 
-                String habitat = GetHabitatNameFromESIType ( esiCode );
+                String habitat = GetHabitatNameFromESIType ( primaryESIType );
 
                 if (!habitatMilesSurveyed.ContainsKey(habitat))
                     habitatMilesSurveyed[habitat] = 0;
                 habitatMilesSurveyed[habitat] += GetLengthOfSegmentSurvey(survey, segment) * MetersToMiles;
                 teamsOnDate[teamIndex].habitats[habitat] = null;
 
-                foreach (String category in categorizations.Keys)
+                foreach (String categoryName in categorizations.Keys)
                 {
-                    String categoryName = category;
                     ZoneCount zoneCount = categorizations[categoryName];
                     if (!categorizationsOnDate.ContainsKey(categoryName))
                         categorizationsOnDate[categoryName] = new ZoneCount();
@@ -320,14 +317,13 @@ namespace Report
                     categorizationsOnDate[categoryName].TotalLength += zoneCount.TotalLength;
                 }
 
-                nooMilesSurveyed += GetOilingLengthForSurvey(survey) * MetersToMiles;
+                oiledMilesSurveyed += GetOilingLengthForSurvey(survey) * MetersToMiles;
             }
 
             foreach(Team team in teamsOnDate)
             {
-                foreach (String habitatName in team.habitats.Keys)
+                foreach (String habitat in team.habitats.Keys)
                 {
-                    String habitat = habitatName;
 
                     if(!numTeamsByHabitatTotals.ContainsKey(habitat))
                         numTeamsByHabitatTotals[habitat] = 0;
@@ -339,9 +335,8 @@ namespace Report
                     uniqueHabitatsOnDate[habitat] = null;
                 }
             }
-            foreach (String habitatName in uniqueHabitatsOnDate.Keys)
+            foreach (String habitat in uniqueHabitatsOnDate.Keys)
             {
-                String habitat = habitatName;
                 if (!numDaysByHabitat.ContainsKey(habitat))
                     numDaysByHabitat[habitat] = 0;
                 numDaysByHabitat[habitat]++;
@@ -362,9 +357,8 @@ namespace Report
                 int t0 = 0;
                 int t1 = 0;
                 tRow = (HSSFRow)sheet.CreateRow(row);
-                foreach (ColumnInfo t in columns)
+                foreach (ColumnInfo columnInfo in columns)
                 {
-                    ColumnInfo columnInfo = t;
                     tCell = (HSSFCell)tRow.CreateCell(c++);
                     tCell.SetCellValue(columnInfo.Info.Contains("[trace]") ? "Trace Oiling" : columnInfo.Header);
                     tCell.CellStyle = cellStyleHeader;
@@ -379,9 +373,8 @@ namespace Report
 
                 c = 0;
                 tRow = (HSSFRow)sheet.CreateRow(row);
-                foreach (ColumnInfo t in columns)
+                foreach (ColumnInfo columnInfo in columns)
                 {
-                    ColumnInfo columnInfo = t;
                     tCell = (HSSFCell)tRow.CreateCell(c++);
                     if (columnInfo.Info.Contains("[trace]"))
                         tCell.SetCellValue(columnInfo.Header);
@@ -415,7 +408,7 @@ namespace Report
             }
 
             cell = (HSSFCell)row0.CreateCell(c++);
-            cell.SetCellValue(nooMilesSurveyed);
+            cell.SetCellValue(oiledMilesSurveyed);
             cell.CellStyle = cellStyleNumber;
 
             cell = (HSSFCell)row0.CreateCell(c++);
@@ -423,12 +416,11 @@ namespace Report
                 (row + 1).ToString(), GetColumnLetterFromIndex(c - 2)));
             cell.CellStyle = cellStyleNumber;
 
-            foreach (String category in new [] { "Heavy", "Moderate",
+            foreach (String cat in new [] { "Heavy", "Moderate",
                 "Light", "Very Light",
                 "Heavy TB Oiling", "Moderate TB Oiling",
                 "Light TB Oiling", "Negligible TB Oiling" })
             {
-                String cat = category;
                 cell = (HSSFCell)row0.CreateCell(c++);
                 cell.SetCellValue(categorizationsOnDate.ContainsKey(cat) ? categorizationsOnDate[cat].TotalLength * MetersToMiles : 0);
                 cell.CellStyle = cellStyleNumber;
