@@ -136,11 +136,11 @@ namespace Report
 			HSSFCellStyle xls_style_af = xls_bold_times_new_roman_cell_style;
 			HSSFCellStyle xls_normal_2digits_df_cell_style = xls_normal_1digit_cell_style;
 			
-			foreach (string stuff in sortedStates)
+			foreach (string state in sortedStates)
 			{
-				foreach (string segment_type in new string[] { "Beach", "Marsh", "Other" })
+				foreach (string habitat in new string[] { "Beach", "Marsh", "Other" })
 				{
-					if (last_value != stuff)
+					if (last_value != state)
 					{
 						if (last_value != "")
 						{
@@ -163,7 +163,7 @@ namespace Report
 						states++;
 						state_rows = 0;
 
-						last_value = stuff;
+						last_value = state;
 						
 						if (sortedStates.Count > 1)
 						{
@@ -195,31 +195,29 @@ namespace Report
 
 					xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
 					xls_cell = (HSSFCell)xls_row.CreateCell(xls_index++);
-					xls_cell.SetCellValue(segment_type + " - " + last_value);
+					xls_cell.SetCellValue(habitat + " - " + last_value);
 					xls_cell.CellStyle = xls_cell_style_df;
 
 					xls_cell = (HSSFCell)xls_row.CreateCell(xls_index++);
-					double oiled_miles = 0.0f;
-					foreach (string a_segment_type in new string[] { "Heavy", "Moderate", "Light", "Very_Light", "Heavy_TB", "Mod_TB", "Light_TB", "Neg_TB", "NOO" })
+					double surveyed_miles = 0.0f;
+					foreach (string segment_category in new string[] { "Heavy", "Moderate", "Light", "Very_Light", "Heavy_TB", "Mod_TB", "Light_TB", "Neg_TB", "NOO" })
 					{
-						string segment_category = a_segment_type;
-						string key = last_value + "-" + segment_type + "-" + segment_category;
+						string key = last_value + "-" + habitat + "-" + segment_category;
 
 						if (snappingReportDataD.SegmentOilingLengthsByStateHabitatCategoryUsingMaxOiling.ContainsKey(key))
 						{
-							oiled_miles += snappingReportDataD.SegmentOilingLengthsByStateHabitatCategoryUsingMaxOiling[key];
+							surveyed_miles += snappingReportDataD.SegmentOilingLengthsByStateHabitatCategoryUsingMaxOiling[key];
 						}
 					}
-					if (oiled_miles.ToString("0.0") != "0.0")
+					if (surveyed_miles.ToString("0.0") != "0.0")
 					{
-						xls_cell.SetCellValue(oiled_miles);
+						xls_cell.SetCellValue(surveyed_miles);
 					}
 					xls_cell.CellStyle = xls_normal_1digit_cell_style;
 					
-					foreach (string l_segment_type in new string[] { "Heavy", "Moderate", "Light", "Very_Light", "Trace", "NOO" })
+					foreach (string segment_category in new string[] { "Heavy", "Moderate", "Light", "Very_Light", "Trace", "NOO" })
 					{
-						string segment_category = l_segment_type;
-						string key = last_value + "-" + segment_type + "-" + segment_category;
+						string key = last_value + "-" + habitat + "-" + segment_category;
 						xls_cell = (HSSFCell)xls_row.CreateCell(xls_index++);
 						double miles = 0f;
 						if (snappingReportDataD.SegmentOilingLengthsByStateHabitatCategoryUsingMaxOiling.ContainsKey(key))
@@ -228,9 +226,9 @@ namespace Report
 						}
 						else if (segment_category == "Trace")
 						{
-							foreach (string zzz in new string[] { "Heavy_TB", "Mod_TB", "Light_TB", "Neg_TB" })
+							foreach (string trace_category in new string[] { "Heavy_TB", "Mod_TB", "Light_TB", "Neg_TB" })
 							{
-								key = last_value + "-" + segment_type + "-" + zzz;
+								key = last_value + "-" + habitat + "-" + trace_category;
 								if (snappingReportDataD.SegmentOilingLengthsByStateHabitatCategoryUsingMaxOiling.ContainsKey(key))
 								{
 									miles += snappingReportDataD.SegmentOilingLengthsByStateHabitatCategoryUsingMaxOiling[key];
@@ -329,7 +327,7 @@ namespace Report
 				county_segments_surveyed_using_most_recent_survey[county] += snappingReportDataA.SegmentOilingLengthsUsingMaxOiling[long_segment_name] * MetersToMiles;
 			}
 			
-			Dictionary<string, double> trench_segments_surveyed = GetTrenchOnlyOilingLengthsByCounty();
+			Dictionary<string, double> trench_only_oiling_by_county = GetTrenchOnlyOilingLengthsByCounty();
 
 			HSSFSheet xls_sheet = (HSSFSheet)workbook.CreateSheet("Stage III Surveys");
 			HSSFDataFormat xls_data_format = (HSSFDataFormat)workbook.CreateDataFormat();
@@ -429,7 +427,7 @@ namespace Report
 			List<int> totals_row_indexes = new List<int>();
 			string last_value = "";
 			int xls_current_cell;
-			int counties = 0;
+			int states = 0;
 			int county_rows = 0;
 
 			HSSFCellStyle xls_cell_style_df = xls_normal_cell_style;
@@ -463,7 +461,7 @@ namespace Report
 						xls_row_index++;
 					}
 					
-					counties++;
+					states++;
 					county_rows = 0;
 					last_value = county.Substring(0, 2);
 					
@@ -518,9 +516,9 @@ namespace Report
 				{
 					miles = snappingReportDataA.SegmentOilingLengthsByCountyUsingMostRecentOiling[county];
 				}
-				if (trench_segments_surveyed.ContainsKey(county))
+				if (trench_only_oiling_by_county.ContainsKey(county))
 				{
-					miles += trench_segments_surveyed[county];
+					miles += trench_only_oiling_by_county[county];
 				}
 				if (miles.ToString("0.0") != "0.0")
 				{
@@ -554,7 +552,7 @@ namespace Report
 				xls_row_index++;
 			}
 			
-			if (counties > 1)
+			if (states > 1)
 			{
 				xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
 				xls_cell = (HSSFCell)xls_row.CreateCell(0);
