@@ -25,8 +25,8 @@ namespace Report
             int column = 0;
 
             HSSFDataFormat format = (HSSFDataFormat)workbook.CreateDataFormat();
-            HSSFFont helvetica = (HSSFFont)workbook.CreateFont();
-            helvetica.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
+            HSSFFont boldFont = (HSSFFont)workbook.CreateFont();
+            boldFont.Boldweight = (short)NPOI.SS.UserModel.FontBoldWeight.Bold;
             HSSFFont timesNewRoman = (HSSFFont)workbook.CreateFont();
             timesNewRoman.FontName = "Times New Roman";
             HSSFFont timesNewRomanBold = (HSSFFont)workbook.CreateFont();
@@ -46,7 +46,7 @@ namespace Report
             HSSFCellStyle cellStyleSummaryDashOilingDetailColumnHeaderWrapping2 = CreateCellStyle(workbook, true, true, null, -1, true);
             HSSFCellStyle cellStyleSummaryDashOilingDetailColumnHeaderWrapping3 = CreateCellStyle(workbook, true, true, null, HSSFColor.SeaGreen.Index, true);
             HSSFCellStyle cellStyleSummaryDashOilingDetailTotalsWhole = CreateCellStyle(workbook, true, true, timesNewRomanBold, HSSFColor.Lavender.Index, true);
-            HSSFCellStyle cellStyleSummaryDashOilingDetailTotalsWhole2 = CreateCellStyle(workbook, true, true, helvetica, HSSFColor.SeaGreen.Index, true);
+            HSSFCellStyle cellStyleSummaryDashOilingDetailTotalsWhole2 = CreateCellStyle(workbook, true, true, boldFont, HSSFColor.SeaGreen.Index, true);
             HSSFCellStyle cellStyleSummaryDashOilingDetailTotalsDecimal = CreateCellStyle(workbook, true, true, timesNewRoman, -1, true);
             cellStyleSummaryDashOilingDetailTotalsDecimal.DataFormat = format.GetFormat("0.0");
             HSSFCellStyle cellStyleSummaryDashOilingDetailTotalsDecimal2 = CreateCellStyle(workbook, true, true, timesNewRomanBold, HSSFColor.SeaGreen.Index, true);
@@ -83,7 +83,7 @@ namespace Report
                     cell.CellStyle = cellStyleSummaryDashOilingDetailMiles;
                 }
             }
-            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, isOnDashboardDetailedOilingSheet ? (short)8 : (short)12));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, isOnDashboardDetailedOilingSheet ? 8 : 12));
             row++;
 
             if (!isOnDashboardDetailedOilingSheet)
@@ -91,7 +91,7 @@ namespace Report
                 cell = (HSSFCell)sheet.CreateRow(row).CreateCell(0);
                 cell.SetCellValue("All lengths shown are in MILES");
                 cell.CellStyle = cellStyleTitle;
-                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, isOnDashboardDetailedOilingSheet ? (short)8 : (short)12));
+                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, isOnDashboardDetailedOilingSheet ? 8 : 12));
                 row++;
             }
 
@@ -192,7 +192,7 @@ namespace Report
 
                 Dictionary<String, ZoneCount> zoneCounts = totalsByCounty[county];
                 String totalFormula;
-                String totalICUB;
+                String totalOiledFormula;
                 if (isOnDashboardDetailedOilingSheet)
                 {
                     totalFormula = String.Format("sum(C{0}:H{0})", (row + 1));
@@ -204,14 +204,14 @@ namespace Report
                 String rowData;
                 if (isOnDashboardDetailedOilingSheet)
                 {
-                    totalICUB = String.Format("sum(C{0}:G{0})", (row + 1));
+                    totalOiledFormula = String.Format("sum(C{0}:G{0})", (row + 1));
                     rowData = GetSegmentCategorizationsString(null, zoneCounts, null, new String[] { "Heavy",
                                 "Moderate", "Light", "Very Light",
                                 "TB Total", "NOO" });
                 }
                 else
                 {
-                    totalICUB = String.Format("sum(C{0}:J{0})", (row + 1));
+                    totalOiledFormula = String.Format("sum(C{0}:J{0})", (row + 1));
                     rowData = GetSegmentCategorizationsString(null, zoneCounts, null);
                 }
                 if (states.Count == 1)
@@ -224,9 +224,8 @@ namespace Report
                 }
                 column = 0;
                 dataRow = (HSSFRow)sheet.CreateRow(row);
-                foreach (String cell2 in rowData.Split(",".ToCharArray()))
+                foreach (String value in rowData.Split(",".ToCharArray()))
                 {
-                    String value = cell2;
                     if (column == 0)
                     {
                         cell = (HSSFCell)dataRow.CreateCell(column++);
@@ -242,9 +241,9 @@ namespace Report
                     else if (isOnDashboardDetailedOilingSheet && column == 7 && snappingReportDataD != null &&
                         snappingReportDataD.SegmentOilingLengthsByCountyUsingMaxOiling.ContainsKey(county))
                     {
-                        String vhrFormula = String.Format("{0} - sum(C{1}:G{1})", snappingReportDataD.SegmentOilingLengthsByCountyUsingMaxOiling[county], row + 1);
+                        String nooFormula = String.Format("{0} - sum(C{1}:G{1})", snappingReportDataD.SegmentOilingLengthsByCountyUsingMaxOiling[county], row + 1);
                         cell = (HSSFCell)dataRow.CreateCell(column++);
-                        cell.SetCellFormula(vhrFormula);
+                        cell.SetCellFormula(nooFormula);
                         cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsDecimal : cellStyleDataRounded;
                     }
                     else
@@ -262,7 +261,7 @@ namespace Report
 
                 // and add the total at the end
                 cell = (HSSFCell)dataRow.CreateCell(column++);
-                cell.SetCellFormula(totalICUB);
+                cell.SetCellFormula(totalOiledFormula);
                 cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsDecimal : cellStyleDataRounded;
 
                 row++;
@@ -327,9 +326,8 @@ namespace Report
                                       "2) Data reflect changes due to cleanup and natural removal on re-surveyed segments." };
                 foreach (String note in notes)
                 {
-                    String note2 = note;
                     cell = (HSSFCell)sheet.CreateRow(row).CreateCell(0);
-                    cell.SetCellValue(note2);
+                    cell.SetCellValue(note);
                     sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, 8));
                     row++;
                 }
@@ -358,7 +356,7 @@ namespace Report
                     cell.CellStyle = cellStyleSummaryDashOilingDetailMiles;
                 }
             }
-            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, isOnDashboardDetailedOilingSheet ? (short)8 : (short)12));
+            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, isOnDashboardDetailedOilingSheet ? 8 : 12));
             row++;
 
             if (!isOnDashboardDetailedOilingSheet)
@@ -367,7 +365,7 @@ namespace Report
                 cell = (HSSFCell)dataRow.CreateCell(0);
                 cell.SetCellValue("All lengths shown are in MILES");
                 cell.CellStyle = cellStyleTitle;
-                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, isOnDashboardDetailedOilingSheet ? (short)8 : (short)12));
+                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, isOnDashboardDetailedOilingSheet ? 8 : 12));
                 row++;
             }
 
@@ -470,7 +468,7 @@ namespace Report
 
                     Dictionary<String, ZoneCount> zoneCounts = totalsByStateHabitat[st];
                     String totalFormula;
-                    String totalICUB;
+                    String totalOiledFormula;
                     if (isOnDashboardDetailedOilingSheet)
                     {
                         totalFormula = String.Format("sum(C{0}:H{0})", (row + 1));
@@ -482,22 +480,21 @@ namespace Report
                     String rowData;
                     if (isOnDashboardDetailedOilingSheet)
                     {
-                        totalICUB = String.Format("sum(C{0}:G{0})", (row + 1));
+                        totalOiledFormula = String.Format("sum(C{0}:G{0})", (row + 1));
                         rowData = GetSegmentCategorizationsString(null, zoneCounts, null, new String[] { "Heavy",
                                 "Moderate", "Light", "Very Light",
                                 "TB Total", "NOO" });
                     }
                     else
                     {
-                        totalICUB = String.Format("sum(C{0}:J{0})", (row + 1));
+                        totalOiledFormula = String.Format("sum(C{0}:J{0})", (row + 1));
                         rowData = GetSegmentCategorizationsString(null, zoneCounts, null).Replace("<NAME>", habitat);
                     }
                     rowData = rowData.Replace("<NAME>", habitat);
                     column = 0;
                     dataRow = (HSSFRow)sheet.CreateRow(row);
-                    foreach (String cell2 in rowData.Split(",".ToCharArray()))
+                    foreach (String value in rowData.Split(",".ToCharArray()))
                     {
-                        String value = cell2;
                         if (column == 0)
                         {
                             cell = (HSSFCell)dataRow.CreateCell(column++);
@@ -525,7 +522,7 @@ namespace Report
 
                     // and add the total at the end
                     cell = (HSSFCell)dataRow.CreateCell(column++);
-                    cell.SetCellFormula(totalICUB);
+                    cell.SetCellFormula(totalOiledFormula);
                     cell.CellStyle = isOnDashboardDetailedOilingSheet ? cellStyleSummaryDashOilingDetailTotalsDecimal : cellStyleDataRounded;
 
                     row++;
@@ -591,9 +588,8 @@ namespace Report
                                     "3) Data reflect changes due to cleanup and natural removal on re-surveyed segments." };
                 foreach (String note in notes)
                 {
-                    String note2 = note;
                     cell = (HSSFCell)sheet.CreateRow(row).CreateCell(0);
-                    cell.SetCellValue(note2);
+                    cell.SetCellValue(note);
                     sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, 8));
                     row++;
                 }
@@ -603,9 +599,8 @@ namespace Report
                 String[] notes = { "Marsh = ESI type 10A, 10B, 10C, or 10D", "Beach = ESI type 3A, 3B, 4, 5, or 6A (coded as 6)", "Other = any other ESI type" };
                 foreach (String note in notes)
                 {
-                    String note2 = note;
                     cell = (HSSFCell)sheet.CreateRow(row).CreateCell(0);
-                    cell.SetCellValue(note2);
+                    cell.SetCellValue(note);
                     sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, 0, 12));
                     row++;
                 }
