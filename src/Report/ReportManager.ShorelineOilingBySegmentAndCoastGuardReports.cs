@@ -174,19 +174,19 @@ namespace Report
 				}																				// --- CL-31 end start new subsheet
 
 			    Dictionary<string, ZoneCount> oiledSpan;
-			    string habitat, trBalTypeString;
+			    string primaryCategory, notes;
 			    DateTime lastDate;
-                string lastBird, lastMammal, lastSocial;
+                string tarBallWeathering, primaryESIType, majorityESIType;
                 oiledSpan = 
-                    GetCategoriesForSegment(seg, rType, noEarlierThanDate, noLaterThanDate, out habitat, out lastDate, out trBalTypeString, out lastBird,
-                                            out lastSocial, out lastMammal);
-                if (habitat == "")
+                    GetCategoriesForSegment(seg, rType, noEarlierThanDate, noLaterThanDate, out primaryCategory, out lastDate, out notes, out tarBallWeathering,
+                                            out majorityESIType, out primaryESIType);
+                if (primaryCategory == "")
 				{
 					//CL-14 begin
-					habitat = "Undefined";
+					primaryCategory = "Undefined";
 					//CL-14 end
 				}
-                if (lastSocial == "<none>") lastSocial = "";
+                if (majorityESIType == "<none>") majorityESIType = "";
 
 			    if (lastDate == DateTime.MinValue && !includeUnsurveyedSegments)					// CL-16
 			        continue;
@@ -195,17 +195,17 @@ namespace Report
 
 			    string totals = GetSegmentCategorizationsString(seg, oiledSpan, summaryTotalsOilingBySegment);
 
-                string habState;
+                string habitat;
                 if (!summaryTotalsByObStateAndOpDiv.ContainsKey(bigSheetOpDiv))
                     summaryTotalsByObStateAndOpDiv[bigSheetOpDiv] = new Dictionary<string, ZoneCount>();
 			    GetSegmentCategorizationsString(seg, oiledSpan, summaryTotalsByObStateAndOpDiv[bigSheetOpDiv]);	// CL-31
 
-                habState = GetHabitatNameFromESIType(lastSocial);												//CL-27 - create sheet for this new Habitat type
-                if (!summaryTotalsByStateShoreTypeAndCounty.ContainsKey(habState))
-					summaryTotalsByStateShoreTypeAndCounty[habState] = new Dictionary<string, ZoneCount>();
-				GetSegmentCategorizationsString(seg, oiledSpan, summaryTotalsByStateShoreTypeAndCounty[habState]);		//CL-27, CL-48
+                habitat = GetHabitatNameFromESIType(majorityESIType);												//CL-27 - create sheet for this new Habitat type
+                if (!summaryTotalsByStateShoreTypeAndCounty.ContainsKey(habitat))
+					summaryTotalsByStateShoreTypeAndCounty[habitat] = new Dictionary<string, ZoneCount>();
+				GetSegmentCategorizationsString(seg, oiledSpan, summaryTotalsByStateShoreTypeAndCounty[habitat]);		//CL-27, CL-48
 
-                string objStateHabState = bigSheetOpDiv.Substring(0, 2) + ", " + habState;								//CL-31
+                string objStateHabState = bigSheetOpDiv.Substring(0, 2) + ", " + habitat;								//CL-31
                 if (!summaryTotalsByCountyAndHabitat.ContainsKey(objStateHabState))								//CL-31
                     summaryTotalsByCountyAndHabitat[objStateHabState] = new Dictionary<string, ZoneCount>();
 			    GetSegmentCategorizationsString(seg, oiledSpan, summaryTotalsByCountyAndHabitat[objStateHabState]);	// CL-31
@@ -243,7 +243,7 @@ namespace Report
                         cell.CellStyle = (numVal == (int)numVal ? styleDetail : styleDetailZeroPts);
 					}
 				}
-                string rcStr = String.Format("{0},{1}", (lastDate != DateTime.MinValue ? lastDate.ToString("dd-MMM-yyyy") : "Not Surveyed"), QuoteIfContainsComma(lastSocial));
+                string rcStr = String.Format("{0},{1}", (lastDate != DateTime.MinValue ? lastDate.ToString("dd-MMM-yyyy") : "Not Surveyed"), QuoteIfContainsComma(majorityESIType));
                 sbBigSheet.AppendFormat("," + rcStr + "\r\n");					//CL-34a
 				foreach (string val in rcStr.Split(",".ToCharArray()))
 				{
@@ -509,46 +509,44 @@ namespace Report
 			Dictionary <string, double> allOiledSurveyed = new Dictionary<string, double>();			// (county, value)
 			foreach (Segment seg in sortedSegments)
 			{
-			    string state = GetOpDivFromSegment(seg).Substring(0, 4);
-			    if (!currentOiled.ContainsKey(state)) currentOiled[state] = 0;
-			    if (!allOiledMax.ContainsKey(state)) allOiledMax[state] = 0;
-			    if (!allOiledSurveyed.ContainsKey(state)) allOiledSurveyed[state] = 0;
-			    string trBalCountString;
-			    string trBalTypeString;
-			    string lastSocial;
+			    string county = GetOpDivFromSegment(seg).Substring(0, 4);
+			    if (!currentOiled.ContainsKey(county)) currentOiled[county] = 0;
+			    if (!allOiledMax.ContainsKey(county)) allOiledMax[county] = 0;
+			    if (!allOiledSurveyed.ContainsKey(county)) allOiledSurveyed[county] = 0;
+			    string unused;
+			    string primaryCategory;
+			    string primaryESIType;
 			    DateTime lastDate;
                 Dictionary<string, ZoneCount> oiledSpan = GetCategoriesForSegment(	seg, ReportType.SegmentsMostRecent, 
                                                                                     DateTime.MinValue, date, 
-                                                                                    out trBalTypeString, out lastDate, 
-                                                                                    out trBalCountString, out trBalCountString, out trBalCountString, out lastSocial);
+                                                                                    out primaryCategory, out lastDate, 
+                                                                                    out unused, out unused, out unused, out primaryESIType);
 			    if (lastDate != DateTime.MinValue)
 			    {
-                    foreach (string key in oiledSpan.Keys)
+                    foreach (string cat in oiledSpan.Keys)
                     {
-                        string cat = key;
                         if (cat == "NOO" || cat == "TB Total")
                             continue;
-                        currentOiled[state] += oiledSpan[cat].TotalLength;
+                        currentOiled[county] += oiledSpan[cat].TotalLength;
                     }
 			    }
 			    oiledSpan = GetCategoriesForSegment(	seg, ReportType.SegmentsMaxOilingByLength,
 															DateTime.MinValue, date,
-			                                                out trBalTypeString, out lastDate,
-			                                                out trBalCountString, out trBalCountString, out trBalCountString, out lastSocial);
+			                                                out primaryCategory, out lastDate,
+			                                                out unused, out unused, out unused, out primaryESIType);
 			    if (lastDate != DateTime.MinValue)
 			    {
-			        foreach (string key in oiledSpan.Keys)
+			        foreach (string cat in oiledSpan.Keys)
 			        {
-                        string cat = key;
 			            if (cat == "NOO" || cat == "TB Total")
 			                continue;
-			            allOiledMax[state] += oiledSpan[cat].TotalLength;
+			            allOiledMax[county] += oiledSpan[cat].TotalLength;
 			        }
 			    }
 
                 Survey survey = GetMostRecentSurveyForSegment(seg, DateTime.MinValue, date, -1, true);
 				if (survey != null)
-                    allOiledSurveyed[state] += GetLengthOfSegmentSurvey(survey, seg);
+                    allOiledSurveyed[county] += GetLengthOfSegmentSurvey(survey, seg);
 			}
 
             int row = 0;
@@ -570,9 +568,8 @@ namespace Report
 			{
 			    int maxRows = 0;		// to see if any rows printed for this state
 
-			    foreach (string stateCountyName in sortedCounties)
+			    foreach (string stateCountyKey in sortedCounties)
 			    {
-			        string stateCountyKey = stateCountyName;
 			        if (!stateCountyKey.StartsWith(stateName)) continue;
 					if ((currentOiled.ContainsKey(stateCountyKey) && currentOiled[stateCountyKey] > 0)
 					    || (allOiledMax.ContainsKey(stateCountyKey) && allOiledMax[stateCountyKey] > 0)
@@ -608,9 +605,8 @@ namespace Report
 				cell.CellStyle = detailCenterStyle;
 
 				row++;
-				foreach (string stateCountyName in sortedCounties)
+				foreach (string stateCountyKey in sortedCounties)
 				{
-				    string stateCountyKey = stateCountyName;
 				    if (!stateCountyKey.StartsWith(stateName)) continue;
 					if ((!currentOiled.ContainsKey(stateCountyKey) || currentOiled[stateCountyKey] <= 0)
 						&& (!allOiledMax.ContainsKey(stateCountyKey) || allOiledMax[stateCountyKey] <= 0)
