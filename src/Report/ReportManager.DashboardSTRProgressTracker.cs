@@ -47,7 +47,7 @@ namespace Report
                 int countOfSegments = 0;
                 int countOfClearedSegments = 0;
                 string county = "";
-                bool countySpansMultipleCounties = false;
+                bool strSpansMultipleCounties = false;
 
                 // foreach segment on the str
                 foreach (SegmentSTR str_segment in this.strSegments[str.STR_ID])
@@ -66,7 +66,7 @@ namespace Report
                     String segmentCounty = segmentOpDiv.Substring(0, 4);
                     if (county != "" && segmentCounty != county)
                     {
-                        countySpansMultipleCounties = true;
+                        strSpansMultipleCounties = true;
                     }
                     county = segmentCounty;
 
@@ -151,7 +151,7 @@ namespace Report
                     }
                 }
 
-                if (countySpansMultipleCounties)
+                if (strSpansMultipleCounties)
                 {
                     // warn about str spanning segments
                     this.warnings["WARNING: the STR with id " + str.STR_ID + " contains segment from more than one county; ignoring the STR for STR Progress Tracker # columns"] = null;
@@ -346,15 +346,13 @@ namespace Report
             HSSFCellStyle currentCellStyleLeft = cellStyleLeft;
             HSSFCellStyle currentCellStyleTotalLabels = cellStyleTitle;
 
-            HSSFCellStyle currentCellStyleTotalAcres = cellStyleRightGreenTimesA;
+            HSSFCellStyle currentCellStyleTotalMiles = cellStyleRightGreenTimesA;
             HSSFCellStyle currentCellStyleTotalCounts = cellStyleRightGreenTimesC;
 
             foreach (string county in this.sortedCounties)
             {
-                string stateName = county;
-
                 // (first, we need to add a total row if this is a new state)
-                if (lastStateName != stateName.Substring(0, 2))
+                if (lastStateName != county.Substring(0, 2))
                 {
                     if (lastStateName != "")
                     {
@@ -373,7 +371,7 @@ namespace Report
 
                             cell2 = (HSSFCell)r.CreateCell(colIndex);
                             cell2.SetCellFormula(sumFunction);
-                            cell2.CellStyle = (colIndex == 1 || colIndex == 3 || colIndex == 5 || colIndex == 7) ? currentCellStyleTotalCounts : currentCellStyleTotalAcres;
+                            cell2.CellStyle = (colIndex == 1 || colIndex == 3 || colIndex == 5 || colIndex == 7) ? currentCellStyleTotalCounts : currentCellStyleTotalMiles;
                         }
 
                         rowIndex++;
@@ -381,7 +379,7 @@ namespace Report
 
                     totalStatesProcessed++;
                     currentCountyGroupRowCount = 0;
-                    lastStateName = stateName.Substring(0, 2);
+                    lastStateName = county.Substring(0, 2);
 
                     // and set styles for the totals
                     if (this.sortedStates.Count > 1) // if we only have one state, we don't need different styles
@@ -391,19 +389,19 @@ namespace Report
                             case "MS":
                                 currentCellStyleLeft = cellStyleTotalTimesPaleOrange;
                                 currentCellStyleTotalLabels = cellStyleTotalTimesOrangeC;
-                                currentCellStyleTotalAcres = cellStyleTotalTimesPaleOrangeA;
+                                currentCellStyleTotalMiles = cellStyleTotalTimesPaleOrangeA;
                                 currentCellStyleTotalCounts = cellStyleTotalTimesPaleOrangeC;
                                 break;
                             case "AL":
                                 currentCellStyleLeft = cellStyleTotalTimesOrange;
                                 currentCellStyleTotalLabels = cellStyleTotalTimesOrangeC2;
-                                currentCellStyleTotalAcres = cellStyleTotalTimesOrangeA;
+                                currentCellStyleTotalMiles = cellStyleTotalTimesOrangeA;
                                 currentCellStyleTotalCounts = cellStyleTotalTimesOrangeC4;
                                 break;
                             case "FL":
                                 currentCellStyleLeft = cellStyleTotalTimesOrange2;
                                 currentCellStyleTotalLabels = cellStyleTotalTimesOrangeC3;
-                                currentCellStyleTotalAcres = cellStyleTotalTimesOrangeA2;
+                                currentCellStyleTotalMiles = cellStyleTotalTimesOrangeA2;
                                 currentCellStyleTotalCounts = cellStyleTotalTimesOrangeC5;
                                 break;
                         }
@@ -524,7 +522,7 @@ namespace Report
 
                     cell2 = (HSSFCell)r.CreateCell(colIndex);
                     cell2.SetCellFormula(sumFunction);
-                    cell2.CellStyle = (colIndex == 1 || colIndex == 3 || colIndex == 5 || colIndex == 7) ? currentCellStyleTotalCounts : currentCellStyleTotalAcres;
+                    cell2.CellStyle = (colIndex == 1 || colIndex == 3 || colIndex == 5 || colIndex == 7) ? currentCellStyleTotalCounts : currentCellStyleTotalMiles;
                 }
 
                 rowIndex++;

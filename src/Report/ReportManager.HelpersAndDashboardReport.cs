@@ -807,8 +807,8 @@ namespace Report
 
             // data rows
             string currentState = "";
-            int countyCount = 0;
-            int rowsInCounty = 0;
+            int stateCount = 0;
+            int rowsInState = 0;
             HSSFCellStyle renderedAltTextStyleX = renderedAltTextStyle;
             HSSFCellStyle boldTextUnderlinedColorX = textBoldUnderlined;
             HSSFCellStyle percentUnderlinedColorX = percentUnderlined;
@@ -834,7 +834,7 @@ namespace Report
                         for (int colIndexX = 1; colIndexX <= 8; colIndexX++)
                         {
                             string colLetterX = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + colIndexX);
-                            string formulaX = string.Format("sum({0}{1}:{2}{3})", colLetterX, (rowIndex - rowsInCounty + 1).ToString(), colLetterX, rowIndex.ToString());
+                            string formulaX = string.Format("sum({0}{1}:{2}{3})", colLetterX, (rowIndex - rowsInState + 1).ToString(), colLetterX, rowIndex.ToString());
 
                             cell = (HSSFCell)row.CreateCell(colIndexX);
                             cell.SetCellFormula(formulaX);
@@ -842,8 +842,8 @@ namespace Report
                         }
                         rowIndex++;
                     }
-                    countyCount++;
-                    rowsInCounty = 0;
+                    stateCount++;
+                    rowsInState = 0;
 
                     currentState = county.Substring(0, 2);
                     if (sortedStates.Count > 1)
@@ -871,7 +871,7 @@ namespace Report
 
                 //row
                 rowIndices.Add(rowIndex);
-                rowsInCounty++;
+                rowsInState++;
                 colIndex = 0;
                 row = (HSSFRow)sheet.CreateRow(rowIndex);
                 cell = (HSSFCell)row.CreateCell(colIndex++);
@@ -936,7 +936,7 @@ namespace Report
             }
 
             //Add totals for last state/sector
-            if (countyCount > 1)
+            if (stateCount > 1)
             {
                 row = (HSSFRow)sheet.CreateRow(rowIndex);
                 cell = (HSSFCell)row.CreateCell(0);
@@ -946,7 +946,7 @@ namespace Report
                 for (int colIndexX = 1; colIndexX <= 8; colIndexX++)
                 {
                     string colLetterX = char.ConvertFromUtf32(char.ConvertToUtf32("A", 0) + colIndexX);
-                    string formulaX = string.Format("sum({0}{1}:{2}{3})", colLetterX, (rowIndex - rowsInCounty + 1).ToString(), colLetterX, rowIndex.ToString());
+                    string formulaX = string.Format("sum({0}{1}:{2}{3})", colLetterX, (rowIndex - rowsInState + 1).ToString(), colLetterX, rowIndex.ToString());
 
                     cell = (HSSFCell)row.CreateCell(colIndexX);
                     cell.SetCellFormula(formulaX);

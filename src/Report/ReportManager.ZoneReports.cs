@@ -209,7 +209,7 @@ namespace Report
                     string county = parts[0].Substring(2, 2);
                     string division = parts[0].Substring(4);
 
-                    // CVS file
+                    // CSV file
                     sb.Append(
                         QuoteIfContainsComma(uniqueZnID) + "," +
                         QuoteIfContainsComma(div_seg_name) + "," +

@@ -48,7 +48,7 @@ namespace Report
       private static System.Comparison<SegmentStatus> SegmentStatusComparison;
       private static System.Comparison<Survey> SurveyComparison;
       private static Comparison<Person> PersonComparison;
-      private static Comparison<STR> SegmentTestRecordComparison;
+      private static Comparison<STR> STRComparison;
       private static Comparison<string> SortKeyComparison;
       private static Comparison<SegmentStatusChange> SegmentStatusChangeComparison;
       private static Comparison<string> NameComparison;
