@@ -19,8 +19,8 @@ namespace Report
             // of interest, counting counties in which we have results only
             //
             Dictionary<string, object> OpDivStatesHash = new Dictionary<string, object>();
-            Dictionary<string, double> stateToTotalLength = new Dictionary<string, double>();
-            Dictionary<string, double> stateToSurveyedLength = new Dictionary<string, double>();
+            Dictionary<string, double> countyToOiledLength = new Dictionary<string, double>();
+            Dictionary<string, double> countyToSurveyedLength = new Dictionary<string, double>();
 
             foreach (Segment segment in this.sortedSegments)
             {
@@ -30,45 +30,44 @@ namespace Report
                 // get total, oiled, and surveyed shoreline for county
                 //
                 string county = GetOpDivFromSegment(segment).Substring(0, 4);
-                if (!stateToTotalLength.ContainsKey(county))
+                if (!countyToOiledLength.ContainsKey(county))
                 {
-                    stateToTotalLength[county] = 0.0;
+                    countyToOiledLength[county] = 0.0;
                 }
 
-                if (!stateToSurveyedLength.ContainsKey(county))
+                if (!countyToSurveyedLength.ContainsKey(county))
                 {
-                    stateToSurveyedLength[county] = 0.0;
+                    countyToSurveyedLength[county] = 0.0;
                 }
 
                 //
                 // count only last survey
                 //
 
-                string firstOilType;
+                string primaryCategory;
                 DateTime segMostRecentSurveyDate;
-                string segLastAgency;
-                string segLastObservers;
-                string segWasAssessedTo;
-                string segLastOilType;
+                string notes;
+                string tarBallWeathering;
+                string majorityESIType;
+                string primaryESIType;
                 Dictionary<string, ZoneCount> segmentLengthZones = this.GetCategoriesForSegment(segment,
                     ReportType.SegmentsMostRecent,
                     DateTime.MinValue, asOfDate,
-                    out firstOilType,
+                    out primaryCategory,
                     out segMostRecentSurveyDate,
-                    out segLastAgency, out segLastObservers, out segWasAssessedTo, out segLastOilType);
+                    out notes, out tarBallWeathering, out majorityESIType, out primaryESIType);
 
                 if (segMostRecentSurveyDate != DateTime.MinValue)
                 {
                     //
                     // accumulate oiled miles for state/division
                     //
-                    foreach (string segmentCategorizationValue in segmentLengthZones.Keys)
+                    foreach (string categoryName in segmentLengthZones.Keys)
                     {
-                        string categoryName = segmentCategorizationValue;
 
                         if (categoryName != "NOO" && categoryName != "TB Total")
                         {
-                            stateToTotalLength[county] += segmentLengthZones[segmentCategorizationValue].TotalLength;
+                            countyToOiledLength[county] += segmentLengthZones[categoryName].TotalLength;
                         }
                     }
 
@@ -78,7 +77,7 @@ namespace Report
                     Survey survey = this.GetMostRecentSurveyForSegment(segment, DateTime.MinValue, asOfDate, -1, true);
                     if (survey != null)
                     {
-                        stateToSurveyedLength[county] += this.GetLengthOfSegmentSurvey(survey, segment);
+                        countyToSurveyedLength[county] += this.GetLengthOfSegmentSurvey(survey, segment);
                     }
                 }
             }
@@ -89,17 +88,15 @@ namespace Report
 
             Dictionary<string, double> counties2SurveyedLength = new Dictionary<string, double>();
 
-            foreach (string comp in this.sortedCounties)
+            foreach (string county in this.sortedCounties)
             {
-                string county = comp;
                 double length = 0.0;
                 foreach (Survey survey in this.sortedSurveys)
                 {
-                    Survey tempSurvey = survey;
-                    string fullSegName = GetOpDivAndSegNameFromSegment(this.segments[tempSurvey.Segment_ID]);
+                    string fullSegName = GetOpDivAndSegNameFromSegment(this.segments[survey.Segment_ID]);
                     if (fullSegName.StartsWith(county))
                     {
-                        length += this.GetLengthOfSegmentSurvey(tempSurvey, this.segments[tempSurvey.Segment_ID]);
+                        length += this.GetLengthOfSegmentSurvey(survey, this.segments[survey.Segment_ID]);
                     }
                 }
 
@@ -158,9 +155,8 @@ namespace Report
             //
             // loop through all states and then all counties in that state
             //
-            foreach (string compState in this.sortedStates)
+            foreach (string state in this.sortedStates)
             {
-                string state = compState;
                 //
                 // skip if state is not in OpDiv State Hash.  This can be caused by user specifying selections at the 
                 // State or OpDiv level.
@@ -200,14 +196,13 @@ namespace Report
                 ++row;
 
                 int dayTotalRows = 0;
-                foreach (string comp in this.sortedCounties)
+                foreach (string county in this.sortedCounties)
                 {
                     // skip if county/parish is not for the active state name.
                     // this can be caused by user specifying selections at the 
                     // County level
 
-                    string opDivStateHashKey = comp;
-                    if (!opDivStateHashKey.StartsWith(state))
+                    if (!county.StartsWith(state))
                     {
                         continue;
                     }
@@ -220,9 +215,9 @@ namespace Report
                     xlsRow = (HSSFRow)bigFiveSummarySheet.CreateRow(row);
 
                     double[] columnContents = new double[columnCount];
-                    columnContents[1] = stateToSurveyedLength.ContainsKey(comp) ? stateToSurveyedLength[comp] : 0.0;
-                    columnContents[2] = stateToTotalLength.ContainsKey(comp) ? stateToTotalLength[comp] : 0.0;
-                    columnContents[5] = counties2SurveyedLength.ContainsKey(comp) ? counties2SurveyedLength[comp] : 0.0;
+                    columnContents[1] = countyToSurveyedLength.ContainsKey(county) ? countyToSurveyedLength[county] : 0.0;
+                    columnContents[2] = countyToOiledLength.ContainsKey(county) ? countyToOiledLength[county] : 0.0;
+                    columnContents[5] = counties2SurveyedLength.ContainsKey(county) ? counties2SurveyedLength[county] : 0.0;
 
                     for (int column = 0; column < columnCount; ++column)
                     {
@@ -230,7 +225,7 @@ namespace Report
 
                         if (column == 0)
                         {
-                            xlsCell.SetCellValue(this.GetHumanNameOfCounty(comp));
+                            xlsCell.SetCellValue(this.GetHumanNameOfCounty(county));
                             xlsCell.CellStyle = dataCellStyle;
                         }
                         else if (column == 3)
@@ -693,18 +688,18 @@ namespace Report
 
                 int opDivSegmentCount = 0;
 
-                string firstOilType;
+                string primaryCategory;
                 DateTime lastSurveyDate;
-                string firstAgency;
-                string firstObserver;
-                string observers;
-                string whyCleanedOrNot;
+                string notes;
+                string tarBallWeathering;
+                string majorityESIType;
+                string primaryESIType;
                 foreach (Segment segment in sortedSegments)
                 {
                     if (!this.GetOpDivFromSegment(segment).StartsWith(opDiv))
                         continue;
 
-                    Dictionary<string, ZoneCount> segmentLengthZones = this.GetCategoriesForSegment(segment, ReportType.SegmentsMostRecent, DateTime.MinValue, latestDate, out firstOilType, out lastSurveyDate, out firstAgency, out firstObserver, out observers, out whyCleanedOrNot);
+                    Dictionary<string, ZoneCount> segmentLengthZones = this.GetCategoriesForSegment(segment, ReportType.SegmentsMostRecent, DateTime.MinValue, latestDate, out primaryCategory, out lastSurveyDate, out notes, out tarBallWeathering, out majorityESIType, out primaryESIType);
                     //
                     // only segments surveyed up to the latest date are counted
                     //
@@ -716,13 +711,12 @@ namespace Report
                         // accumulate day totals if this segment was last surveyed on the day,
                         // and always accumulate to date totals
                         //
-                        string content;
                         if (lastSurveyDate.Date == latestDate.Date)
                         {
-                            content = this.GetSegmentCategorizationsString(segment, segmentLengthZones, opDivTotals);
+                            this.GetSegmentCategorizationsString(segment, segmentLengthZones, opDivTotals);
                         }
 
-                        content = this.GetSegmentCategorizationsString(segment, segmentLengthZones, stateToDateTotals);
+                        this.GetSegmentCategorizationsString(segment, segmentLengthZones, stateToDateTotals);
                     }
                 }
 
@@ -767,7 +761,7 @@ namespace Report
             }
 
             string[] units = new string[] { "km", "mi" };
-            double[] factors = new double[] { 1.0, 0.621371192 };
+            double[] factors = new double[] { 1.0, KilometersToMiles };
 
             for (int i = 0; i < units.Length; ++i)
             {
@@ -798,7 +792,7 @@ namespace Report
             // write Day totals first, but in reverse order - it makes calculations easier!
             //
             string[] units = new string[] { "km", "mi" };
-            double[] factors = new double[] { 1.0, 0.621371192 };
+            double[] factors = new double[] { 1.0, KilometersToMiles };
 
             for (int i = 0; i < units.Length; ++i)
             {
