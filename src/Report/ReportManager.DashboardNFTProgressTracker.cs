@@ -24,19 +24,17 @@ namespace Report
 
             foreach (Segment segment in segments.Values)
             {
-                Segment s = segment;
-
-                string opDivAndSegName = GetOpDivAndSegNameFromSegment(s);
-                Survey mostRecentSurvey = GetMostRecentSurveyForSegment(s, DateTime.MinValue, DateTime.MaxValue, -1, false);
+                string opDivAndSegName = GetOpDivAndSegNameFromSegment(segment);
+                Survey mostRecentSurvey = GetMostRecentSurveyForSegment(segment, DateTime.MinValue, DateTime.MaxValue, -1, false);
                 if (mostRecentSurvey == null)
                     continue;
 
                 string SIRAbbrev = "";
                 if (sirLookups.ContainsKey(mostRecentSurvey.Segment_Treatment_ID))
                     SIRAbbrev = sirLookups[mostRecentSurvey.Segment_Treatment_ID].Value;
-                if (segmentStatuses.ContainsKey(s.Segment_ID))
+                if (segmentStatuses.ContainsKey(segment.Segment_ID))
                 {
-                    SegmentStatus currentStatus = segmentStatuses[s.Segment_ID][segmentStatuses[s.Segment_ID].Count - 1];
+                    SegmentStatus currentStatus = segmentStatuses[segment.Segment_ID][segmentStatuses[segment.Segment_ID].Count - 1];
                     if (currentStatus.StatusDate != DateTime.MaxValue
                         && currentStatus.StatusDate >= mostRecentSurvey.Survey_start_Date_Time.Date)
                         SIRAbbrev = segmentStatusLookups[currentStatus.SegmentStatus_ID].SegmentStatus_Abbrev;
@@ -45,13 +43,13 @@ namespace Report
                 string county = opDivAndSegName.Substring(0, 4);
 
                 double lengthsBasedOnMostRecentOiling = 0.0;
-                if (snappingReportDataA.SegmentOilingLengthsUsingMostRecentOiling.ContainsKey(GetOpDivAndSegNameFromSegment(s)))
-                    lengthsBasedOnMostRecentOiling = snappingReportDataA.SegmentOilingLengthsUsingMostRecentOiling[GetOpDivAndSegNameFromSegment(s)]
+                if (snappingReportDataA.SegmentOilingLengthsUsingMostRecentOiling.ContainsKey(GetOpDivAndSegNameFromSegment(segment)))
+                    lengthsBasedOnMostRecentOiling = snappingReportDataA.SegmentOilingLengthsUsingMostRecentOiling[GetOpDivAndSegNameFromSegment(segment)]
                         * MetersToMiles;
                 double lengthsBasedOnMostRecentOilingNotRemediated = 0.0;
-                if (snappingReportDataD.SegmentOilingLengthsUsingMostRecentOiling.ContainsKey(GetOpDivAndSegNameFromSegment(s)))
+                if (snappingReportDataD.SegmentOilingLengthsUsingMostRecentOiling.ContainsKey(GetOpDivAndSegNameFromSegment(segment)))
                     lengthsBasedOnMostRecentOilingNotRemediated =
-                        snappingReportDataD.SegmentOilingLengthsUsingMostRecentOiling[GetOpDivAndSegNameFromSegment(s)]
+                        snappingReportDataD.SegmentOilingLengthsUsingMostRecentOiling[GetOpDivAndSegNameFromSegment(segment)]
                             * MetersToMiles
                         - lengthsBasedOnMostRecentOiling;
 
@@ -356,8 +354,7 @@ namespace Report
             HSSFCellStyle dataStyleNonEmptyColYellow = styleHeaderEmptyCol;
             foreach (string county in sortedCounties)
             {
-                string newOp = county;
-                if (currentOp != newOp.Substring(0, 2))
+                if (currentOp != county.Substring(0, 2))
                 {
                     // Write subtotal row, if needed
                     if (currentOp != "")
@@ -385,7 +382,7 @@ namespace Report
                     // Prepare styles for this op
                     subtotalRows++;
                     dataRows = 0;
-                    currentOp = newOp.Substring(0, 2);
+                    currentOp = county.Substring(0, 2);
                     if (sortedStates.Count > 1)
                     {
                         switch (currentOp)

@@ -636,49 +636,47 @@ namespace Report
                 }
                 foreach (Survey survey in cachedSegmentSurveys[segment])
                 {
-                    Survey thisSurvey = (Survey)survey;
                     var categories = new Dictionary<string, ZoneCount>();
                     string primaryCategory;
                     string primaryESIType;
                     string notes;
                     string tarballWeathering;
-                    AddCategoriesForSurvey(thisSurvey, categories, null, out primaryCategory, out primaryESIType, out notes, out tarballWeathering, false);
+                    AddCategoriesForSurvey(survey, categories, null, out primaryCategory, out primaryESIType, out notes, out tarballWeathering, false);
                     string outcome = "other";
-                    if (sirLookups.ContainsKey(thisSurvey.Segment_Treatment_ID))
+                    if (sirLookups.ContainsKey(survey.Segment_Treatment_ID))
                     {
-                        outcome = sirLookups[thisSurvey.Segment_Treatment_ID].Value;
+                        outcome = sirLookups[survey.Segment_Treatment_ID].Value;
                     }
                     if (outcome.ToLower().StartsWith("other"))
                     {
-                        outcome = thisSurvey.Segment_Treatment_Required_Other;
+                        outcome = survey.Segment_Treatment_Required_Other;
                     }
-                    string surveyType = thisSurvey.Survey_Type;
+                    string surveyType = survey.Survey_Type;
                     if (surveyType == "")
                     {
                         surveyType = "Survey";
                     }
-                    if (thisSurvey.SIROilConditionStatus != "" || thisSurvey.SIRDateSubmitted != DateTime.MaxValue)
+                    if (survey.SIROilConditionStatus != "" || survey.SIRDateSubmitted != DateTime.MaxValue)
                     {
                         surveyType = surveyType + " / SIR";
-                        if (thisSurvey.SIROilConditionStatus != "")
+                        if (survey.SIROilConditionStatus != "")
                         {
                             if (primaryCategory != "")
                             {
                                 primaryCategory = primaryCategory + " ";
                             }
-                            primaryCategory = primaryCategory + "(SIR result: " + thisSurvey.SIROilConditionStatus + ")";
+                            primaryCategory = primaryCategory + "(SIR result: " + survey.SIROilConditionStatus + ")";
                         }
-                        if (thisSurvey.SIRDateSubmitted != DateTime.MaxValue)
+                        if (survey.SIRDateSubmitted != DateTime.MaxValue)
                         {
-                            changes.Add(new SegmentStatusChange(SegmentStatusChangeType.SIRSubmitted, thisSurvey.SIRDateSubmitted, StripWordsFromId(thisSurvey.Survey_ID), thisSurvey.SIROilConditionStatus + " (SIR)", "SIR Submitted", segmentStageLookups[thisSurvey.Segment_Treatment_Stage_ID].Segment_Treatment_Stage_Description, ""));
+                            changes.Add(new SegmentStatusChange(SegmentStatusChangeType.SIRSubmitted, survey.SIRDateSubmitted, StripWordsFromId(survey.Survey_ID), survey.SIROilConditionStatus + " (SIR)", "SIR Submitted", segmentStageLookups[survey.Segment_Treatment_Stage_ID].Segment_Treatment_Stage_Description, ""));
                         }
                     }
-                    changes.Add(new SegmentStatusChange(SegmentStatusChangeType.Survey, thisSurvey.Survey_start_Date_Time, StripWordsFromId(thisSurvey.Survey_ID), outcome, surveyType, segmentStageLookups[thisSurvey.Segment_Treatment_Stage_ID].Segment_Treatment_Stage_Description, primaryCategory));
+                    changes.Add(new SegmentStatusChange(SegmentStatusChangeType.Survey, survey.Survey_start_Date_Time, StripWordsFromId(survey.Survey_ID), outcome, surveyType, segmentStageLookups[survey.Segment_Treatment_Stage_ID].Segment_Treatment_Stage_Description, primaryCategory));
                 }
                 foreach (var survey in monitoringSurveys.Values)
                 {
-                    Survey thisSurvey = (Survey)survey;
-                    if (thisSurvey.Segment_ID != segment.Segment_ID)
+                    if (survey.Segment_ID != segment.Segment_ID)
                     {
                         continue;
                     }
@@ -687,18 +685,18 @@ namespace Report
                     string primaryESIType;
                     string notes;
                     string tarballWeathering;
-                    AddCategoriesForSurvey(thisSurvey, categories, null, out primaryCategory, out primaryESIType, out notes, out tarballWeathering, false);
+                    AddCategoriesForSurvey(survey, categories, null, out primaryCategory, out primaryESIType, out notes, out tarballWeathering, false);
                     string outcome = "other";
-                    if (sirLookups.ContainsKey(thisSurvey.Segment_Treatment_ID))
+                    if (sirLookups.ContainsKey(survey.Segment_Treatment_ID))
                     {
-                        outcome = sirLookups[thisSurvey.Segment_Treatment_ID].Value;
+                        outcome = sirLookups[survey.Segment_Treatment_ID].Value;
                     }
                     if (outcome.ToLower().StartsWith("other"))
                     {
-                        outcome = thisSurvey.Segment_Treatment_Required_Other;
+                        outcome = survey.Segment_Treatment_Required_Other;
                     }
                     string surveyType = "Monitoring";
-                    changes.Add(new SegmentStatusChange(SegmentStatusChangeType.Survey, thisSurvey.Survey_start_Date_Time, StripWordsFromId(thisSurvey.Survey_ID), outcome, surveyType, segmentStageLookups[thisSurvey.Segment_Treatment_Stage_ID].Segment_Treatment_Stage_Description, primaryCategory));
+                    changes.Add(new SegmentStatusChange(SegmentStatusChangeType.Survey, survey.Survey_start_Date_Time, StripWordsFromId(survey.Survey_ID), outcome, surveyType, segmentStageLookups[survey.Segment_Treatment_Stage_ID].Segment_Treatment_Stage_Description, primaryCategory));
                 }
                 foreach (var str in sortedSTRs)
                 {

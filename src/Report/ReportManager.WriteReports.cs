@@ -793,15 +793,15 @@ namespace Report
 
                 if (includeHTML)
                     WriteStateOilingReport(
-                        String.Format("Shoreline Oiling Summary By State"),
+                        "Shoreline Oiling Summary By State",
                         Path.Combine(Path.Combine(outputDirPath, "HTML"), "Shoreline_Oiling_Summary_By_State.html"));
 
                 WriteDailyAndTotalMilesReport(
-                    String.Format("Daily And Total Miles"),
+                    "Daily And Total Miles",
                     Path.Combine(Path.Combine(outputDirPath, "CSV"), "DailyAndTotalSurveyedSegmentMiles.csv"));
 
                 WriteTotalMilesSurveyedByCountyReport(
-                    String.Format("Total Miles"), spillName,
+                    "Total Miles", spillName,
                     Path.Combine(Path.Combine(outputDirPath, "CSV"),
                         String.Format("TotalMilesSurveyedByCounty_AsOf_{0}.csv", lastSurveyDateTime.ToString("yyyy-MM-dd"))));
 
