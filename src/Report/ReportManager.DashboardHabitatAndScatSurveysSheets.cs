@@ -88,7 +88,7 @@ namespace Report
 			xls_normal_heavy_t_2digits_cell_style.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 			
 			// create header
-			string xls_headers_html = "Segment,Total Shoreline Surveyed,Heavy,Moderate,Light,Very Light,Trace\n(< 1%),No Oil Observed,Oiled as of Last Survey";
+			string xls_headers = "Segment,Total Shoreline Surveyed,Heavy,Moderate,Light,Very Light,Trace\n(< 1%),No Oil Observed,Oiled as of Last Survey";
 			
 			int xls_row_index = 0;
 			int xls_current_cell;
@@ -107,7 +107,7 @@ namespace Report
 			
 			xls_row_index++;
 			
-			AddXlsHeader(xls_sheet, ref xls_row_index, xls_headers_html, "", sector, xls_normal_cell_style_axf, XlsHeaderFormat.SummaryHabitatDashboardDetail);
+			AddXlsHeader(xls_sheet, ref xls_row_index, xls_headers, "", sector, xls_normal_cell_style_axf, XlsHeaderFormat.SummaryHabitatDashboardDetail);
 			
 			xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
 			xls_cell = (HSSFCell)xls_row.CreateCell(0);
@@ -392,7 +392,7 @@ namespace Report
 			df_heavy_2digit_cell_style.DataFormat = HSSFDataFormat.GetBuiltinFormat("0.00");
 			
 			// create header
-			string xls_headers_html = "Segment,Maximum Shoreline Oiling,All Observed Oiling as of Last Survey,Maximum Shoreline Oiling Resurveyed,Total Shoreline Surveyed";
+			string xls_headers = "Segment,Maximum Shoreline Oiling,All Observed Oiling as of Last Survey,Maximum Shoreline Oiling Resurveyed,Total Shoreline Surveyed";
 			int xls_row_index = 0;
 			int xls_index = 0;
 			
@@ -409,7 +409,7 @@ namespace Report
 			
 			xls_row_index++;
 			
-			AddXlsHeader(xls_sheet, ref xls_row_index, xls_headers_html, "", sector, xls_normal_cell_style_axf, XlsHeaderFormat.DashboardScatSurveys);
+			AddXlsHeader(xls_sheet, ref xls_row_index, xls_headers, "", sector, xls_normal_cell_style_axf, XlsHeaderFormat.DashboardScatSurveys);
 			
 			xls_row = (HSSFRow)xls_sheet.CreateRow(xls_row_index);
 			xls_cell = (HSSFCell)xls_row.CreateCell(0);

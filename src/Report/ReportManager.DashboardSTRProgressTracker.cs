@@ -285,7 +285,7 @@ namespace Report
 
             // headers (counts/miles)
             HSSFRow r = (HSSFRow)s.CreateRow(rowIndex);
-            r.HeightInPoints = 54; // new height in points2
+            r.HeightInPoints = 54; // new height in points
 
             HSSFCell cell1 = (HSSFCell)r.CreateCell(0);
             cell1.CellStyle = cellStyleHeaderLavendar;

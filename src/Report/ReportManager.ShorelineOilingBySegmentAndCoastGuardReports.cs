@@ -382,7 +382,7 @@ namespace Report
                                                                 styleTitle, styleHeader, styleDetail, styleDetailZeroPts, styleTotals, styleTotalsPts);			//CL-48
 			}
 
-			//CL-34a - Write .CSV file identical to XLS file but with echo ALL formatting and extraneous fields removed
+			//CL-34a - Write .CSV file identical to XLS file but with ALL formatting and extraneous fields removed
 		    Directory.CreateDirectory(Path.Combine(outputPath, "CSV"));
 		    File.WriteAllText(Path.Combine(Path.Combine(outputPath, "CSV"), outputFileName), sbBigSheet.ToString());
 
