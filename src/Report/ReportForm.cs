@@ -368,6 +368,7 @@ namespace Report
 
 				MessageBox.Show("Please correct problems with the database, output directory, and/or snapping report text boxes.", "Unable to Run");
 			} else {
+				snappingReportDataA = snappingReportDataB = snappingReportDataD = null;
 				if (SnapingReportFileStatusMessageId.Text != "") {
 					if (!ReadSnappingReportData(SnappingReportFilePathId.Text)) {
 						return;
@@ -433,7 +434,7 @@ namespace Report
 			foreach (string filePath in filePaths) {
 				string fileName = Path.GetFileName(filePath);
 				if (fileName.EndsWith(".mdb") && !fileName.ToLower().Contains("interface") && !fileName.ToLower().Contains("viewer")) {
-					foundFilePath = Path.Combine(directoryPath, filePath);
+					foundFilePath = filePath;
 					nFound += 1;
 				}
 			}
@@ -551,7 +552,7 @@ namespace Report
 		private void OutputDirectoryPathId_TextChanged(object sender, EventArgs e) {
 			if (OutputDirectoryPathId.Text == "") {
 				OutputDirectoryStatusMessageId.Text = "";
-			} else if (Path.HasExtension(OutputDirectoryPathId.Text) && Path.GetDirectoryName(OutputDirectoryPathId.Text) != OutputDirectoryPathId.Text) {
+			} else if (Path.HasExtension(OutputDirectoryPathId.Text) && !Directory.Exists(OutputDirectoryPathId.Text) && Path.GetDirectoryName(OutputDirectoryPathId.Text) != OutputDirectoryPathId.Text) {
 				OutputDirectoryPathId.Text = Path.GetDirectoryName(OutputDirectoryPathId.Text);
 			} else if (!Directory.Exists(OutputDirectoryPathId.Text)) {
 				OutputDirectoryStatusMessageId.ForeColor = Color.Maroon;
