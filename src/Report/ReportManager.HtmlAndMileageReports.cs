@@ -54,7 +54,7 @@ namespace Report
 					foreach (SegmentComment c in sc)
 					{
 						Content += "<div>Segment comment (" + c.CommentDate.ToString("dd-MMM-yyyy") + "): " + HttpUtility.HtmlEncode(c.Seg_Comment) + "</div>";
-						SurveyedContentAdded = true;
+						SurveyedContentAdded = cachedSegmentSurveys[s].Count > 0;
 					}
 				}
 
@@ -220,7 +220,7 @@ namespace Report
 					"     <td>Moderate TB Oiling</td> <td>&nbsp;&nbsp;</td> " +
 					"     <td>Light TB Oiling</td> <td>&nbsp;&nbsp;</td> " +
 					"     <td>Negligible TB Oiling</td> <td>&nbsp;&nbsp;</td> " +
-					"     <td>NOO</td> <tr>");
+					"     <td>NOO</td> </tr>");
 
 				Dictionary<string, ZoneCount> d = new Dictionary<string, ZoneCount>();
 
