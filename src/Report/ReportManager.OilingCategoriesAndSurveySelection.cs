@@ -570,7 +570,7 @@ namespace Report
 
             // find out the denominator for percentage calculations: either the segment length or the survey length, whichever is shorter
             // (relevant for spl segments with spl surveys and also diversion segments with PIST surveys)
-            double segmentLength = GetLengthOfSegmentSurvey( survey, segment );
+            double segmentLength = GetLengthOfSegmentSurvey( survey, segment, false );
             double surveyLength = GetLengthOfSegmentSurvey( survey, segment, true );
 
             double zoneTotalLength = 0;
