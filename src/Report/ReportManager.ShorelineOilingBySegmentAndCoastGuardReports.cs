@@ -245,7 +245,7 @@ namespace Report
 				}
                 string rcStr = String.Format("{0},{1}", (lastDate != DateTime.MinValue ? lastDate.ToString("dd-MMM-yyyy") : "Not Surveyed"), QuoteIfContainsComma(majorityESIType));
                 sbBigSheet.AppendFormat("," + rcStr + "\r\n");					//CL-34a
-				foreach (string val in rcStr.Split(",".ToCharArray()))
+				foreach (string val in new string[] { rcStr.Split(',')[0], majorityESIType })
 				{
 				    cell = (HSSFCell)row.CreateCell(cellNum);
 				    cell.SetCellValue(val);
@@ -258,7 +258,10 @@ namespace Report
 
 			if (lastSubsheet != "")						// finish off last subsheet
 			{
-                AddXlsTotals(subsheet, subsheetTotalsStartRow, styleTotals, styleTotalsPts, distUnitsTitle, distUnitsDivisor);	// CL-49
+                if (segmentsInSubsheet == 0)
+                    workbook.RemoveSheetAt(workbook.GetSheetIndex(subsheet));		// CL-34 - remove sheets that contain nothing
+                else
+                    AddXlsTotals(subsheet, subsheetTotalsStartRow, styleTotals, styleTotalsPts, distUnitsTitle, distUnitsDivisor);	// CL-49
 			}
 
             //CL-29 begin

@@ -473,7 +473,8 @@ namespace Report
                 ++column;
             }
 
-            sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, tbColumnStart, tbColumnEnd));
+            if (tbColumnStart != 0)
+                sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(row, row, tbColumnStart, tbColumnEnd));
 
             row += 2;
         }
