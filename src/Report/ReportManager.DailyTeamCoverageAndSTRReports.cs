@@ -75,9 +75,10 @@ namespace Report
                 upToDate -= TimeSpan.FromDays(1);
             }
 
-            FileStream stream = new FileStream(Path.Combine(outputPath, outputFileName), FileMode.Create);
-            workbook.Write(stream);
-            stream.Close();
+            using (FileStream stream = new FileStream(Path.Combine(outputPath, outputFileName), FileMode.Create))
+            {
+                workbook.Write(stream);
+            }
         }
 
         private void AddDailyTeamCoverageSheet(HSSFWorkbook workbook, HSSFFont boldFont, DateTime upToDate)

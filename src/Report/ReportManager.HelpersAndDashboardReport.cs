@@ -576,9 +576,10 @@ namespace Report
             AddDashboardNFTProgressTrackerSheet(workbook, sector);
 
             // Write the output to a file
-            FileStream file = new FileStream(Path.Combine(outputPath, outputFileName), FileMode.Create);
-            workbook.Write(file);
-            file.Close();
+            using (FileStream file = new FileStream(Path.Combine(outputPath, outputFileName), FileMode.Create))
+            {
+                workbook.Write(file);
+            }
         }
 
         /// <summary>

@@ -354,9 +354,10 @@ namespace Report
 
             dbf.Close();
 
-            FileStream file = new FileStream(Path.Combine(outputPath, outputFileName), FileMode.Create);
-            wb.Write(file);
-            file.Close();
+            using (FileStream file = new FileStream(Path.Combine(outputPath, outputFileName), FileMode.Create))
+            {
+                wb.Write(file);
+            }
 
             File.WriteAllText(Path.Combine(Path.Combine(outputPath, "CSV"), outputFileName.Replace("xls", "csv")), csv.ToString());
         }
@@ -832,9 +833,10 @@ namespace Report
                 }
             }
 
-            FileStream file = new FileStream(Path.Combine(outputPath, outputFileName), FileMode.Create);
-            wb.Write(file);
-            file.Close();
+            using (FileStream file = new FileStream(Path.Combine(outputPath, outputFileName), FileMode.Create))
+            {
+                wb.Write(file);
+            }
 
             File.WriteAllText(Path.Combine(Path.Combine(outputPath, "CSV"), outputFileName.Replace("xls", "csv")), csv.ToString());
         }

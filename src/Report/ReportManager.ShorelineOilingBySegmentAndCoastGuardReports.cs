@@ -395,13 +395,14 @@ namespace Report
 			{
 			    xlsOutputFile = Path.Combine(Path.Combine(outputPath, "other XLS"), outputFileName.Replace(".csv", ".xls"));
 			}
-		    FileStream file = new FileStream(xlsOutputFile, FileMode.Create);
-			if (rType == ReportType.SegmentsMostRecent)
-			{
-                workbook.SetActiveSheet(2);
-			}
-		    workbook.Write(file);
-            file.Close();
+		    using (FileStream file = new FileStream(xlsOutputFile, FileMode.Create))
+		    {
+				if (rType == ReportType.SegmentsMostRecent)
+				{
+                    workbook.SetActiveSheet(2);
+				}
+			    workbook.Write(file);
+		    }
 			//CL-16 end
 
 			WriteShorelineOilingBySegmentForMappingReport(reportTitle, rType, noEarlierThanDate, noLaterThanDate,	// CL-41
@@ -478,9 +479,10 @@ namespace Report
 			    date -= TimeSpan.FromDays(1);
 			}
 
-            FileStream file = new FileStream(outputFilePath, FileMode.Create);
-            workbook.Write(file);
-            file.Close();
+            using (FileStream file = new FileStream(outputFilePath, FileMode.Create))
+            {
+                workbook.Write(file);
+            }
 		}
 
         private void AddCoastGuardStateCountySummarySheet(HSSFWorkbook workbook, HSSFDataFormat format, HSSFFont boldFont, string sector, DateTime date)
@@ -668,9 +670,10 @@ namespace Report
 			    date -= TimeSpan.FromDays(1);
 			}
 
-            FileStream file = new FileStream(outputFilePath, FileMode.Create);
-            workbook.Write(file);
-            file.Close();
+            using (FileStream file = new FileStream(outputFilePath, FileMode.Create))
+            {
+                workbook.Write(file);
+            }
 		}
 	}
 }

@@ -393,9 +393,10 @@ namespace Report
             //
             // write out file
             //
-            FileStream xlsFile = new FileStream(filePath, FileMode.Create);
-            workbook.Write(xlsFile);
-            xlsFile.Close();
+            using (FileStream xlsFile = new FileStream(filePath, FileMode.Create))
+            {
+                workbook.Write(xlsFile);
+            }
         }
 
         private static void InitializeWorkbook(HSSFWorkbook workbook)

@@ -368,9 +368,10 @@ namespace Report
             dbfFile.Close();
 
             // Write the output to a file
-            FileStream file = new FileStream(Path.Combine(outputPath, outputFileName), FileMode.Create);
-            workbook.Write(file);
-            file.Close();
+            using (FileStream file = new FileStream(Path.Combine(outputPath, outputFileName), FileMode.Create))
+            {
+                workbook.Write(file);
+            }
         }
 
         private void WriteOilingByCountyESIReport(string reportTitle, string outputFilePath)
