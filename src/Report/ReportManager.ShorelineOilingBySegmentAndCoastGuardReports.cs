@@ -243,9 +243,10 @@ namespace Report
                         cell.CellStyle = (numVal == (int)numVal ? styleDetail : styleDetailZeroPts);
 					}
 				}
-                string rcStr = String.Format("{0},{1}", (lastDate != DateTime.MinValue ? lastDate.ToString("dd-MMM-yyyy") : "Not Surveyed"), QuoteIfContainsComma(majorityESIType));
+                string surveyDate = (lastDate != DateTime.MinValue ? lastDate.ToString("dd-MMM-yyyy") : "Not Surveyed");
+                string rcStr = String.Format("{0},{1}", surveyDate, QuoteIfContainsComma(majorityESIType));
                 sbBigSheet.AppendFormat("," + rcStr + "\r\n");					//CL-34a
-				foreach (string val in new string[] { rcStr.Split(',')[0], majorityESIType })
+				foreach (string val in new string[] { surveyDate, majorityESIType })
 				{
 				    cell = (HSSFCell)row.CreateCell(cellNum);
 				    cell.SetCellValue(val);
